@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+
+namespace PelroNex.STObjects
+{
+    internal class STTrajectoryCombiner
+    {
+        public STTrajectory Ublox { get; private set; }
+        public STTrajectory Ins { get; private set; }
+        public STTrajectory PPK { get; private set; }
+
+        /// <summary>
+        /// Both files are read with the speed filter, so points with implausible jumps are gone
+        /// before combining.
+        /// </summary>
+        public STTrajectoryCombiner(string gpsFile, string insFile)
+        {
+            Ublox = STTrajectory.FromFile(gpsFile);
+            Ins = STTrajectory.FromFile(insFile);
+        }
+
+        public STTrajectory GetCombined()
+        {
+            List<STPoint> points = new List<STPoint>();
+            foreach (var gpspoint in Ublox)
+            {
+                // Only satellite points inside the inertial time span get attitude; the others
+                // keep their own values.
+                if (gpspoint.DateTime <= Ins.MaxDate && gpspoint.DateTime >= Ins.MinDate)
+                {
+                    var insPoint = Ins.GetSTPoint(gpspoint.DateTime, false);
+                    gpspoint.Roll = insPoint.Roll;
+                    gpspoint.Pitch = insPoint.Pitch;
+                    gpspoint.Yaw = insPoint.Yaw;
+                }
+                // Stores a clone, but the attitude was already written onto the original satellite
+                // point.
+                points.Add(gpspoint.Clone());
+            }
+            return new STTrajectory(points, STTrajectory.MaxSpeedInDegreesPerSecond);
+        }
+    }
+}
