@@ -2,6 +2,7 @@ namespace SharpLabelImage.Extensions
 {
     using SharpLabelImage.Components;
     using Geonoesis.WinForm.Controls;
+    using System.Collections.Generic;
     using System.Drawing;
     using System.IO;
     using System.Linq;
@@ -55,6 +56,67 @@ namespace SharpLabelImage.Extensions
                 }
             }
             pcb.Image = image;
+        }
+
+        /// <summary>
+        /// Draws the tag's borders, replacing the ones drawn before, so a drag does not pile up lines.
+        /// </summary>
+        /// <param name="pcb">The picture box.</param>
+        /// <param name="tag">The tag.</param>
+        public static void AddTagBorderLines(this ZoomablePictureBox pcb, Tag tag)
+        {
+            pcb.Lines.RemoveAll(line => tag.IdentifyBorderLine(line));
+            pcb.Lines.AddRange(tag.GetBorderLines());
+            pcb.Invalidate();
+        }
+
+        /// <summary>
+        /// Draws the borders of every given tag.
+        /// </summary>
+        /// <param name="pcb">The picture box.</param>
+        /// <param name="tags">The tags.</param>
+        public static void AddTagBorderLines(this ZoomablePictureBox pcb, IEnumerable<Tag> tags)
+        {
+            foreach (var tag in tags)
+            {
+                pcb.AddTagBorderLines(tag);
+            }
+        }
+
+        /// <summary>
+        /// Removes the borders of the tag.
+        /// </summary>
+        /// <param name="pcb">The picture box.</param>
+        /// <param name="tag">The tag.</param>
+        public static void RemoveTagBorders(this ZoomablePictureBox pcb, Tag tag)
+        {
+            pcb.Lines.RemoveAll(line => tag.IdentifyBorderLine(line));
+            pcb.Invalidate();
+        }
+
+        /// <summary>
+        /// Removes the borders of every given tag.
+        /// </summary>
+        /// <param name="pcb">The picture box.</param>
+        /// <param name="tags">The tags.</param>
+        public static void RemoveTagBorders(this ZoomablePictureBox pcb, IEnumerable<Tag> tags)
+        {
+            foreach (var tag in tags)
+            {
+                pcb.RemoveTagBorders(tag);
+            }
+        }
+
+        /// <summary>
+        /// Renames the tag and redraws its borders, so the drawn label follows.
+        /// </summary>
+        /// <param name="pcb">The picture box.</param>
+        /// <param name="newName">The new name.</param>
+        /// <param name="tag">The tag.</param>
+        public static void RenameTags(this ZoomablePictureBox pcb, string newName, Tag tag)
+        {
+            tag.Name = newName;
+            pcb.AddTagBorderLines(tag);
         }
 
         /// <summary>

@@ -50,10 +50,11 @@ namespace SharpLabelImage.UI
             // Sets the arrow font from the button height, so it must run after layout values are
             // assigned.
             SetArrowButtons();
-            // Capture and Draw Tag stay disabled until both save folders exist.
-            SetButtonsEnableStatus();
             SetImageSaveFolderLabel();
             SetSampleSaveFolderToolTip();
+            // Capture and Draw Tag stay disabled until both save folders exist; the two calls
+            // above ask for missing folders, so this comes after them.
+            SetButtonsEnableStatus();
         }
 
         #endregion c-tor
@@ -422,6 +423,8 @@ namespace SharpLabelImage.UI
         {
             FrmEdit frm = new FrmEdit();
             frm.ReportImageChanged += Frm_ReportImageChanged;
+            frm.LabelChanging += (s, args) => SavePreviousContainer();
+            frm.LabelChanged += (s, args) => LoadContainer(TagsContainer.FromJpg(_container?.Capture.ImageFullPath));
             frm.Show();
         }
 
