@@ -2,7 +2,7 @@ using PelroNex.STObjects;
 using System.Timers;
 using PelroNex.Helper;
 using GeonoesisGps.NMEA;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System.Windows.Forms;
 using System;
 using System.Collections.Generic;
@@ -81,18 +81,19 @@ namespace PelroNex
             return seqs;
         }
 
-        public static STPoint TransformSTPoint(this GeoAPI.CoordinateSystems.Transformations.IMathTransform mathTransform, STPoint point)
+        public static STPoint TransformSTPoint(this ProjNet.CoordinateSystems.Transformations.MathTransform mathTransform, STPoint point)
         {
             // Only X and Y take the transformed values; Z and the other members are kept from the
             // clone.
-            Coordinate coordinate = mathTransform.Transform(point);
+            var (x, y) = mathTransform.Transform(point.X, point.Y);
+            Coordinate coordinate = new Coordinate(x, y);
             point = point.Clone();
             point.X = coordinate.X;
             point.Y = coordinate.Y;
             return point;
         }
 
-        public static STTrajectory Transform(this GeoAPI.CoordinateSystems.Transformations.IMathTransform mathTransform, IEnumerable<STPoint> points)
+        public static STTrajectory Transform(this ProjNet.CoordinateSystems.Transformations.MathTransform mathTransform, IEnumerable<STPoint> points)
         {
             return new STTrajectory(points.Select(x => mathTransform.TransformSTPoint(x)).ToList());
         }
@@ -122,10 +123,10 @@ namespace PelroNex
             FixQualityEnum fixQualityEnum;
             // All fixed stays fixed, a fixed/float mix counts as float, and anything else falls
             // back to the lowest enum value present.
-            if (fixQualityEnums.All(x => x == FixQualityEnum.RtkFixed))
-                fixQualityEnum = FixQualityEnum.RtkFixed;
-            else if (fixQualityEnums.All(x => x == FixQualityEnum.RtkFixed || x == FixQualityEnum.RtkFloat))
-                fixQualityEnum = FixQualityEnum.RtkFloat;
+            if (fixQualityEnums.All(x => x == FixQualityEnum.RTKFixed))
+                fixQualityEnum = FixQualityEnum.RTKFixed;
+            else if (fixQualityEnums.All(x => x == FixQualityEnum.RTKFixed || x == FixQualityEnum.RTKFloat))
+                fixQualityEnum = FixQualityEnum.RTKFloat;
             else
                 fixQualityEnum = fixQualityEnums.Min(x => x);
 

@@ -53,7 +53,7 @@ namespace PelroNex
         /// <summary>
         /// Nearest trajectory point, re-sampled at its frame-floored time; null if none is found.
         /// </summary>
-        public STPoint GetSTPoint(GeoAPI.Geometries.Coordinate coordinate)
+        public STPoint GetSTPoint(NetTopologySuite.Geometries.Coordinate coordinate)
         {
             var stp = Trajectory.GetClosestSTPoint(coordinate);
             if (!(stp is null))
@@ -68,7 +68,7 @@ namespace PelroNex
             return new GeoRefFrame(base.GetFrame(n), stp, n, GetPoints(n));
         }
 
-        public GeoRefFrame GetFrame(GeoAPI.Geometries.Coordinate coordinate)
+        public GeoRefFrame GetFrame(NetTopologySuite.Geometries.Coordinate coordinate)
         {
             var stp = Trajectory.GetClosestSTPoint(coordinate);
             if (!(stp is null))

@@ -46,7 +46,7 @@ namespace PelroNex
             return new GeoRefStereoFrame(frame.Bitmap, rightFrame.Bitmap, frame.STPoint, frame.Index);
         }
 
-        public new GeoRefStereoFrame GetFrame(GeoAPI.Geometries.Coordinate coordinate)
+        public new GeoRefStereoFrame GetFrame(NetTopologySuite.Geometries.Coordinate coordinate)
         {
             var frame = base.GetFrame(coordinate);
             if (frame == null)
@@ -64,7 +64,7 @@ namespace PelroNex
         public GeoRefStereoFrameLite GetFrameLite(int n)
             => new GeoRefStereoFrameLite(GetSTPoint(n), n);
 
-        public GeoRefStereoFrameLite GetFrameLite(GeoAPI.Geometries.Coordinate coordinate)
+        public GeoRefStereoFrameLite GetFrameLite(NetTopologySuite.Geometries.Coordinate coordinate)
         {
             var stp = GetSTPoint(coordinate);
             if (stp is null)

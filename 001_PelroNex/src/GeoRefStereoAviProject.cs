@@ -1,7 +1,7 @@
-using SydevexGps.NMEA;
-using GeoAPI.CoordinateSystems.Transformations;
-using GeoAPI.Geometries;
-using Sydevex.Maps.Extensions;
+using GeonoesisGps.NMEA;
+using ProjNet.CoordinateSystems.Transformations;
+using NetTopologySuite.Geometries;
+using Geonoesis.Maps.Extensions;
 using PelroNex.GeometryObjects;
 using PelroNex.Photogrammetry;
 using PelroNex.STObjects;
@@ -369,7 +369,7 @@ namespace PelroNex
             Misses = Misses.OrderByDescending(x => x.distx).ToList();
             // The fixed-quality filter runs after trimming, so it can shrink the count further.
             if (onlyFixed)
-                Misses = Misses.Where(x => x.fixQuality == FixQualityEnum.RFFixed).ToList();
+                Misses = Misses.Where(x => x.fixQuality == FixQualityEnum.RTKFixed).ToList();
             // An empty selection gives (0, 0, 0) instead of an Average exception.
             return Misses.Any() ? (Misses.Average(x => x.distx), Misses.Average(x => x.distz), Misses.Count()) : (0, 0, 0);
         }
@@ -383,7 +383,7 @@ namespace PelroNex
         {
             // Only names measured more than once count, and "yaw" is excluded. With onlyFixed,
             // whole frames whose point is not RFFixed are skipped.
-            var groupedPoints = Points.Where(x => !onlyFixed || GetFrameLite(x.Key).STPoint.FixQuality == FixQualityEnum.RFFixed).SelectMany(x => x.Value).GroupBy(x => x.Name).Where(x => x.Key != "yaw" && x.Count() > 1);
+            var groupedPoints = Points.Where(x => !onlyFixed || GetFrameLite(x.Key).STPoint.FixQuality == FixQualityEnum.RTKFixed).SelectMany(x => x.Value).GroupBy(x => x.Name).Where(x => x.Key != "yaw" && x.Count() > 1);
             List<double> stdevHx = new List<double>();
             List<double> stdevHz = new List<double>();
             foreach (var g in groupedPoints)
@@ -938,7 +938,7 @@ namespace PelroNex
             // vehicle yaw plus the calibrated azimuth. Sin gives the east offset and cos gives the
             // north offset, as for an azimuth measured from north.
             Angle yaw2east = new Angle(baseext.phi - point.Yaw + ProjectSetup.BasePointLeftCameraAzimuth.GetValue(AngleUnits.Degrees).Value, AngleUnits.Degrees);
-            Coordinate coordinate = new Coordinate(
+            Coordinate coordinate = new CoordinateZ(
                 point.X + Math.Sin(yaw2east.RadValue) * ProjectSetup.BasePointLeftCameraDistXY,
                 point.Y + Math.Cos(yaw2east.RadValue) * ProjectSetup.BasePointLeftCameraDistXY,
                 point.Z + ProjectSetup.BasePointLeftCameraDistZ);
@@ -978,7 +978,7 @@ namespace PelroNex
 
             if (yaw2east != null)
             {
-                Coordinate coordinate = new Coordinate(
+                Coordinate coordinate = new CoordinateZ(
                     point.X + Math.Sin(yaw2east.RadValue) * ProjectSetup.BasePointLeftCameraDistXY,
                     point.Y + Math.Cos(yaw2east.RadValue) * ProjectSetup.BasePointLeftCameraDistXY,
                     point.Z + ProjectSetup.BasePointLeftCameraDistZ);
@@ -1470,7 +1470,7 @@ namespace PelroNex
                     }
                     // The INS record keeps its attitude, but its position is replaced by the
                     // calibration photo's projection centre.
-                    calibBaseIns.CoordinateValue = new Coordinate(externalParameters.Xo, externalParameters.Yo, externalParameters.Zo);
+                    calibBaseIns.CoordinateValue = new CoordinateZ(externalParameters.Xo, externalParameters.Yo, externalParameters.Zo);
                 }
                 else
                 {
@@ -1485,9 +1485,9 @@ namespace PelroNex
                         // Two lines, each "x;y;z", giving the two GPS antenna positions at
                         // calibration.
                         var pos1 = sr.ReadLine().Split(new char[] { ';' });
-                        gpsPosition1 = new Coordinate(Convert.ToDouble(pos1[0]), Convert.ToDouble(pos1[1]), Convert.ToDouble(pos1[2]));
+                        gpsPosition1 = new CoordinateZ(Convert.ToDouble(pos1[0]), Convert.ToDouble(pos1[1]), Convert.ToDouble(pos1[2]));
                         var pos2 = sr.ReadLine().Split(new char[] { ';' });
-                        gpsPosition2 = new Coordinate(Convert.ToDouble(pos2[0]), Convert.ToDouble(pos2[1]), Convert.ToDouble(pos2[2]));
+                        gpsPosition2 = new CoordinateZ(Convert.ToDouble(pos2[0]), Convert.ToDouble(pos2[1]), Convert.ToDouble(pos2[2]));
                     }
                 }
                 else
@@ -1519,8 +1519,8 @@ namespace PelroNex
                 //translate base point to coordinates of projects GPS point 1
                 Coordinate calibSetupGpsMidDist = Algorithm.MidPoint(gpsPoint1, gpsPoint2);
                 Coordinate projectYawRotationPoint = Algorithm.MidPoint(projectCalibration.GPSPosition1, projectCalibration.GPSPosition2);
-                Coordinate xxx = new Coordinate(projectYawRotationPoint.X - calibSetupGpsMidDist.X, projectYawRotationPoint.Y - calibSetupGpsMidDist.Y, projectYawRotationPoint.Z - calibSetupGpsMidDist.Z);
-                Coordinate newbasePoint = new Coordinate(basePoint.X + xxx.X, basePoint.Y + xxx.Y, basePoint.Z + xxx.Z);
+                Coordinate xxx = new CoordinateZ(projectYawRotationPoint.X - calibSetupGpsMidDist.X, projectYawRotationPoint.Y - calibSetupGpsMidDist.Y, projectYawRotationPoint.Z - calibSetupGpsMidDist.Z);
+                Coordinate newbasePoint = new CoordinateZ(basePoint.X + xxx.X, basePoint.Y + xxx.Y, basePoint.Z + xxx.Z);
                 //get left camera base point traslated and rotated
                 newbasePoint = Algorithm.RotatePoint(newbasePoint, angle, projectYawRotationPoint);
                 // The offset is measured from the origin, so newbasePoint is treated as a relative

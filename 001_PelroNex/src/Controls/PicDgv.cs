@@ -1,13 +1,10 @@
 using Geonoesis.WinForm.Controls;
-using Geonoesis.WinForm.Transforms;
-using PelroNex.Filter;
 using PelroNex.Photogrammetry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using PointF = System.Drawing.PointF;
-using PelroNex.Extensions;
 using Geonoesis.WinForm.Drawing;
 using PelroNex.Helper;
 using System.Data;

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using Geonoesis.WinForm.Controls;
 using Geonoesis.WinForm.Drawing;
 using PelroNex.Controls.WorldImageControls.StereoControls;

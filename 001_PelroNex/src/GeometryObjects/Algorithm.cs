@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace PelroNex.GeometryObjects
 {
@@ -44,7 +44,7 @@ namespace PelroNex.GeometryObjects
             foreach (Coordinate item in points)
             {
                 double xi = DemingXi(item.X, item.Y, b1, b0);
-                Coordinate coordinate = new Coordinate(xi, (b0 + (b1 * xi)), item.Z);
+                Coordinate coordinate = new CoordinateZ(xi, (b0 + (b1 * xi)), item.Z);
                 err = err + ((coordinate.X - item.X) * (coordinate.X - item.X) + (coordinate.Y - item.Y) * (coordinate.Y - item.Y));
                 resList.Add(coordinate);
             }
@@ -62,7 +62,7 @@ namespace PelroNex.GeometryObjects
 
         public static Coordinate MidPoint(Coordinate co1, Coordinate co2)
         {
-            Coordinate mid = new Coordinate();
+            Coordinate mid = new CoordinateZ();
             mid.X = (co1.X + ((co2.X - co1.X) / 2));
             mid.Y = (co1.Y + ((co2.Y - co1.Y) / 2));
             mid.Z = (co1.Z + ((co2.Z - co1.Z) / 2));
@@ -76,7 +76,7 @@ namespace PelroNex.GeometryObjects
         {
             double sinTheta = Math.Sin(angle.RadValue);
             double cosTheta = Math.Cos(angle.RadValue);
-            Coordinate local = new Coordinate(Point);
+            Coordinate local = new CoordinateZ(Point);
             local.X -= PivotPoint.X;
             local.Y -= PivotPoint.Y;
             Double xNew = local.X * cosTheta - local.Y * sinTheta;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DotNetMatrix;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace PelroNex.GeometryObjects
 {

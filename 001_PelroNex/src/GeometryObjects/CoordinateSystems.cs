@@ -1,4 +1,4 @@
-using GeoAPI.CoordinateSystems.Transformations;
+using ProjNet.CoordinateSystems.Transformations;
 using Geonoesis.Maps.Transforms;
 using System;
 

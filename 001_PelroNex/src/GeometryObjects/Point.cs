@@ -1,9 +1,9 @@
 using System;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace PelroNex.GeometryObjects
 {
-	public class Point : Coordinate
+	public class Point : CoordinateZ
 	{
 		public event EventHandler<EventArgs> NameChanged;
 

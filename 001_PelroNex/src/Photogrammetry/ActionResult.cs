@@ -1,4 +1,4 @@
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System.Collections.Generic;
 using System.Drawing;
 
@@ -7,7 +7,7 @@ namespace PelroNex.Photogrammetry
     /// <summary>
     /// Outcome codes shared by all photogrammetric results; OK is the default.
     /// </summary>
-    public enum ActionStatusEnum { RuncateTemplate, TemplateNotfound, OK, NotEnoughPoints };
+    public enum ActionStatusEnum { RuncateTemplate, TemplateNotfound, OK, NotEnoughPoints, NoConvergence };
     /// <summary>
     /// Base for result records; a result starts as OK with zero estimated error until set
     /// otherwise.

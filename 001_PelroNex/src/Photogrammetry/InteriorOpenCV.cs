@@ -1,5 +1,4 @@
 using Geonoesis.Maps.Transforms;
-using SharpMap.Data.Providers;
 using SharpMap.Layers;
 
 namespace PelroNex.Photogrammetry

@@ -1,5 +1,5 @@
 using DotNetMatrix;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System;
 
 namespace PelroNex.Photogrammetry

@@ -1,15 +1,10 @@
-using GeoAPI.Geometries;
-using SydevexGeometries;
-using mobilo.UI;
-using PelroNex.GridTypes;
+using NetTopologySuite.Geometries;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
-using mobilo;
-using static mobilo.MobiloControl;
 
 namespace PelroNex.Photogrammetry
 {
@@ -193,8 +188,8 @@ namespace PelroNex.Photogrammetry
             var imgHeight = chessImages.First().Bitmap.Height;
             var numOfImg = chessImages.Count;
             var pntPerImg = chessImages.Select(x => x.Points.Count).ToArray();
-            var xi = chessImages.SelectMany(x => x.Points.Select(t => t.X)).ToArray();
-            var yi = chessImages.SelectMany(x => x.Points.Select(t => t.Y)).ToArray();
+            var xi = chessImages.SelectMany(x => x.Points.Select(t => (double)t.X)).ToArray();
+            var yi = chessImages.SelectMany(x => x.Points.Select(t => (double)t.Y)).ToArray();
             var xo = chessImages.SelectMany(x => x.Points.Select(t => t.WorldX)).ToArray();
             var yo = chessImages.SelectMany(x => x.Points.Select(t => t.WorldY)).ToArray();
             var zo = chessImages.SelectMany(x => x.Points.Select(t => t.WorldZ)).ToArray();
@@ -255,10 +250,10 @@ namespace PelroNex.Photogrammetry
             // Point counts are taken from the left side only. This is valid because the filtering
             // above makes both sides equal in size.
             var pntPerImg = chessImageTuples.Select(x => x.Left.Points.Count()).ToArray();
-            var xi = chessImageTuples.SelectMany(x => x.Left.Points.Select(t => t.X)).ToArray();
-            var yi = chessImageTuples.SelectMany(x => x.Left.Points.Select(t => t.Y)).ToArray();
-            var xj = chessImageTuples.SelectMany(x => x.Right.Points.Select(t => t.X)).ToArray();
-            var yj = chessImageTuples.SelectMany(x => x.Right.Points.Select(t => t.Y)).ToArray();
+            var xi = chessImageTuples.SelectMany(x => x.Left.Points.Select(t => (double)t.X)).ToArray();
+            var yi = chessImageTuples.SelectMany(x => x.Left.Points.Select(t => (double)t.Y)).ToArray();
+            var xj = chessImageTuples.SelectMany(x => x.Right.Points.Select(t => (double)t.X)).ToArray();
+            var yj = chessImageTuples.SelectMany(x => x.Right.Points.Select(t => (double)t.Y)).ToArray();
             // World coordinates come from the left points only, because paired corners share one
             // board position.
             var xo = chessImageTuples.SelectMany(x => x.Left.Points.Select(t => t.WorldX)).ToArray();
@@ -302,8 +297,8 @@ namespace PelroNex.Photogrammetry
 
         public static ResectionOpenCVResult ResectionOpenCV(List<WorldImagePoint> points, InteriorOpenCV io)
         {
-            var xi = points.Select(x => x.X).ToArray();
-            var yi = points.Select(x => x.Y).ToArray();
+            var xi = points.Select(x => (double)x.X).ToArray();
+            var yi = points.Select(x => (double)x.Y).ToArray();
             var xo = points.Select(x => (double)x.WorldX).ToArray();
             var yo = points.Select(x => (double)x.WorldY).ToArray();
             var zo = points.Select(x => (double)x.WorldZ).ToArray();
@@ -326,8 +321,8 @@ namespace PelroNex.Photogrammetry
         }
         public static ResectionResult Resection(List<WorldImagePoint> points, InteriorOpenCV io, Exterior initExterior)
         {
-            var xi = points.Select(x => x.X).ToArray();
-            var yi = points.Select(x => x.Y).ToArray();
+            var xi = points.Select(x => (double)x.X).ToArray();
+            var yi = points.Select(x => (double)x.Y).ToArray();
             var xo = points.Select(x => (double)x.WorldX).ToArray();
             var yo = points.Select(x => (double)x.WorldY).ToArray();
             var zo = points.Select(x => (double)x.WorldZ).ToArray();
@@ -395,7 +390,7 @@ namespace PelroNex.Photogrammetry
             {
                 results.Add(new TriangulationOpenCVResult()
                 {
-                    Coordinate = new Coordinate(x0[i], y0[i], z0[i]),
+                    Coordinate = new CoordinateZ(x0[i], y0[i], z0[i]),
                     EstimatedError = rpje[i]
                 });
             }
@@ -425,7 +420,7 @@ namespace PelroNex.Photogrammetry
                     ref x0,
                     ref y0,
                     ref z0);
-            var objectPoint = new Coordinate(x0, y0, z0);
+            var objectPoint = new CoordinateZ(x0, y0, z0);
             // Both image points are reprojected from the triangulated coordinate so the caller can
             // compare them with the inputs.
             var leftProjected = Reproject(leftCamera, new List<Coordinate>() { objectPoint }).First();
@@ -433,7 +428,7 @@ namespace PelroNex.Photogrammetry
 
             return new TriangulationOpenCVResult()
             {
-                Coordinate = new Coordinate(x0, y0, z0),
+                Coordinate = new CoordinateZ(x0, y0, z0),
                 EstimatedError = retval,
                 LeftReprojectedPointF = leftProjected,
                 RightReprojectedPointF = rightProjected
@@ -467,7 +462,7 @@ namespace PelroNex.Photogrammetry
                 if (result)
                 {
                     List<PointF> residuals = new List<PointF>();
-                    var coordinate = new Coordinate(xo, yo, zo);
+                    var coordinate = new CoordinateZ(xo, yo, zo);
                     for (int i = 0; i < cameras.Count(); i++)
                     {
                         var cam = cameras[i];
@@ -479,9 +474,9 @@ namespace PelroNex.Photogrammetry
                     }
                     return new TriangulationResult()
                     {
-                        Coordinate = new Coordinate(xo, yo, zo),
+                        Coordinate = new CoordinateZ(xo, yo, zo),
                         ImageResiduals = residuals,
-                        WorldResiduals = new Coordinate(sx, sy, sz),
+                        WorldResiduals = new CoordinateZ(sx, sy, sz),
                         EstimatedError = so,
                         Status = ActionStatusEnum.OK
                     };
@@ -521,7 +516,7 @@ namespace PelroNex.Photogrammetry
             var zo = 0.0;
             // This converts a single model-space point using the given exterior as the transform.
             mocalib_AbsoluteSP(ref exterior, coordinate.X, coordinate.Y, coordinate.Z, ref xo, ref yo, ref zo);
-            return new Coordinate(xo, yo, zo);
+            return new CoordinateZ(xo, yo, zo);
         }
 
         public static List<Coordinate> Relative2Absolute(Exterior exterior, List<Coordinate> coordinates)
@@ -536,7 +531,7 @@ namespace PelroNex.Photogrammetry
             List<Coordinate> result = new List<Coordinate>();
             for (int i = 0; i < coordinates.Count; i++)
             {
-                result.Add(new Coordinate(xm[i], ym[i], zm[i]));
+                result.Add(new CoordinateZ(xm[i], ym[i], zm[i]));
             }
             return result;
         }

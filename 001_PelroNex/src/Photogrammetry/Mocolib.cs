@@ -7,7 +7,7 @@ namespace PelroNex.Photogrammetry
     using System.Linq;
     using PelroNex.GeometryObjects;
     using DotNetMatrix;
-    using GeoAPI.Geometries;
+    using NetTopologySuite.Geometries;
     using Angle = PelroNex.GeometryObjects.Angle;
 
     public class WorldStereoImagePoint : IWorldImageGeometry, INotifyPropertyChanged
@@ -155,7 +155,7 @@ namespace PelroNex.Photogrammetry
                 RightPoint.PointType = value;
             }
         }
-        public IGeometry WorldGeometry
+        public Geometry WorldGeometry
         { get { return new NetTopologySuite.Geometries.Point(WorldPoint); } }
         /// <summary>
         /// Needs both image points. PointF.IsEmpty is true at (0, 0), so a measurement at the image
@@ -171,7 +171,7 @@ namespace PelroNex.Photogrammetry
                     WorldPoint.CoordinateValue = result.Coordinate.CoordinateValue;
                     // Taken before the absolute conversion, so this is the distance from the
                     // origin of the triangulation frame, not from the world origin.
-                    BaselineDistance = WorldPoint.Distance3D(new Coordinate(0, 0, 0));
+                    BaselineDistance = WorldPoint.Distance3D(new CoordinateZ(0, 0, 0));
                     LeftPoint.ProjectedPointF = result.LeftReprojectedPointF;
                     RightPoint.ProjectedPointF = result.RightReprojectedPointF;
                     // Converts from result.Coordinate, which still holds the relative position
@@ -681,8 +681,8 @@ namespace PelroNex.Photogrammetry
             }
         }
 
-        public IGeometry WorldGeometry
-        { get { return WorldPoint; } }
+        public Geometry WorldGeometry
+        { get { return new NetTopologySuite.Geometries.Point(WorldPoint); } }
 
         public Rectangle BndBox { get; set; }
 

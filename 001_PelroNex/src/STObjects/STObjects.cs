@@ -1,4 +1,3 @@
-using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -300,7 +299,7 @@ namespace PelroNex.STObjects
 	/// A timed coordinate holding fix quality, per-axis precision and optional orientation. X is
 	/// longitude or easting and Y is latitude or northing.
 	/// </summary>
-	public class STPoint : Coordinate
+	public class STPoint : CoordinateZ
 	{
 		const string DF = "dd/M/yyyy HH:mm:ss.ffff";
 		/// <summary>

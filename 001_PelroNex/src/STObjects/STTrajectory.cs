@@ -1,5 +1,4 @@
 using PelroNex.GeometryObjects;
-using PelroNex.Maps;
 using NetTopologySuite.Geometries;
 using System;
 using System.Collections;
@@ -54,10 +53,10 @@ namespace PelroNex.STObjects
             if (lastpoint != null)
             {
                 STSegment seg = new STSegment(lastpoint, point);
-                quadtree.Insert(new GeoAPI.Geometries.Envelope(seg.P0, seg.P1), seg);
+                quadtree.Insert(new NetTopologySuite.Geometries.Envelope(seg.P0, seg.P1), seg);
                 // The temporal index stores time as a one-dimensional envelope on the x axis, with
                 // ticks as x and zero as y.
-                temporalTree.Insert(new GeoAPI.Geometries.Envelope(seg.P0.DateTime.Ticks, seg.P1.DateTime.Ticks, 0, 0), seg);
+                temporalTree.Insert(new NetTopologySuite.Geometries.Envelope(seg.P0.DateTime.Ticks, seg.P1.DateTime.Ticks, 0, 0), seg);
             }
             lastpoint = point;
 
@@ -67,7 +66,7 @@ namespace PelroNex.STObjects
         {
             // Throws when no segment's tick range covers the time; a covering range with no
             // half-open match returns null instead.
-            IList<STSegment> res = temporalTree.Query(new GeoAPI.Geometries.Envelope(dateTime.Ticks, dateTime.Ticks, 0, 0));
+            IList<STSegment> res = temporalTree.Query(new NetTopologySuite.Geometries.Envelope(dateTime.Ticks, dateTime.Ticks, 0, 0));
 
             if (res.Any())
             {
@@ -82,9 +81,9 @@ namespace PelroNex.STObjects
             else
             { throw new Exception("Datetime not on trajectory"); }
         }
-        public STPoint GetClosestSTPoint(GeoAPI.Geometries.Coordinate coordinate)
+        public STPoint GetClosestSTPoint(NetTopologySuite.Geometries.Coordinate coordinate)
         {
-            var segments = quadtree.Query(new GeoAPI.Geometries.Envelope(coordinate, coordinate));
+            var segments = quadtree.Query(new NetTopologySuite.Geometries.Envelope(coordinate, coordinate));
             var p = new GeometryFactory().CreatePoint(coordinate);
             double mindist = Double.MaxValue;
             STPoint closestpoint = null;
@@ -103,13 +102,13 @@ namespace PelroNex.STObjects
             }
             return closestpoint;
         }
-        public (Angle, double) GetAzimuth(GeoAPI.Geometries.Coordinate coordinate, double arcMinimumLength = 0)
+        public (Angle, double) GetAzimuth(NetTopologySuite.Geometries.Coordinate coordinate, double arcMinimumLength = 0)
         {
             // Fewer than three points cannot define an arc, so a null angle and zero spread are
             // returned.
             if (this.Count < 3) return (null, 0);
 
-            var segments = quadtree.Query(new GeoAPI.Geometries.Envelope(coordinate, coordinate));
+            var segments = quadtree.Query(new NetTopologySuite.Geometries.Envelope(coordinate, coordinate));
             var p = new GeometryFactory().CreatePoint(coordinate);
             double mindist = Double.MaxValue;
             STPoint closestpoint = null;
@@ -218,14 +217,14 @@ namespace PelroNex.STObjects
 
         public LineString ToLineString()
         {
-            return new LineString(this.Select(x => x as GeoAPI.Geometries.Coordinate).ToArray());
+            return new LineString(this.Select(x => x as NetTopologySuite.Geometries.Coordinate).ToArray());
         }
 
         public IEnumerable<LineString> ToLineStrings(int partition)
         {
             // Splits the coordinates into groups of the given size, with overlap between groups,
             // and builds one line string per group.
-            return this.Select(x => x as GeoAPI.Geometries.Coordinate).ToList().PartitionWithOverlap(partition).Select(x => new LineString(x.ToArray()));
+            return this.Select(x => x as NetTopologySuite.Geometries.Coordinate).ToList().PartitionWithOverlap(partition, 1).Select(x => new LineString(x.ToArray()));
         }
         /// <summary>
         /// Returns false and drops the point when the speed from the last point exceeds maxSpeed;

@@ -6,7 +6,7 @@ using PelroNex.Controls.WorldImageControls.StereoControls;
 using PelroNex.Photogrammetry;
 using Newtonsoft.Json;
 using System.IO;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace PelroNex.UserDefined
 {

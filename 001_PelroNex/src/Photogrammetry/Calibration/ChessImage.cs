@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Xml.Serialization;
+using System.Runtime.InteropServices;
 
 namespace PelroNex.Photogrammetry.Calibration
 {
@@ -154,4 +155,14 @@ namespace PelroNex.Photogrammetry.Calibration
         }
     }
 
+    /// <summary>
+    /// The chessboard description passed to the native corner finder; the field order is the
+    /// native struct's.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct ChessImage
+    {
+        public int width, height, patternWidth, patternHeight;
+        public double fieldSize;
+    }
 }

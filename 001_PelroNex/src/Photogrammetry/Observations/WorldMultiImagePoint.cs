@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System.Collections.ObjectModel;
 using System.Drawing;
 
@@ -110,9 +110,9 @@ namespace PelroNex.Photogrammetry.Observations
 
         #region IWorldGeometryObject Members
 
-        public IGeometry WorldGeometry
+        public Geometry WorldGeometry
         {
-            get { return (IGeometry)WorldPoint; }
+            get { return new NetTopologySuite.Geometries.Point(WorldPoint); }
         }
 
         #endregion
@@ -187,7 +187,7 @@ namespace PelroNex.Photogrammetry.Observations
                     worldImagePoints.Select(x => x.PointF).ToArray(), 
                     InitPoint);
             // The residuals are indexed in the same order as the cameras and pixels passed in.
-            if (result.Status == PelroNex.ActionStatusEnum.OK)
+            if (result.Status == PelroNex.Photogrammetry.ActionStatusEnum.OK)
             {
                     WorldPoint.CoordinateValue = result.Coordinate.CoordinateValue;
 

@@ -1,0 +1,4 @@
+namespace PelroNex.GeometryObjects
+{
+    public enum AngleUnits { Radians, Degrees, Grads }
+}
