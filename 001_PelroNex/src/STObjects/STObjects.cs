@@ -20,8 +20,9 @@ namespace PelroNex.STObjects
 		public PPK()
 		{
 			// The rtklib tools and configuration are expected in an "rtklib" folder next to the
-			// executing assembly.
-			this.rtklibPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "rtklib");
+			// executing assembly. CodeBase is where the assembly was loaded from, also when a test
+			// runner executes a shadow copy of it (Location is then the copy's folder).
+			this.rtklibPath = Path.Combine(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath), "rtklib");
 
 		}
 		public void ConvertUbx(string ubxFileName, string OutObsFile = "", string OutNavFile = "")
@@ -86,8 +87,8 @@ namespace PelroNex.STObjects
 				p.Start();
 				p.WaitForExit();
 				// A solution file holding no readable points counts as a failure, the same as a
-				// missing file.
-				if (File.Exists(temp) && STTrajectory.FromFile(temp).Count > 0)
+				// missing or empty file (rnx2rtkp leaves the temp file empty when it fails).
+				if (File.Exists(temp) && new FileInfo(temp).Length > 0 && STTrajectory.FromFile(temp).Count > 0)
 				{
 					try
 					{
@@ -127,8 +128,6 @@ namespace PelroNex.STObjects
 			ublox = Extensions.Transform(Predefined.Wgs2CGRS93Atlas.MathTransform, ublox);
 			rtklib = Extensions.Transform(Predefined.Wgs2CGRS93Atlas.MathTransform, rtklib);
 			List<Tuple<STPoint, STPoint>> pairs = new List<Tuple<STPoint, STPoint>>();
-			using (var sw = new StreamWriter(@"C:\Users\dorvemex\Desktop\text1.csv", true))
-			{
 				foreach (var p in rtklib)
 				{
 					try
@@ -144,8 +143,6 @@ namespace PelroNex.STObjects
 					}
 					catch (Exception) { };
 				}
-				sw.Close();
-			}
 			var fix1 = ublox.Count(x => x.FixQuality == FixQualityEnum.RTKFixed);
 			var float1 = ublox.Count(x => x.FixQuality == FixQualityEnum.RTKFloat);
 			var other1 = ublox.Count(x => x.FixQuality == FixQualityEnum.DGPS || x.FixQuality == FixQualityEnum.GPS);
