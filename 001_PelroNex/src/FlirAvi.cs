@@ -117,6 +117,7 @@ namespace PelroNex
         public static bool UseBuffer = true;
 
         private bool IsBackgroundLoading = false;
+        private bool disposed;
 
         /// <summary>
         /// The caller's index is shifted by BaseFrame and then by one, so BaseFrame maps to native
@@ -249,7 +250,9 @@ namespace PelroNex
         /// </summary>
         public void Dispose()
         {
-            if (BackGroundFlirAvi != null) BackGroundFlirAvi.Dispose();
+            // The background loader reads under this lock, so it is not in a native call while the
+            // handle goes, and it stops once disposed is set.
+            if (BackGroundFlirAvi != null) lock (BackGroundFlirAvi) { disposed = true; BackGroundFlirAvi.Dispose(); }
             fliravi_Close(mv);
             fliravi_DestroyObject(mv);
             ClearQueue();
@@ -351,6 +354,7 @@ namespace PelroNex
                 // loader threads.
                 lock (BackGroundFlirAvi)
                 {
+                    if (disposed) return;
                     if ((DateTime.Now - start).TotalMilliseconds > maxms / 2)
                     {
                         IsBackgroundLoading = false;
@@ -368,6 +372,7 @@ namespace PelroNex
             {
                 lock (BackGroundFlirAvi)
                 {
+                    if (disposed) return;
                     if ((DateTime.Now - start).TotalMilliseconds > maxms / 2)
                     {
                         IsBackgroundLoading = false;

@@ -71,7 +71,7 @@ namespace PelroNex.Photogrammetry
         internal static extern double mocalib_CameraExterior(int numOfPoints, double[] xi, double[] yi, double[] xo, double[] yo, double[] zo, ref InteriorOpenCV io, ref ExteriorOpenCV eo, double[] rx, double[] ry);
 
         [DllImport("mocalib.dll")]
-        internal static extern void mocalib_Triangulate(ref InteriorOpenCV lio, ref ExteriorOpenCV leo, ref InteriorOpenCV rio, ref ExteriorOpenCV reo, int numOfPoints, double[] xl, double[] yl, double[] xr, double[] yr, double[] xo, double[] yo, double[] zo, ref double[] rpjerr);
+        internal static extern void mocalib_Triangulate(ref InteriorOpenCV lio, ref ExteriorOpenCV leo, ref InteriorOpenCV rio, ref ExteriorOpenCV reo, int numOfPoints, double[] xl, double[] yl, double[] xr, double[] yr, double[] xo, double[] yo, double[] zo, double[] rpjerr);
 
         [DllImport("mocalib.dll")]
         internal static extern double mocalib_TriangulateSP(ref InteriorOpenCV lio, ref ExteriorOpenCV leo, ref InteriorOpenCV rio, ref ExteriorOpenCV reo, double xl, double yl, double xr, double yr, ref double xo, ref double yo, ref double zo);
@@ -83,7 +83,7 @@ namespace PelroNex.Photogrammetry
         internal static extern void mocalib_AbsoluteSP(ref Exterior abs, double xm, double ym, double zm, ref double xo, ref double yo, ref double zo);
 
         [DllImport("mocalib.dll")]
-        internal static extern void mocalib_Absolute(ref Exterior abs, int numOfPoints, double[] xm, double[] ym, double[] zm, ref double[] xo, ref double[] yo, ref double[] zo);
+        internal static extern void mocalib_Absolute(ref Exterior abs, int numOfPoints, double[] xm, double[] ym, double[] zm, double[] xo, double[] yo, double[] zo);
 
         [DllImport("mocalib.dll")]
         internal static extern void mocalib_StereoRingPlaneTest(ref InteriorOpenCV lio, ref InteriorOpenCV rio, ref RelativeOpenCV ro, int numOfPoints, double[] lx, double[] ly, double[] rx, double[] ry, double[] xo, double[] yo, double[] zo, double[] sigma, double[] dz);
@@ -382,7 +382,7 @@ namespace PelroNex.Photogrammetry
                     x0,
                     y0,
                     z0,
-                    ref rpje);
+                    rpje);
 
             List<TriangulationOpenCVResult> results = new List<TriangulationOpenCVResult>();
 
@@ -527,11 +527,11 @@ namespace PelroNex.Photogrammetry
             var xm = coordinates.Select(x => x.X).ToArray();
             var ym = coordinates.Select(x => x.Y).ToArray();
             var zm = coordinates.Select(x => x.Z).ToArray();
-            mocalib_Absolute(ref exterior, coordinates.Count, xm, ym, zm, ref xo, ref yo, ref zo);
+            mocalib_Absolute(ref exterior, coordinates.Count, xm, ym, zm, xo, yo, zo);
             List<Coordinate> result = new List<Coordinate>();
             for (int i = 0; i < coordinates.Count; i++)
             {
-                result.Add(new CoordinateZ(xm[i], ym[i], zm[i]));
+                result.Add(new CoordinateZ(xo[i], yo[i], zo[i]));
             }
             return result;
         }

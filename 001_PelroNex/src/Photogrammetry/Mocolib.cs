@@ -190,7 +190,7 @@ namespace PelroNex.Photogrammetry
         {
             ExteriorOpenCV ecvLeft = exterior == null ? default(ExteriorOpenCV) : exterior.Value.ToExteriorOpenCV();
             CameraOpenCV leftCam = new CameraOpenCV() { Exterior = ecvLeft, Interior = Ring.LeftInterior };
-            CameraOpenCV rightCam = new CameraOpenCV() { Exterior = ecvLeft + Ring.Relative, Interior = Ring.LeftInterior };
+            CameraOpenCV rightCam = new CameraOpenCV() { Exterior = ecvLeft + Ring.Relative, Interior = Ring.RightInterior };
             List<PointF> imagePointsLeft = Mocalib.Reproject(leftCam, new List<Coordinate> { WorldPoint });
             List<PointF> imagePointsRight = Mocalib.Reproject(rightCam, new List<Coordinate> { WorldPoint });
             LeftPoint.X = imagePointsLeft.First().X;
