@@ -98,14 +98,15 @@ namespace PelroNex.Tests
                 foreach (var frame in frames)
                 {
                     Tag("00db"); Ints(size);
+                    var data = frame.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
+                    var pixels = new byte[data.Stride * h];
+                    System.Runtime.InteropServices.Marshal.Copy(data.Scan0, pixels, 0, pixels.Length);
+                    frame.UnlockBits(data);
                     var row = new byte[stride];
                     for (int y = h - 1; y >= 0; y--)
                     {
                         for (int x = 0; x < w; x++)
-                        {
-                            var c = frame.GetPixel(x, y);
-                            row[3 * x] = c.B; row[3 * x + 1] = c.G; row[3 * x + 2] = c.R;
-                        }
+                            Array.Copy(pixels, y * data.Stride + 4 * x, row, 3 * x, 3);
                         bw.Write(row);
                     }
                 }

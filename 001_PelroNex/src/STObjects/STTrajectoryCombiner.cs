@@ -23,9 +23,9 @@ namespace PelroNex.STObjects
             List<STPoint> points = new List<STPoint>();
             foreach (var gpspoint in Ublox)
             {
-                // Only satellite points inside the inertial time span get attitude; the others
-                // keep their own values.
-                if (gpspoint.DateTime <= Ins.MaxDate && gpspoint.DateTime >= Ins.MinDate)
+                // Only satellite points inside the inertial time span get attitude (its last
+                // instant ends no INS segment); the others keep their own values.
+                if (gpspoint.DateTime < Ins.MaxDate && gpspoint.DateTime >= Ins.MinDate)
                 {
                     var insPoint = Ins.GetSTPoint(gpspoint.DateTime, false);
                     gpspoint.Roll = insPoint.Roll;
