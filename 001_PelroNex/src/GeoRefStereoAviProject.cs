@@ -428,6 +428,9 @@ namespace PelroNex
                         imagePoints.Add(new PointF(m.RightX, m.RightY));
                     }
                 }
+                var result = Mocalib.Triangulate(cameras.ToArray(), imagePoints.ToArray(), g.First().WorldPoint);
+                if (result.Status == ActionStatusEnum.OK)
+                    multiPoints.Add(new Point(g.Key, result.Coordinate.X, result.Coordinate.Y, result.Coordinate.Z));
             }
             var dists = from a in multiPoints
                         join b in CheckPoints on a.Name equals b.Name
@@ -1089,15 +1092,15 @@ namespace PelroNex
                     {
 
                         string env1 = "GDAL_DRIVER_PATH";
-                        string env1val = @"C:\Program Files\GDAL\gdalplugins";
+                        string env1val = Properties.Settings.Default.GdalPluginsFolder;
                         ProcessStartInfo pi = new ProcessStartInfo()
                         {
                             WindowStyle = ProcessWindowStyle.Hidden,
                             UseShellExecute = false,
-                            FileName = @"C:\Program Files\GDAL\gdalbuildvrt.exe",
+                            FileName = Properties.Settings.Default.GdalBuildVrt,
                             Arguments = string.Format("-o \"{1}\" -input_file_list \"{0}\"", tempfile, filevrt)
                         };
-                        // GDAL plugins are looked up in the fixed install folder. An inherited
+                        // GDAL plugins are looked up in the folder the settings name. An inherited
                         // value is overwritten.
                         if (!pi.EnvironmentVariables.ContainsKey(env1))
                             pi.EnvironmentVariables.Add(env1, env1val);

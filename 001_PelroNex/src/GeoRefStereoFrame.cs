@@ -147,10 +147,8 @@ namespace PelroNex
                 if (File.Exists(infofile))
                 {
                     var info = new StreamReader(infofile);
-                    // The first line of the info file is skipped. The second line is the position,
-                    // and the third supplies the roll, pitch and yaw.
-                    info.ReadLine();
-
+                    // The first line is the position, as Save writes it; an optional second line
+                    // supplies the roll, pitch and yaw.
                     string gpsPosition = info.ReadLine();
                     string tplPosition = info.ReadLine();
 
@@ -162,8 +160,8 @@ namespace PelroNex
                     if (!String.IsNullOrEmpty(tplPosition))
                         tpl = STPoint.FromString(tplPosition);
 
-                    // The angles are copied only when both lines parse. A third line without a
-                    // second still leaves the position null, because only gps is kept.
+                    // The angles are copied only when both lines parse. A second line without a
+                    // first still leaves the position null, because only gps is kept.
                     if (gps != null && tpl != null)
                     {
                         gps.Roll = tpl.Roll;

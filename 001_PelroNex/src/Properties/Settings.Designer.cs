@@ -12,5 +12,21 @@ namespace PelroNex.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("C:\\Program Files\\GDAL\\gdalbuildvrt.exe")]
+        public string GdalBuildVrt {
+            get {
+                return ((string)(this["GdalBuildVrt"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("C:\\Program Files\\GDAL\\gdalplugins")]
+        public string GdalPluginsFolder {
+            get {
+                return ((string)(this["GdalPluginsFolder"]));
+            }
+        }
     }
 }
