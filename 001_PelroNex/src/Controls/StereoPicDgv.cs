@@ -147,6 +147,8 @@ namespace PelroNex.Controls
         private void StereoPicDgv_Load(object sender, EventArgs e)
         {
             SetupStereoTable();
+            // A frame set before Load had no table to fill.
+            SetDataTable(GetFilteredPoints());
         }
 
         private int pointNameIndex = 0;
@@ -204,6 +206,12 @@ namespace PelroNex.Controls
 
         private StereoDataTable StereoTable => _bs.DataSource as StereoDataTable;
 
+        // The grid shows the table's view, which a click on a column header sorts, so a grid row
+        // index is not a table row index: rows and points are looked up through the bound row.
+        private WorldStereoImagePoint GetPointFromGridRow(int row) => ((StereoDataRow)((System.Data.DataRowView)_grid.Rows[row].DataBoundItem).Row).StereoPoint;
+
+        private int GetGridRowFromPoint(WorldStereoImagePoint p) => _grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => GetPointFromGridRow(r.Index) == p)?.Index ?? -1;
+
         private void AddPoint_Table(WorldStereoImagePoint point) => StereoTable.AddNewRow(point);
 
         private void DeletePoint_Table(WorldStereoImagePoint point) => StereoTable.DeleteRow(point);
@@ -221,7 +229,7 @@ namespace PelroNex.Controls
                 if (_grid.SelectedRows.Count > 0)
                 {
                     var rowindex = _grid.SelectedRows[0].Index;
-                    var pointzzz = StereoTable?.GetPointFromIndex(rowindex);
+                    var pointzzz = GetPointFromGridRow(rowindex);
                     return pointzzz;
                 }
                 return null;
@@ -233,7 +241,7 @@ namespace PelroNex.Controls
                     return;
 
                 // A point not found in the table gives -1, and then no row is selected.
-                var i = StereoTable?.GetRowIndexFromPointRef(value) ?? - 1;
+                var i = GetGridRowFromPoint(value);
                 if (i > - 1)
                     _grid.Rows[i].Selected = true;
 
@@ -293,7 +301,7 @@ namespace PelroNex.Controls
         private void ZoomToItem_Click(object sender, EventArgs e)
         {
             var ir = _grid.CurrentRow.Index;
-            var point = StereoTable.GetPointFromIndex(ir);
+            var point = GetPointFromGridRow(ir);
             pic1.ZoomTo(point.LeftPoint.PointF, pic1.ZoomInfo.Zoom);
             pic2.ZoomTo(point.RightPoint.PointF, pic2.ZoomInfo.Zoom);
         }
@@ -369,7 +377,7 @@ namespace PelroNex.Controls
                     foreach (DataGridViewRow selectedRow in _grid.SelectedRows)
                     {
                         var ir = selectedRow.Index;
-                        var point = StereoTable.GetPointFromIndex(ir);
+                        var point = GetPointFromGridRow(ir);
                         // The tagged point is already in the list, so the selected rows skip it to
                         // avoid removing it twice.
                         if (point != (WorldStereoImagePoint)mnuDeletePoint.Tag)
@@ -554,7 +562,7 @@ namespace PelroNex.Controls
                 if (_grid.CurrentRow != null)
                 {
                     var ir = _grid.CurrentRow.Index;
-                    var point = StereoTable.GetPointFromIndex(ir);
+                    var point = GetPointFromGridRow(ir);
                     mnuDeletePoint.Tag = point;
                 }
                 menuStrip.Show((Control)sender, e.Location);
@@ -750,7 +758,7 @@ namespace PelroNex.Controls
             try
             {
                 Update_Table(wspoint);
-                int ir = StereoTable.GetRowIndexFromPointRef(wspoint);
+                int ir = GetGridRowFromPoint(wspoint);
                 // Selecting cell 1 of the row moves the grid to the changed point. A failed lookup
                 // only writes to the debug output.
                 _grid.CurrentCell = _grid.Rows[ir].Cells[1];
@@ -1131,7 +1139,14 @@ namespace PelroNex.Controls
             return bmp;
         }
 
-        public void ShowAttributeDesigner() => new FrmUserColumnTemplateDesigner(StereoTable, Project).ShowDialog();
+        public void ShowAttributeDesigner()
+        {
+            new FrmUserColumnTemplateDesigner(StereoTable, Project).ShowDialog();
+            // Mono's grid makes its columns only when it is bound, so it is bound again to show
+            // the added, renamed or deleted attribute columns.
+            _grid.DataSource = null;
+            _grid.DataSource = _bs;
+        }
 
         public void ShowFakeCols(bool show)
         {
