@@ -40,6 +40,7 @@ namespace PelroNex.Example
                     project.SaveShapes(folder);
                     project.SaveProjectSetup(folder);
                 };
+                new Form { Text = "Left picture", Width = 700, Height = 600, Controls = { new PicDgv { Dock = DockStyle.Fill, Image = view.Image.LeftFrame } } }.Show(form);
                 Application.Run(form);
             }
             return 0;

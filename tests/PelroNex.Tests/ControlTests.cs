@@ -254,5 +254,57 @@ namespace PelroNex.Tests
             Assert.DoesNotContain("Width", grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Name));
             Assert.Empty(project.CustomAttributes.GetAttributes());
         }
+    
+        [Fact]
+        public void SinglePictureGridAddsPlacesMovesSortsAndDeletesPoints()
+        {
+            var left = project.GetFrame(12).LeftFrame;
+            var single = new PicDgv { Dock = DockStyle.Fill, Image = left, ShowMeasureItem = true };
+            form.Controls.Clear();
+            form.Controls.Add(single);
+            Application.DoEvents();
+            var pic = single.pic;
+            var rows = Field<DataGridView>(single, "dgvPoints");
+            pic.ZoomInfo = new ZoomablePictureBox.ZoomInfoClass(0, 0, 1);
+            void Click(int x, int y, string item)
+            {
+                Call(single, "rightClick", pic, Mouse(MouseButtons.Right, x, y));
+                Call(single, item, null, EventArgs.Empty);
+                Field<ContextMenuStrip>(single, "menuStrip").Close();
+            }
+            WorldImagePoint added = null;
+            single.PointAdded += (s, e) => added = (WorldImagePoint)left.Points.Last();
+            Click(150, 100, "AddItem_Click");
+            Assert.Equal((150f, 100f, "Point"), (added.X, added.Y, added.Name));
+            left.Points.Add(new WorldImagePoint(0, 0, 0, 0, 0, PointTypeEnum.AutoTemp) { Name = "B" });
+            Answer<frmPlaceItem>(f => Call(f, "SelectAndClose", null, EventArgs.Empty));
+            Click(200, 120, "PlaceItem_Click");
+            var b = left.Points.Last();
+            Assert.Equal((200f, 120f), (b.X, b.Y));
+
+            single.ShowWorldCoords = true;
+            Assert.True(rows.Columns.Cast<DataGridViewColumn>().Where(c => c.HeaderText.StartsWith("World")).All(c => c.Visible));
+            Call(single, "dgvPoints_ColumnHeaderMouseClick", rows, new DataGridViewCellMouseEventArgs(0, -1, 0, 0, Mouse(MouseButtons.Left, 0, 0)));
+            Call(single, "dgvPoints_ColumnHeaderMouseClick", rows, new DataGridViewCellMouseEventArgs(0, -1, 0, 0, Mouse(MouseButtons.Left, 0, 0)));
+            Assert.Equal("Point", ((WorldImagePoint)rows.Rows[0].DataBoundItem).Name);
+            b.X = 210;
+            Call(single, "Pic_PointsChanged", pic, EventArgs.Empty, b);
+            Assert.Equal((PointTypeEnum.Control, b), (b.PointType, (WorldImagePoint)rows.CurrentRow.DataBoundItem));
+
+            single.AutoZoom = true;
+            rows.CurrentCell = rows.Rows[0].Cells[0];
+            Assert.InRange(pic.ZoomInfo.X - (150 - pic.Width / 2), -1, 1);
+            single.AutoZoom = false;
+            PointF measureFrom = PointF.Empty;
+            single.StartMeasure += (s, e) => measureFrom = e.Point;
+            Click(150, 100, "MeasureItem_Click");
+            Assert.NotEqual(PointF.Empty, measureFrom);
+
+            pic.ZoomInfo = new ZoomablePictureBox.ZoomInfoClass(0, 0, 1);
+            Click(210, 120, "DeleteObsItem_Click");
+            Assert.Equal((0f, 0f), (b.X, b.Y));
+            Click(150, 100, "DeleteItem_Click");
+            Assert.Equal(new[] { "B" }, left.Points.Select(p => p.Name));
+        }
     }
 }

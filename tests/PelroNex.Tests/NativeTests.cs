@@ -106,6 +106,9 @@ namespace PelroNex.Tests
             Assert.Equal(ActionStatusEnum.OK, resection.Status);
             Assert.Equal(Station.phi, resection.Exterior.phi, 2);
             Assert.Equal(Station.Xo, resection.Exterior.Xo, 2);
+            var ext = Path.GetTempFileName();
+            resection.Exterior.Save(ext);
+            Assert.Equal(resection.Exterior.Zo, Exterior.FromFile(ext).Zo, 6);
             var opencv = Mocalib.ResectionOpenCV(points, TestData.Interior);
             Assert.Equal(Station.Xo, opencv.Exterior.ToExteriorPhi().Xo, 2);
         }

@@ -281,5 +281,30 @@ namespace PelroNex.Tests
             Assert.Equal(4, parts.Count);
             Assert.Equal(parts[0].EndPoint.Coordinate, parts[1].StartPoint.Coordinate);
         }
-}
+
+        [Fact]
+        public void PointSeenInSeveralFramesIsTriangulatedAndItsOutlierExcluded()
+        {
+            using (var project = GeoRefStereoAviProject.FromFolder(Create()))
+            {
+                var first = project.GetFrameLite(11);
+                var a = Measured("A", 150, 100);
+                a.CalculateWorldCoords(first.Ring, first.LeftExterior);
+                var truth = a.WorldPoint.Copy();
+                var multi = new Photogrammetry.Observations.WorldMultiImagePoint(a, first.LeftExterior.Value, first.Ring);
+                foreach (var (index, shift) in new[] { (13, 0), (14, 60) })
+                {
+                    var frame = project.GetFrameLite(index);
+                    var seen = Seen("A", truth, frame);
+                    seen.LeftY += shift; // an outlier, off its epipolar line
+                    multi.Add(seen, frame.LeftExterior.Value, frame.Ring);
+                }
+                multi.CalculateWorldCoords(new Point("", truth.X + 1, truth.Y - 1, truth.Z));
+                Assert.Equal(PointTypeEnum.Excluded, multi.WorldImagePoints[4].PointType);
+                Assert.Equal(5, multi.UsedWorldImagePoints.Count);
+                Assert.True(multi.WorldPoint.Distance(truth) < 0.01);
+                Assert.True(multi.ReprojectionErrorXY < 1);
+            }
+        }
+    }
 }
