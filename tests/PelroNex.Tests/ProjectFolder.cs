@@ -37,9 +37,18 @@ namespace PelroNex.Tests
             return new STPoint(lon, lat, h, time, FixQualityEnum.RTKFixed, 0.01, 0.01, 0.02, roll, pitch, 0).ToString();
         }
 
+        /// <summary>The folders of one test run, under one root that the next run empties first.</summary>
+        static readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pelronex-tests-" + Environment.UserName)).FullName;
+
+        static ProjectFolder()
+        {
+            foreach (var old in Directory.GetDirectories(Root))
+                Directory.Delete(old, true);
+        }
+
         public static string Create()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N"));
+            var dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "site.prj"), "CGRS93\n");
             Video(dir, "2024-5-12_15-27-49", Start, 0, 1, true);
