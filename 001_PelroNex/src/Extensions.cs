@@ -20,7 +20,7 @@ namespace PelroNex
 
             // Snaps to the nearest multiple of d counted from DateTime ticks zero; e.g. 10:07
             // rounded to 15 minutes gives 10:00, 10:08 gives 10:15. Kind is not kept.
-            var delta = Math.Round(dt.Ticks / (double)d.Ticks);
+            var delta = (dt.Ticks + d.Ticks / 2) / d.Ticks;
             return new DateTime((long)delta * d.Ticks);
         }
 
@@ -28,7 +28,7 @@ namespace PelroNex
         {
             // Like Round but always toward the earlier multiple; 10:14 floored to 15 minutes gives
             // 10:00.
-            var delta = Math.Floor(dt.Ticks / (double)d.Ticks);
+            var delta = dt.Ticks / d.Ticks;
             return new DateTime((long)delta * d.Ticks);
         }
 

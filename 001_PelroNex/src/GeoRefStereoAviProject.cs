@@ -51,7 +51,7 @@ namespace PelroNex
                 // ConstructLayer returns null when the vrt cannot be built or GDAL fails. That
                 // null reaches the next call unchecked.
                 GdalRasterLayer layer = bfolder.ConstructLayer();
-                layer.AssignTransformationToMapCS(null, TransformFromGoogleMercator.SourceCS);
+                layer.AssignTransformationToMapCS(null, Geonoesis.Maps.Transforms.Predefined.GoogleMercator2Wgs.SourceCS);
                 lc.Add(layer);
             }
             return lc;

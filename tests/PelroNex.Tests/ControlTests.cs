@@ -92,10 +92,14 @@ namespace PelroNex.Tests
 
             Menu(pic1, 150, 100, "DeleteObsItem_Click");
             Assert.Equal((0f, 0f), (a.LeftX, a.LeftY));
+            var worldX = a.WorldX;
             Answer<frmPlaceItem>(f => Call(f, "SelectAndClose", null, EventArgs.Empty));
-            view.CurPointAlt = a;
+            grid.ClearSelection();
             Menu(pic1, 170, 110, "PlaceItem_Click");
             Assert.Equal((170f, 110f), (a.LeftX, a.LeftY));
+            // The placed point, not the grid's selection (here none), is computed again and shown.
+            Assert.NotEqual(worldX, a.WorldX);
+            Assert.Equal(a.WorldX, (double)grid.Rows[0].Cells["World X"].Value);
 
             grid.CurrentCell = grid.Rows[0].Cells[1];
             Call(view, "ZoomToItem_Click", null, EventArgs.Empty);
@@ -235,7 +239,13 @@ namespace PelroNex.Tests
             });
             view.ShowAttributeDesigner();
             Assert.Contains("Width", grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Name));
-            grid.Rows[0].Cells["Width"].Value = 1.5;
+            grid.CurrentCell = grid.Rows[0].Cells["Width"];
+            grid.BeginEdit(false);
+            grid.EditingControl.Text = "1.5";
+            var redrawn = false;
+            pic1.Invalidated += (s, e) => redrawn = true;
+            grid.EndEdit();
+            Assert.True(redrawn);
             project.SaveShapes(folder);
             using (var reloaded = GeoRefStereoAviProject.FromFolder(folder))
             {

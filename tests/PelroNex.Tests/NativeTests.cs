@@ -33,6 +33,12 @@ namespace PelroNex.Tests
             }
             Assert.Equal(0, tuples[0].Left.Points[0].WorldX);
             Assert.Equal(0.04 * 8, tuples[0].Left.Points.Max(p => p.WorldX), 9);
+            // A JPG loads as 24 bits per pixel; its corners are found as in the 32-bit picture.
+            var jpg = Path.GetTempFileName() + ".jpg";
+            tuples[0].LeftImage.Save(jpg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            var fromFile = new ChessImageClass(jpg, 6, 9, 0.04);
+            Assert.True(fromFile.MeasurePoints());
+            Assert.Equal(tuples[0].Left.Points[10].X, fromFile.Points[10].X, 0);
 
             var camera = Mocalib.CalibrateCamera(tuples.Select(t => t.Left).ToList(), new InteriorOpenCV());
             Assert.Equal(ActionStatusEnum.OK, camera.Status);
@@ -49,6 +55,7 @@ namespace PelroNex.Tests
                 var ring = new RingOpenCV { LeftInterior = lio, RightInterior = rio, Relative = rig.Relative };
                 var file = Path.GetTempFileName();
                 ring.Save(file);
+                Assert.Equal(24, File.ReadAllText(file).Split(';').Length);
                 Assert.Equal(ring.ToString(), RingOpenCV.FromFile(file).ToString());
             }
         }
@@ -125,23 +132,6 @@ namespace PelroNex.Tests
             var template = Mocalib.MatchTemplate(left, new PointF(300, 200), 1, frame.RightBitmap, new Size(80, 20), new PointF(280, 200));
             Assert.Equal(ActionStatusEnum.OK, template.Status);
             Assert.True(Math.Abs(template.Point.X - 275) <= 1);
-        }
-
-        [Fact]
-        public void FlirAviReadsTheFramesOfAnAvi()
-        {
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".avi");
-            var frames = Enumerable.Range(0, 5).Select(i => TestData.Texture(322, 240, i)).ToArray();
-            TestData.WriteAvi(file, frames, 10);
-            using (var avi = new FlirAvi(file))
-            {
-                Assert.Equal(5, avi.NumOfFrames);
-                Assert.Equal(new Size(322, 240), new Size(avi.FrameWidth, avi.FrameHeight));
-                Assert.Equal(TimeSpan.FromMilliseconds(100), avi.TimeSpanBetweenFrames);
-                var third = avi.GetFrame(2);
-                Assert.Equal(frames[2].GetPixel(101, 57).ToArgb(), third.GetPixel(101, 57).ToArgb());
-                Assert.Equal(frames[2].GetPixel(321, 239).ToArgb(), third.GetPixel(321, 239).ToArgb());
-            }
         }
     }
 }

@@ -32,6 +32,7 @@ namespace PelroNex.Tests
         public void OpeningReadsTheFolderAndJoinsTheVideosInTimeOrder()
         {
             var folder = Create();
+            File.WriteAllText(Path.Combine(folder, "2024-5-12_15-27-49-gps.ppk"), "");
             using (var project = GeoRefStereoAviProject.FromFolder(folder))
             {
                 Assert.Equal(15, project.NumOfFrames);
@@ -42,7 +43,10 @@ namespace PelroNex.Tests
                 Assert.True(Math.Abs(point.X - e) < 0.05 && Math.Abs(point.Y - n) < 0.05);
                 Assert.Equal(1.5, point.Roll);
                 Assert.Equal(0, project.Trajectories[1][25].Roll);
-                Assert.Contains($"file://{folder}/2024-5-12_15-27-49-gps.trj?", File.ReadAllText(Path.Combine(folder, "2024-5-12_15-27-49-gps.qgs")));
+                var qgs = File.ReadAllText(Path.Combine(folder, "2024-5-12_15-27-49-gps.qgs"));
+                Assert.Contains($"file://{folder}/2024-5-12_15-27-49-gps.trj?", qgs);
+                // A .ppk line holds longitude, then latitude, as a .trj line does.
+                Assert.Contains($"file://{folder}/2024-5-12_15-27-49-gps.ppk?type=csv&amp;delimiter=%3B&amp;useHeader=no&amp;xField=field_2&amp;yField=field_3", qgs);
             }
             File.Delete(Path.Combine(folder, "cmdGetPosition1.txt"));
             Assert.Equal("Project Setup info missing", Assert.Throws<Exception>(() => GeoRefStereoAviProject.FromFolder(folder)).Message);
@@ -65,6 +69,8 @@ namespace PelroNex.Tests
                 Assert.True(frame.LeftExterior.HasValue);
                 Assert.Same(project.Points[12], frame.Points);
                 Assert.Equal(8, Mark(project.GetFrame(SecondStart.AddMilliseconds(350)).LeftBitmap));
+                // A frame's own time gives that frame, however large its ticks.
+                Assert.All(Enumerable.Range(0, 10), k => Assert.Equal(5 + k, Mark(project.GetFrame(SecondStart.AddMilliseconds(100 * k)).LeftBitmap)));
                 var (e, n) = Position(SecondStart.AddMilliseconds(750));
                 Assert.Equal(12, Mark(project.GetFrame(new Coordinate(e, n)).LeftBitmap));
                 Assert.Equal(SecondStart.AddMilliseconds(700), project.GetSTPoint(12).DateTime);
@@ -206,6 +212,8 @@ namespace PelroNex.Tests
             using (var bmp = TestData.Texture(40, 30, 1))
                 bmp.Save(Path.Combine(rasters, "tile.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
             GdalDatasetExtensions.SaveWorldFile(Path.Combine(rasters, "tile.jpg"), new double[] { 0.5, 0, 0, -0.5, Origin.e, Origin.n });
+            // Google Mercator is the map's own system: there is no transformation to it.
+            File.WriteAllText(Path.Combine(folder, "site.prj"), "GoogleMercator\n");
             using (var project = GeoRefStereoAviProject.FromFolder(folder))
             {
                 // The test host's own .config is what Mono reads settings from, so the test points

@@ -195,6 +195,7 @@ namespace PelroNex.Controls
             _bs.DataSource = new StereoDataTable(Project);
             _grid.AutoGenerateColumns = true;
             _grid.MouseClick += OnClick;
+            _grid.CellEndEdit += DgvPoints_CellEndEdit;
             _grid.DataSource = _bs;
             _grid.AllowUserToAddRows = false;
         }
@@ -442,7 +443,9 @@ namespace PelroNex.Controls
                 var iPoint = currentpic.CurrentViewToPicture(mp.X, mp.Y);
                 fp.Retpoint.X = iPoint.X;
                 fp.Retpoint.Y = iPoint.Y;
-                CurPointAlt.CalculateWorldCoords(Image.Ring, Image.LeftExterior);
+                var placed = GetWorldStereoImagePoint(fp.Retpoint);
+                placed.CalculateWorldCoords(Image.Ring, Image.LeftExterior);
+                Update_Table(placed);
                 Refresh();
             }
         }

@@ -157,7 +157,7 @@ namespace PelroNex.Photogrammetry
 
         public static List<WorldImagePoint> FindChessboardCorners(Calibration.ChessImage ChessImage, System.Drawing.Bitmap bitmap)
         {
-            var imgbytes = bitmap.GetBitmapBytes();
+            var imgbytes = FlirAvi.ConvertTo32bpp(bitmap).GetBitmapBytes();
             // One slot is allocated per pattern corner. For example, a 9 by 6 pattern gives 54
             // entries per coordinate array.
             var n = ChessImage.patternWidth * ChessImage.patternHeight;
