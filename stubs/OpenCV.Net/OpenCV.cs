@@ -30,9 +30,9 @@ namespace OpenCV.Net
     /// <summary>
     /// An image: size, depth, channel count and a pointer to interleaved pixel rows of
     /// Width * Channels elements each. Data given to the constructor is not owned; without it the
-    /// image allocates zeroed unmanaged memory and frees it on Dispose or finalization.
+    /// image allocates zeroed unmanaged memory and frees it on finalization.
     /// </summary>
-    public class IplImage : IDisposable
+    public class IplImage
     {
         IntPtr owned;
 
@@ -41,7 +41,7 @@ namespace OpenCV.Net
             if (size.Width <= 0 || size.Height <= 0) throw new ArgumentOutOfRangeException(nameof(size));
             if (depth != IplDepth.F32) throw new NotSupportedException("Only IplDepth.F32 images are supported.");
             if (channels < 1 || channels > 4) throw new ArgumentOutOfRangeException(nameof(channels));
-            Size = size; Depth = depth; Channels = channels;
+            Size = size; Channels = channels;
             WidthStep = size.Width * channels * sizeof(float);
             ImageData = data;
         }
@@ -56,7 +56,6 @@ namespace OpenCV.Net
         public Size Size { get; }
         public int Width => Size.Width;
         public int Height => Size.Height;
-        internal IplDepth Depth { get; }
         internal int Channels { get; }
         /// <summary>Bytes per row.</summary>
         internal int WidthStep { get; }
@@ -71,7 +70,6 @@ namespace OpenCV.Net
 
         internal void WritePixels(float[] a) => Marshal.Copy(a, 0, ImageData, a.Length);
 
-        public void Dispose() { Free(); GC.SuppressFinalize(this); }
         ~IplImage() { Free(); }
 
         void Free()

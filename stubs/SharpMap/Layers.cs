@@ -1,9 +1,8 @@
 // Replaces SharpMap.Layers.LayerCollection and GdalRasterLayer from SharpMap, which no package
 // registry serves for this code. This is a replacement (stand-in) written from the callers in
 // 001_PelroNex/src. GdalRasterLayer here is a plain stand-in for a renderer's raster layer: it
-// keeps its name, its file and its coordinate transformations, and renders nothing.
+// keeps its name and its file, and renders nothing.
 using System.Collections.ObjectModel;
-using ProjNet.CoordinateSystems.Transformations;
 
 namespace SharpMap.Layers
 {
@@ -21,18 +20,12 @@ namespace SharpMap.Layers
             Filename = imageFilename;
         }
 
-        public string LayerName { get; set; }
+        public string LayerName { get; }
 
         /// <summary>The raster file the layer shows.</summary>
         public string Filename { get; }
 
         /// <summary>Whether feature queries reach this layer.</summary>
         public bool IsQueryEnabled { get; set; } = true;
-
-        /// <summary>From the layer's coordinate system to the map's; null when they are the same.</summary>
-        public ICoordinateTransformation CoordinateTransformation { get; set; }
-
-        /// <summary>From the map's coordinate system back to the layer's; null when they are the same.</summary>
-        public ICoordinateTransformation ReverseCoordinateTransformation { get; set; }
     }
 }

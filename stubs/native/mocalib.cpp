@@ -555,26 +555,6 @@ EXPORT void mocalib_AbsoluteSP(const Exterior* abs, double xm, double ym, double
     mocalib_Absolute(abs, 1, &xm, &ym, &zm, xo, yo, zo);
 }
 
-// Not called by the C#: triangulates n point pairs with the ring (left camera at the origin),
-// fits a plane to them and gives per point the signed distance to it (dz) and the RMS pixel
-// reprojection error (sigma).
-EXPORT void mocalib_StereoRingPlaneTest(const InteriorOpenCV* lio, const InteriorOpenCV* rio, const ExteriorOpenCV* ro, int n, const double* lx,
-                                        const double* ly, const double* rx, const double* ry, double* xo, double* yo, double* zo, double* sigma,
-                                        double* dz)
-{
-    if (n <= 0) return;
-    triangulateTwo(cam(*lio, ExteriorOpenCV{}), cam(*rio, *ro), n, lx, ly, rx, ry, xo, yo, zo, sigma);
-    cv::Mat P(n, 3, CV_64F);
-    for (int i = 0; i < n; ++i) { P.at<double>(i, 0) = xo[i]; P.at<double>(i, 1) = yo[i]; P.at<double>(i, 2) = zo[i]; }
-    cv::Mat c;
-    cv::reduce(P, c, 0, cv::REDUCE_AVG);
-    P -= cv::repeat(c, n, 1);
-    cv::SVD svd(P, cv::SVD::FULL_UV);
-    cv::Mat normal = svd.vt.row(2).t();
-    cv::Mat d = P * normal;
-    for (int i = 0; i < n; ++i) dz[i] = n >= 3 ? d.at<double>(i) : 0;
-}
-
 // Least-squares intersection of n >= 2 rays from the initial point in xo, yo, zo; so = sigma0
 // (pixels), sx, sy, sz = standard deviations of the point from the normal matrix.
 EXPORT bool mocalib_PhotogrammetricTriangulation(const InteriorOpenCV* io, const Exterior* ex, int n, const double* xi, const double* yi,

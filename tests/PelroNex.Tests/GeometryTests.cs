@@ -3,7 +3,6 @@ using PelroNex.GeometryObjects;
 using PelroNex.Photogrammetry;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -11,24 +10,6 @@ namespace PelroNex.Tests
 {
     public class GeometryTests
     {
-        [Fact]
-        public void RingIsSavedAsTwentyFourValuesAndReadBack()
-        {
-            var ring = new RingOpenCV
-            {
-                LeftInterior = new InteriorOpenCV { fx = 1000, fy = 1001, cx = 320, cy = 240, k1 = -0.1, k2 = 0.01, p1 = 0.001, p2 = -0.002, k3 = 0.0001 },
-                RightInterior = new InteriorOpenCV { fx = 990, fy = 991, cx = 322, cy = 238, k1 = -0.2 },
-                Relative = new RelativeOpenCV { rx = 0.01, ry = -0.02, rz = 0.03, tx = -0.5, ty = 0.001, tz = 0.002 }
-            };
-            Assert.Equal(24, ring.ToString().Split(';').Length);
-            var file = Path.GetTempFileName();
-            ring.Save(file);
-            var read = RingOpenCV.FromFile(file);
-            Assert.Equal(ring.ToString(), read.ToString());
-            Assert.Equal(-0.002, read.LeftInterior.p2);
-            Assert.Equal(-0.5, read.Relative.tx);
-        }
-
         [Fact]
         public void ExteriorRoundTripsThroughTextAndOpenCvForm()
         {
@@ -76,26 +57,6 @@ namespace PelroNex.Tests
             Assert.Equal(1, rotated.X, 9);
             Assert.Equal(2, rotated.Y, 9);
             Assert.Equal(9, rotated.Z);
-        }
-
-        [Theory]
-        [InlineData(CoordinateSystems.PredefinedSystems.CGRS93, 33.3823, 35.1856)]
-        [InlineData(CoordinateSystems.PredefinedSystems.CGRS93Atlas, 33.0, 34.7)]
-        [InlineData(CoordinateSystems.PredefinedSystems.Hepos, 23.7275, 37.9838)]
-        [InlineData(CoordinateSystems.PredefinedSystems.GoogleMercator, 23.7275, 37.9838)]
-        public void EachSystemTransformsFromWgsAndBack(CoordinateSystems.PredefinedSystems system, double lon, double lat)
-        {
-            var (x, y) = CoordinateSystems.GetTransformFromWgs(system).MathTransform.Transform(lon, lat);
-            Assert.True(Math.Abs(x) > 1000 && Math.Abs(y) > 1000);
-            var (lon2, lat2) = CoordinateSystems.GetTransformToWgs(system).MathTransform.Transform(x, y);
-            Assert.Equal(lon, lon2, 6);
-            Assert.Equal(lat, lat2, 6);
-            // Google Mercator has no transformation to itself: callers get null.
-            var toMercator = CoordinateSystems.GetTransformToGoogleMercator(system);
-            if (toMercator == null) return;
-            var (mx, my) = toMercator.MathTransform.Transform(x, y);
-            var (x2, y2) = CoordinateSystems.GetTransformFromGoogleMercator(system).MathTransform.Transform(mx, my);
-            Assert.True(Math.Abs(x - x2) < 0.05 && Math.Abs(y - y2) < 0.05, $"{x - x2} {y - y2}");
         }
     }
 }

@@ -18,7 +18,7 @@ namespace PelroNex.Tests
     internal static class ProjectFolder
     {
         public static readonly InteriorOpenCV Interior = new InteriorOpenCV { fx = 300, fy = 300, cx = 160, cy = 120 };
-        public static RingOpenCV Ring => new RingOpenCV { LeftInterior = Interior, RightInterior = Interior, Relative = new RelativeOpenCV { tx = -0.5 } };
+        public static RingOpenCV Ring => TestData.RingOf(Interior);
         public const int Disparity = 20;
         public static readonly DateTime Start = new DateTime(2024, 5, 12, 15, 27, 49);
         public static readonly DateTime SecondStart = Start.AddSeconds(3);
@@ -37,13 +37,12 @@ namespace PelroNex.Tests
             return new STPoint(lon, lat, h, time, FixQualityEnum.RTKFixed, 0.01, 0.01, 0.02, roll, pitch, 0).ToString();
         }
 
-        /// <summary>The folders of one test run, under one root that the next run empties first.</summary>
-        static readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pelronex-tests-" + Environment.UserName)).FullName;
+        /// <summary>The folders of one test run, under a root of its own that is deleted when the run ends.</summary>
+        static readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pelronex-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id)).FullName;
 
         static ProjectFolder()
         {
-            foreach (var old in Directory.GetDirectories(Root))
-                Directory.Delete(old, true);
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => Directory.Delete(Root, true);
         }
 
         public static string Create()

@@ -16,8 +16,18 @@ namespace PelroNex.Tests
     {
         public static readonly InteriorOpenCV Interior = new InteriorOpenCV { fx = 500, fy = 500, cx = 320, cy = 240 };
 
-        /// <summary>A ring of two parallel cameras, the right one 0.5 units along the left camera's x axis.</summary>
-        public static RingOpenCV Ring => new RingOpenCV { LeftInterior = Interior, RightInterior = Interior, Relative = new RelativeOpenCV { tx = -0.5 } };
+        /// <summary>
+        /// A ring of two parallel cameras, the right one 0.5 units along the left camera's x axis
+        /// with its principal point 4 pixels further right, so that the two interiors differ.
+        /// </summary>
+        public static RingOpenCV RingOf(InteriorOpenCV left)
+        {
+            var right = left;
+            right.cx += 4;
+            return new RingOpenCV { LeftInterior = left, RightInterior = right, Relative = new RelativeOpenCV { tx = -0.5 } };
+        }
+
+        public static RingOpenCV Ring => RingOf(Interior);
 
         /// <summary>Random blobs, so that every window has texture for matching.</summary>
         public static Bitmap Texture(int width, int height, int seed)

@@ -44,9 +44,11 @@ namespace SharpLabelImage.Tests
                 };
                 Assert.Equal(DialogResult.OK, frm.ShowDialog());
                 Assert.Equal("car", frm.SelectedLabel);
-                var keyPress = new KeyPressEventArgs('/');
-                typeof(TextBox).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(txt, new object[] { keyPress });
-                Assert.True(keyPress.Handled);
+                // A file name cannot hold '/', while editing keys such as backspace still work.
+                var keys = new[] { new KeyPressEventArgs('/'), new KeyPressEventArgs('\b') };
+                foreach (var keyPress in keys)
+                    typeof(TextBox).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(txt, new object[] { keyPress });
+                Assert.Equal(new[] { true, false }, keys.Select(k => k.Handled));
             }
             Assert.Equal(new[] { "car" }, Storage.GetLabelNames());
             using (var sample = new Bitmap(Storage.GetSampleImageFile("car", false)))

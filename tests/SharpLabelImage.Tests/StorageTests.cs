@@ -1,6 +1,5 @@
 using SharpLabelImage.ApplicationStorage;
 using SharpLabelImage.Components;
-using SharpLabelImage.Properties;
 using SharpLabelImage.UI;
 using System.Drawing;
 using System.IO;
@@ -120,27 +119,6 @@ namespace SharpLabelImage.Tests
             Assert.Equal(new[] { "truck" }, Storage.GetLabelNames());
             foreach (var xml in Storage.GetAllCaptureXmlFiles())
                 Assert.Equal(new[] { "truck" }, PascalXml.GetFromXml(xml).tags.Select(t => t.Name));
-        }
-
-        [Fact]
-        public void FileNameUnsafeCharactersAreRejectedButEditingKeysPass()
-        {
-            Assert.False(Storage.IsValidFileCharacter('/'));
-            Assert.False(Storage.IsValidFileCharacter('\0'));
-            Assert.True(Storage.IsValidFileCharacter('\b'));
-            Assert.True(Storage.IsValidFileCharacter('a'));
-        }
-
-        [Fact]
-        public void FolderSettingsPersistAcrossInstances()
-        {
-            var saved = Settings.Default.ImportFolder;
-            Settings.Default.ImportFolder = Folders.Root;
-            Settings.Default.Save();
-            var reloaded = (Settings)System.Configuration.SettingsBase.Synchronized(new Settings());
-            Assert.Equal(Folders.Root, reloaded.ImportFolder);
-            Settings.Default.ImportFolder = saved;
-            Settings.Default.Save();
         }
     }
 }

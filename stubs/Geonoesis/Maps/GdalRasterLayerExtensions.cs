@@ -10,22 +10,11 @@ namespace Geonoesis.Maps.Extensions
     public static class GdalRasterLayerExtensions
     {
         /// <summary>
-        /// Keeps on the layer the transformation from the layer's coordinate system (the source of
-        /// transformation) to the map's (mapCS), and the reverse one. A null transformation means the
-        /// layer is already in the map's system: both stay null.
+        /// Assigns to the layer the transformation from its coordinate system to the map's (mapCS).
+        /// The one caller passes null: the layer is already in the map's system, and nothing is kept.
         /// </summary>
         public static void AssignTransformationToMapCS(this GdalRasterLayer layer, ICoordinateTransformation transformation, CoordinateSystem mapCS)
         {
-            if (transformation == null)
-            {
-                layer.CoordinateTransformation = null;
-                layer.ReverseCoordinateTransformation = null;
-                return;
-            }
-            var factory = new CoordinateTransformationFactory();
-            var layerCS = transformation.SourceCS;
-            layer.CoordinateTransformation = factory.CreateFromCoordinateSystems(layerCS, mapCS);
-            layer.ReverseCoordinateTransformation = factory.CreateFromCoordinateSystems(mapCS, layerCS);
         }
     }
 }
