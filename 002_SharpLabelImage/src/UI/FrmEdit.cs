@@ -1,7 +1,6 @@
 using SharpLabelImage.ApplicationStorage;
 using SharpLabelImage.Components;
 using System;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -22,14 +21,8 @@ namespace SharpLabelImage.UI
     /// The Edit Labels window: lists the labels, renames or deletes one across all XML files and
     /// sample folders, and lists the captured images whose XML holds the selected label.
     /// </summary>
-    public class FrmEdit : Form
+    public partial class FrmEdit : Form
     {
-        private readonly ListBox lstLabels = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
-        private readonly ListBox lstImages = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
-        private readonly TextBox txtNewName = new TextBox { Dock = DockStyle.Fill };
-        private readonly Button btnRename = new Button { Text = "Rename", Dock = DockStyle.Right, Width = 90 };
-        private readonly Button btnDelete = new Button { Text = "Delete", Dock = DockStyle.Right, Width = 90 };
-
         /// <summary>
         /// Raised with the full path of the image chosen in the list.
         /// </summary>
@@ -45,26 +38,7 @@ namespace SharpLabelImage.UI
 
         public FrmEdit()
         {
-            Text = "Edit Labels";
-            ClientSize = new Size(520, 420);
-            var split = new SplitContainer { Dock = DockStyle.Fill };
-            split.Panel1.Controls.Add(lstLabels);
-            split.Panel1.Controls.Add(new Label { Text = "Labels", Dock = DockStyle.Top });
-            split.Panel2.Controls.Add(lstImages);
-            split.Panel2.Controls.Add(new Label { Text = "Images with the label", Dock = DockStyle.Top });
-            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 30 };
-            bottom.Controls.Add(txtNewName);
-            bottom.Controls.Add(btnRename);
-            bottom.Controls.Add(btnDelete);
-            Controls.Add(split);
-            Controls.Add(bottom);
-            Load += (s, e) => split.SplitterDistance = split.Width / 3;
-
-            txtNewName.KeyPress += (s, e) => e.Handled = !Storage.IsValidFileCharacter(e.KeyChar);
-            lstLabels.SelectedIndexChanged += LstLabels_SelectedIndexChanged;
-            lstImages.SelectedIndexChanged += LstImages_SelectedIndexChanged;
-            btnRename.Click += BtnRename_Click;
-            btnDelete.Click += BtnDelete_Click;
+            InitializeComponent();
             LoadLabels();
         }
 
@@ -75,6 +49,16 @@ namespace SharpLabelImage.UI
             lstLabels.Items.Clear();
             lstImages.Items.Clear();
             lstLabels.Items.AddRange(Storage.GetLabelNames());
+        }
+
+        private void FrmEdit_Load(object sender, EventArgs e)
+        {
+            splitContainer.SplitterDistance = splitContainer.Width / 3;
+        }
+
+        private void TxtNewName_KeyPress(object sender, KeyPressEventArgs e)
+        {
+            e.Handled = !Storage.IsValidFileCharacter(e.KeyChar);
         }
 
         /// <summary>

@@ -11,14 +11,9 @@ namespace SharpLabelImage.UI
     /// labels. A label chosen here becomes a sample class: its folder is created and, when there
     /// is a thumbnail, the thumbnail is saved as its sample image.
     /// </summary>
-    public class FrmLabelImage : Form
+    public partial class FrmLabelImage : Form
     {
         private readonly Bitmap _thumbnail;
-        private readonly PictureBox pcbThumbnail = new PictureBox { Dock = DockStyle.Top, Height = 150, SizeMode = PictureBoxSizeMode.Zoom, BorderStyle = BorderStyle.FixedSingle };
-        private readonly TextBox txtLabel = new TextBox { Dock = DockStyle.Top };
-        private readonly ListBox lstLabels = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
-        private readonly Button btnOk = new Button { Text = "OK", Dock = DockStyle.Right, Width = 90 };
-        private readonly Button btnCancel = new Button { Text = "Cancel", Dock = DockStyle.Right, Width = 90, DialogResult = DialogResult.Cancel };
 
         /// <summary>
         /// Gets the label chosen, trimmed; empty when none was typed.
@@ -27,33 +22,19 @@ namespace SharpLabelImage.UI
 
         public FrmLabelImage(Bitmap thumbnail, string label)
         {
+            InitializeComponent();
             _thumbnail = thumbnail;
-            Text = "Label";
-            ClientSize = new Size(320, 420);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = MaximizeBox = ShowInTaskbar = false;
-            var buttons = new Panel { Dock = DockStyle.Bottom, Height = 32 };
-            buttons.Controls.Add(btnOk);
-            buttons.Controls.Add(btnCancel);
-            Controls.Add(lstLabels);
-            Controls.Add(txtLabel);
-            Controls.Add(pcbThumbnail);
-            Controls.Add(buttons);
-            AcceptButton = btnOk;
-            CancelButton = btnCancel;
-
             pcbThumbnail.Image = thumbnail;
             pcbThumbnail.Visible = thumbnail != null;
             var labels = Storage.GetLabelNames();
             lstLabels.Items.AddRange(labels);
             txtLabel.SetAutoComplete(labels);
             txtLabel.Text = label ?? string.Empty;
-            txtLabel.KeyPress += TxtLabel_KeyPress;
-            lstLabels.SelectedIndexChanged += (s, e) => txtLabel.Text = lstLabels.SelectedItem?.ToString() ?? txtLabel.Text;
-            lstLabels.DoubleClick += (s, e) => btnOk.PerformClick();
-            btnOk.Click += BtnOk_Click;
-            Shown += (s, e) => txtLabel.Focus();
+        }
+
+        private void FrmLabelImage_Shown(object sender, EventArgs e)
+        {
+            txtLabel.Focus();
         }
 
         /// <summary>
@@ -62,6 +43,16 @@ namespace SharpLabelImage.UI
         private void TxtLabel_KeyPress(object sender, KeyPressEventArgs e)
         {
             e.Handled = !Storage.IsValidFileCharacter(e.KeyChar);
+        }
+
+        private void LstLabels_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            txtLabel.Text = lstLabels.SelectedItem?.ToString() ?? txtLabel.Text;
+        }
+
+        private void LstLabels_DoubleClick(object sender, EventArgs e)
+        {
+            btnOk.PerformClick();
         }
 
         private void BtnOk_Click(object sender, EventArgs e)

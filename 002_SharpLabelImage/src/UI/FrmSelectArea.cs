@@ -10,11 +10,9 @@ namespace SharpLabelImage.UI
     /// the part of the screen to capture. Its own Location and Size are the framed area; OK (or
     /// Enter) hides it before returning, so the screen beneath can be copied, and Esc cancels.
     /// </summary>
-    public class FrmSelectArea : Form
+    public partial class FrmSelectArea : Form
     {
         private const int Edge = 10;
-        private readonly Button btnOk = new Button { Text = "OK", Size = new Size(75, 28) };
-        private readonly Button btnCancel = new Button { Text = "Cancel", Size = new Size(75, 28), DialogResult = DialogResult.Cancel };
         private Point _dragStart;
         private Rectangle _boundsAtDragStart;
         private AnchorStyles _dragEdges;
@@ -22,21 +20,10 @@ namespace SharpLabelImage.UI
 
         public FrmSelectArea()
         {
-            FormBorderStyle = FormBorderStyle.None;
-            StartPosition = FormStartPosition.Manual;
+            InitializeComponent();
             var screen = Screen.PrimaryScreen.Bounds;
             Bounds = new Rectangle(screen.Left + screen.Width / 4, screen.Top + screen.Height / 4, screen.Width / 2, screen.Height / 2);
             MinimumSize = new Size(3 * Edge, 3 * Edge);
-            Opacity = 0.5;
-            BackColor = Color.LightSkyBlue;
-            ShowInTaskbar = false;
-            TopMost = true;
-            Text = "Select area";
-            btnOk.Click += BtnOk_Click;
-            Controls.Add(btnOk);
-            Controls.Add(btnCancel);
-            AcceptButton = btnOk;
-            CancelButton = btnCancel;
             PlaceButtons();
         }
 
