@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 using PelroNex.UserDefined;
@@ -10,25 +9,16 @@ namespace PelroNex.Controls.WorldImageControls.StereoControls.UI
     /// Designs the user attribute columns of the points: lists the project's attribute
     /// definitions, adds, renames and deletes them in the project and in the points table.
     /// </summary>
-    internal class FrmUserColumnTemplateDesigner : Form
+    internal partial class FrmUserColumnTemplateDesigner : Form
     {
         private readonly StereoDataTable _table;
         private readonly GeoRefStereoAviProject _project;
-        private readonly ListBox lstAttributes = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
-        private readonly ToolStrip toolStrip = new ToolStrip();
 
         internal FrmUserColumnTemplateDesigner(StereoDataTable table, GeoRefStereoAviProject project)
         {
+            InitializeComponent();
             _table = table;
             _project = project;
-            Text = "User attributes";
-            ClientSize = new Size(300, 260);
-            StartPosition = FormStartPosition.CenterParent;
-            toolStrip.Items.Add("Add", Properties.Resources.btnAddColumnTemplate_Image, BtnAdd_Click);
-            toolStrip.Items.Add("Edit", Properties.Resources.edit_icon, BtnEdit_Click);
-            toolStrip.Items.Add("Delete", Properties.Resources.btnDeleteColumnTemplate_Image, BtnDelete_Click);
-            Controls.Add(lstAttributes);
-            Controls.Add(toolStrip);
             LoadAttributes();
         }
 
