@@ -268,7 +268,7 @@ namespace PelroNex
 
         public void ClearQueue()
         {
-            Bitmaps.Clear();
+            lock (Bitmaps) Bitmaps.Clear();
         }
 
         /* prototypes of functions defined in the DLL library */

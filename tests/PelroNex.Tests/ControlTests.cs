@@ -101,10 +101,12 @@ namespace PelroNex.Tests
             Assert.NotEqual(worldX, a.WorldX);
             Assert.Equal(a.WorldX, (double)grid.Rows[0].Cells["World X"].Value);
 
-            grid.CurrentCell = grid.Rows[0].Cells[1];
-            Call(view, "ZoomToItem_Click", null, EventArgs.Empty);
-            Assert.InRange(pic1.ZoomInfo.X - (170 - pic1.Width / 2), -1, 1);
-            pic1.ZoomInfo = new ZoomablePictureBox.ZoomInfoClass(0, 0, 1);
+            // Zoom to goes to the right-clicked point, with no grid row current.
+            grid.CurrentCell = null;
+            Menu(pic1, 200, 60, "ZoomToItem_Click");
+            Assert.InRange(pic1.ZoomInfo.X - (200 - pic1.Width / 2), -1, 1);
+            Assert.InRange(pic2.ZoomInfo.X - (Points.Last().RightX - pic2.Width / 2), -1, 1);
+            pic1.ZoomInfo = pic2.ZoomInfo = new ZoomablePictureBox.ZoomInfoClass(0, 0, 1);
 
             Menu(pic1, 170, 110, "DeleteItem_Click");
             Assert.Same(a, deleted);

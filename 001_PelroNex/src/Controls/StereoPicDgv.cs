@@ -301,8 +301,11 @@ namespace PelroNex.Controls
 
         private void ZoomToItem_Click(object sender, EventArgs e)
         {
-            var ir = _grid.CurrentRow.Index;
-            var point = GetPointFromGridRow(ir);
+            WorldStereoImagePoint point;
+            if (mnuDeletePoint.Tag.GetType() == typeof(WorldStereoImagePoint))
+                point = (WorldStereoImagePoint)mnuDeletePoint.Tag;
+            else
+                point = GetWorldStereoImagePoint((WorldImagePoint)mnuDeletePoint.Tag);
             pic1.ZoomTo(point.LeftPoint.PointF, pic1.ZoomInfo.Zoom);
             pic2.ZoomTo(point.RightPoint.PointF, pic2.ZoomInfo.Zoom);
         }
