@@ -50,6 +50,10 @@ namespace SharpLabelImage.Tests
             Assert.Equal("1.jpg", Next("10.jpg"));
             Assert.Equal("10.jpg", Previous("1.jpg"));
             Assert.Null(TagsContainer.FromNextJpg(null));
+            // Names with digit runs beyond Int32, such as timestamps, still sort by value.
+            foreach (var name in new[] { "20240512152750456.jpg", "20240512152749123.jpg" }) Folders.Jpg(Folders.Images, name);
+            Assert.Equal("20240512152749123.jpg", Next("10.jpg"));
+            Assert.Equal("20240512152750456.jpg", Next("20240512152749123.jpg"));
         }
 
         [Fact]

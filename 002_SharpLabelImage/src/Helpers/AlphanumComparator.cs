@@ -71,17 +71,21 @@ namespace SharpLabelImage.Helpers{
 
                 int result = 0;
 
-                // Digit runs compare by value, so "007" equals "7" and comparison moves on. A run
-                // beyond Int32 range makes Convert.ToInt32 throw OverflowException.
+                // Digit runs compare by value, so "007" equals "7" and comparison moves on. Runs of
+                // any length are compared as text: without leading zeros the longer run is the larger
+                // number, and runs of one length compare digit by digit.
                 if (char.IsDigit(thisChunk[0]) && char.IsDigit(thatChunk[0]))
                 {
-                    var thisNumericChunk = Convert.ToInt32(thisChunk.ToString());
-                    var thatNumericChunk = Convert.ToInt32(thatChunk.ToString());
+                    var thisNumericChunk = thisChunk.ToString().TrimStart('0');
+                    var thatNumericChunk = thatChunk.ToString().TrimStart('0');
+                    var order = thisNumericChunk.Length != thatNumericChunk.Length
+                        ? thisNumericChunk.Length - thatNumericChunk.Length
+                        : string.CompareOrdinal(thisNumericChunk, thatNumericChunk);
 
-                    if (thisNumericChunk < thatNumericChunk)
+                    if (order < 0)
                         result = -1;
 
-                    if (thisNumericChunk > thatNumericChunk)
+                    if (order > 0)
                         result = 1;
                 }
                 else
