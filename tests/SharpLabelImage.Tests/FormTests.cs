@@ -112,6 +112,12 @@ namespace SharpLabelImage.Tests
             Assert.Equal(CursorPosition.IsAway, tag.GetCursorPosition(new PointF(200, 30), out _));
             Assert.True(tag.IsPointWithinBounds(new PointF(10, 60)));
             Assert.False(tag.IsPointWithinBounds(new PointF(9, 60)));
+            // A tag drawn toward the upper left keeps its other edges when its top edge is dragged.
+            var drawn = new Tag(new PointF(110, 60));
+            drawn.ResizeBasedOn(new PointF(10, 10));
+            Assert.Equal(CursorPosition.IsOnTop, drawn.GetCursorPosition(new PointF(50, 8), out _));
+            drawn.ResizeBasedOn(new PointF(50, 0), CursorPosition.IsOnTop);
+            Assert.Equal(new RectangleF(10, 0, 100, 60), drawn.BorderRectangle);
         }
     }
 }

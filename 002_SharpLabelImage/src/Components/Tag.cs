@@ -243,6 +243,14 @@ namespace SharpLabelImage.Components
                 cursor = Cursors.Default;
                 position = CursorPosition.IsAway;
             }
+            // A resize begun on this edge moves UpperLeft for the top or left edge and BottomRight for
+            // the bottom or right edge, so a tag drawn toward the upper left gets its corners in that order.
+            if (position != CursorPosition.IsAway)
+            {
+                var (right, bottom, left, top) = TrueCorners;
+                UpperLeft = new PointF(left, top);
+                BottomRight = new PointF(right, bottom);
+            }
 
             return position;
         }
