@@ -81,6 +81,28 @@ namespace SharpLabelImage.Tests
         }
 
         [Fact]
+        public void StartingANewTagKeepsTheHoveredTagAndItsThumbnail()
+        {
+            var jpg = Folders.Jpg(Folders.Images, "1.jpg");
+            using (var container = TagsContainer.FromJpg(jpg))
+            using (var frm = new FrmMain())
+            {
+                void Call(string name, params object[] args) =>
+                    typeof(FrmMain).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frm, args);
+                var tag = new Tag(new PointF(10, 10), new PointF(50, 40), "car");
+                tag.SetThumbnail((Bitmap)container.Capture.CapturedImage);
+                container.Tags.Add(tag);
+                Call("LoadContainer", container);
+                var pcb = Field<ZoomablePictureBox>(frm, "_pcbCapture");
+                // Hover over the picture, then Draw Tag and press the left button on it.
+                Call("PbCapture_MouseMove", pcb, new MouseEventArgs(MouseButtons.None, 0, 100, 80, 0));
+                Call("BtnDrawTag_Click", frm, System.EventArgs.Empty);
+                Call("PbCapture_MouseDown", pcb, new MouseEventArgs(MouseButtons.Left, 1, 100, 80, 0));
+                Assert.NotNull(tag.ThumbNail);
+            }
+        }
+
+        [Fact]
         public void BordersAreReplacedNotPiledUpAndRemovedPerTag()
         {
             using (var pcb = new ZoomablePictureBox())

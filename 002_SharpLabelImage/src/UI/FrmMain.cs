@@ -480,9 +480,12 @@ namespace SharpLabelImage.UI
             }
             if (_drawingEnabled && _container != null)
             {
-                // Pressing again while in draw mode starts a new tag; the reference to the
-                // previous one is disposed here.
-                _tag?.Dispose();
+                // Pressing again while in draw mode starts a new tag; the previous one is disposed
+                // here unless it is still in the container, as a hovered or named tag is.
+                if (!_container.Tags.Contains(_tag))
+                {
+                    _tag?.Dispose();
+                }
                 // View coordinates are converted to picture coordinates so tags stay correct at
                 // any zoom.
                 _tag = new Tag(_pcbCapture.CurrentViewToPicture(e.Location.X, e.Location.Y));
