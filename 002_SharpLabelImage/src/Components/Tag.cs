@@ -314,6 +314,7 @@ namespace SharpLabelImage.Components
             {
                 if (image != null)
                 {
+                    ThumbNail?.Dispose();
                     ThumbNail = Crop(image, BorderRectangle);
                 }
             }
