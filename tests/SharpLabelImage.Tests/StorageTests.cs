@@ -2,6 +2,7 @@ using SharpLabelImage.ApplicationStorage;
 using SharpLabelImage.Components;
 using SharpLabelImage.UI;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -35,6 +36,20 @@ namespace SharpLabelImage.Tests
             {
                 Assert.Equal(new[] { "car", "dog" }, loaded.Tags.Select(t => t.Name));
                 Assert.Equal(new RectangleF(70, 30, 20, 50), loaded.Tags[1].BorderRectangle);
+            }
+            // A coordinate with a decimal point, as other tools write it, reads the same under a
+            // decimal-comma culture.
+            doc.SelectSingleNode("/annotation/object/bndbox/xmin").InnerText = "12.5";
+            doc.Save(Path.Combine(Folders.Images, "1.xml"));
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(12.5f, PascalXml.GetFromXml(Path.Combine(Folders.Images, "1.xml")).tags[0].BorderRectangle.X);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

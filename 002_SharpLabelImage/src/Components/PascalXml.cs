@@ -4,6 +4,7 @@ namespace SharpLabelImage.Components
     using System;
     using System.Collections.Generic;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.Text;
     using System.Xml;
@@ -192,10 +193,10 @@ namespace SharpLabelImage.Components
                 foreach (XmlNode item in doc.GetElementsByTagName(OBJECT))
                 {
                     var name = item[NAME].InnerText;
-                    float.TryParse(item[BNDBOX][X_MIN].InnerText, out float left);
-                    float.TryParse(item[BNDBOX][Y_MIN].InnerText, out float top);
-                    float.TryParse(item[BNDBOX][X_MAX].InnerText, out float right);
-                    float.TryParse(item[BNDBOX][Y_MAX].InnerText, out float bottom);
+                    float.TryParse(item[BNDBOX][X_MIN].InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out float left);
+                    float.TryParse(item[BNDBOX][Y_MIN].InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out float top);
+                    float.TryParse(item[BNDBOX][X_MAX].InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out float right);
+                    float.TryParse(item[BNDBOX][Y_MAX].InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out float bottom);
                     tags.Add(new Tag(new PointF(left, top), new PointF(right, bottom), name));
                 }
             }
