@@ -100,6 +100,11 @@ namespace PelroNex.Tests
 
             Assert.Equal("could not produce observation and / or navigation file", Assert.Throws<Exception>(() => ppk.ConvertUbx(bad)).Message);
             Assert.Equal("could not produce solution", Assert.Throws<Exception>(() => ppk.ProcessRinex(bad, bad, new[] { bad })).Message);
+            // convbin tells the format by the extension; one it cannot tell leaves both outputs
+            // empty, which is reported the same way and keeps the existing targets.
+            var obs = Write("rover.obs", "kept");
+            Assert.Equal("could not produce observation and / or navigation file", Assert.Throws<Exception>(() => ppk.ConvertUbx(Write("rover.UBX", "not a receiver log"))).Message);
+            Assert.Equal("kept", File.ReadAllText(obs).Trim());
         }
 
         [Fact]

@@ -37,15 +37,16 @@ namespace PelroNex.STObjects
 				if (string.IsNullOrEmpty(OutNavFile))
 					OutNavFile = Path.Combine(folder, fe + ".nav");
 				// Output goes to temp files first, so the targets are only overwritten once both
-				// files exist.
+				// files hold data.
 				var tempObs = Path.GetTempFileName();
 				var tempNav = Path.GetTempFileName();
 				p.StartInfo.Arguments = $"-o \"{tempObs}\" -n \"{tempNav}\" \"{ubxFileName}\"";
 				p.Start();
 				p.WaitForExit();
 
-				// The exit code is not checked. A missing output file is the only failure signal.
-				if (File.Exists(tempNav) && File.Exists(tempObs))
+				// The exit code is not checked. A missing or empty output file is the only failure
+				// signal; the temp files exist from the start, so an empty one means no output.
+				if (File.Exists(tempNav) && File.Exists(tempObs) && new FileInfo(tempNav).Length > 0 && new FileInfo(tempObs).Length > 0)
 				{
 					try
 					{
