@@ -11,8 +11,7 @@ namespace PelroNex.Tests
 {
     public class PpkTests : IDisposable
     {
-        // The exports are read with Convert.ToDouble and the trajectories written with the current
-        // culture, so the tests pin it.
+        // The tests run in the invariant culture; the decimal-comma cases set theirs and restore it.
         readonly CultureInfo culture = CultureInfo.CurrentCulture;
         readonly string dir = Path.Combine(Path.GetTempPath(), "PpkTests-" + Guid.NewGuid().ToString("N"));
         readonly PPK ppk = new PPK();
@@ -52,6 +51,17 @@ namespace PelroNex.Tests
             Assert.Equal(new DateTime(2025, 6, 2, 9, 59, 42), t[0].DateTime);
             Assert.Equal(new[] { FixQualityEnum.RTKFixed, FixQualityEnum.RTKFloat, FixQualityEnum.DGPS, FixQualityEnum.GPS }, t.Select(p => p.FixQuality).ToArray());
             Assert.Equal(new[] { 23.73054, 37.9878, 160.02 }, new[] { t[2].X, t[2].Y, t[2].Z });
+            // Under a decimal-comma culture the export is read and the trajectory written the same.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ppk.ConvertGrafNav(input, output + "2", new DateTime(2025, 6, 1));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            }
+            Assert.Equal(File.ReadAllLines(output), File.ReadAllLines(output + "2"));
         }
 
         [Fact]
@@ -69,6 +79,17 @@ namespace PelroNex.Tests
             Assert.All(t, p => Assert.Equal(FixQualityEnum.RTKFixed, p.FixQuality));
             Assert.Equal(23.7305, t[0].X, 6);
             Assert.Equal(37.9878, t[0].Y, 6);
+            // Under a decimal-comma culture the export is read and the trajectory written the same.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ppk.ConvertLgo(input, output + "2");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            }
+            Assert.Equal(File.ReadAllLines(output), File.ReadAllLines(output + "2"));
         }
 
         [Fact]

@@ -217,21 +217,21 @@ namespace PelroNex.STObjects
 					string sline = sr.ReadLine();
 					string[] parts = sline.Split(new char[] { ',' });
 					//	T[0] Time[GPS]  SOW
-					double sec = Convert.ToDouble(parts[0]);
+					double sec = Convert.ToDouble(parts[0], CultureInfo.InvariantCulture);
 					//	T[2] Method 
 					FixQualityEnum fix = tDic[Convert.ToInt32(parts[2])];
 					//	T[3] LAT[deg] 
-					double lat = Convert.ToDouble(parts[3]);
+					double lat = Convert.ToDouble(parts[3], CultureInfo.InvariantCulture);
 					//	T[4] LON[deg] 
-					double lon = Convert.ToDouble(parts[4]);
+					double lon = Convert.ToDouble(parts[4], CultureInfo.InvariantCulture);
 					//	T[5] Height[m] 
-					double elev = Convert.ToDouble(parts[5]);
+					double elev = Convert.ToDouble(parts[5], CultureInfo.InvariantCulture);
 					//	T[9] STD(Sigma)[m]
-					double sxy = Convert.ToDouble(parts[9]);
+					double sxy = Convert.ToDouble(parts[9], CultureInfo.InvariantCulture);
 					//	T[10] STD(Sigma)[m]
-					double sz = Convert.ToDouble(parts[10]);
+					double sz = Convert.ToDouble(parts[10], CultureInfo.InvariantCulture);
 					//	T[11]
-					double sxz = Convert.ToDouble(parts[11]);
+					double sxz = Convert.ToDouble(parts[11], CultureInfo.InvariantCulture);
 
 					//	Τ[0] : Δευτερόλεπτα από την Κυριακή της εβδομάδας παρατήρασης
 					//	STPoint.GPSLeapSeconds : διορθώνει από GPS σε UTC
@@ -263,12 +263,12 @@ namespace PelroNex.STObjects
 					DateTime dateGreece = dateUTC.AddHours(-2);
 					FixQualityEnum fix = FixQualityEnum.RTKFixed;
 					//	Coordinate System CGRS93 [m] EPSG:2100
-					double sX = Convert.ToDouble(parts[8]);
-					double sY = Convert.ToDouble(parts[9]);
-					double sZ = Convert.ToDouble(parts[10]);
-					double sXY = Convert.ToDouble(parts[11]);
-					double sXZ = Convert.ToDouble(parts[12]);
-					double sYZ = Convert.ToDouble(parts[13]);
+					double sX = Convert.ToDouble(parts[8], CultureInfo.InvariantCulture);
+					double sY = Convert.ToDouble(parts[9], CultureInfo.InvariantCulture);
+					double sZ = Convert.ToDouble(parts[10], CultureInfo.InvariantCulture);
+					double sXY = Convert.ToDouble(parts[11], CultureInfo.InvariantCulture);
+					double sXZ = Convert.ToDouble(parts[12], CultureInfo.InvariantCulture);
+					double sYZ = Convert.ToDouble(parts[13], CultureInfo.InvariantCulture);
 
 					// Fields 11 to 13 go into the Px, Py and Pz slots. Coordinates are CGRS93
 					// eastings and northings and are transformed back to WGS84 before saving.
@@ -373,14 +373,14 @@ namespace PelroNex.STObjects
 			{
 				return string.Format(CultureInfo.GetCultureInfo("en-US"), "{0};{1, 1:F8}" +
 					   ";{2, 1:F8};{3, 1:F3};{4}" +
-					   ";{5, 1:F3};{6, 1:F3};{7, 1:F3};{8, 1:F3};{9, 1:F3};{10, 1:F3}", DateTime.ToString(DF), X, Y, Z, FixQuality.ToString(), Px, Py, Pz, Roll, Pitch, Yaw);
+					   ";{5, 1:F3};{6, 1:F3};{7, 1:F3};{8, 1:F3};{9, 1:F3};{10, 1:F3}", DateTime.ToString(DF, CultureInfo.InvariantCulture), X, Y, Z, FixQuality.ToString(), Px, Py, Pz, Roll, Pitch, Yaw);
 			}
 			else
 			{
 				return string.Format(CultureInfo.GetCultureInfo("en-US"), "{0};{1, 1:F8}" +
 									   ";{2, 1:F8};{3, 1:F3}" +
 									   ";{4}" +
-									   ";{5, 1:F3};{6, 1:F3};{7, 1:F3}", DateTime.ToString(DF), X, Y, Z, FixQuality.ToString(), Px, Py, Pz);
+									   ";{5, 1:F3};{6, 1:F3};{7, 1:F3}", DateTime.ToString(DF, CultureInfo.InvariantCulture), X, Y, Z, FixQuality.ToString(), Px, Py, Pz);
 			}
 		}
 
