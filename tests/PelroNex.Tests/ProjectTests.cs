@@ -280,6 +280,9 @@ namespace PelroNex.Tests
             Assert.True(Math.Abs(e - between.X) < 0.05 && Math.Abs(n - between.Y) < 0.05);
             // Yaw comes from the track: the heading turns left from north by the angle driven.
             Assert.Equal(0.25 * 5 / 100 * 180 / Math.PI, (between.Yaw + 360) % 360, 1);
+            // Two points give no arc for the yaw: the point keeps the yaw interpolated from its ends.
+            var two = new STTrajectory(combined.Take(2).ToList());
+            Assert.Equal(two.GetSTPoint(two[0].DateTime, false).Yaw, two.GetSTPoint(two[0].DateTime).Yaw);
             var (ce, cn) = Position(Start.AddMilliseconds(1050));
             var closest = metres.GetClosestSTPoint(new Coordinate(ce, cn));
             Assert.InRange((closest.DateTime - Start.AddMilliseconds(1050)).TotalMilliseconds, -5, 5);

@@ -74,8 +74,9 @@ namespace PelroNex.STObjects
                 // segment and the result is null.
                 var seg = res.FirstOrDefault(x => x.P0.DateTime <= dateTime && x.P1.DateTime > dateTime);
                 var point = seg?.GetSTPoint(dateTime);
+                // With fewer than three points there is no arc, and the interpolated yaw is kept.
                 if (point != null && calculateYaw)
-                    point.Yaw = -GetAzimuth(point, Meters2PointUnits * 3).Item1.GetValue(AngleUnits.Degrees).Value;
+                    point.Yaw = -GetAzimuth(point, Meters2PointUnits * 3).Item1?.GetValue(AngleUnits.Degrees).Value ?? point.Yaw;
                 return point;
             }
             else
