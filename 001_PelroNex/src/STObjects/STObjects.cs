@@ -43,6 +43,7 @@ namespace PelroNex.STObjects
 				p.StartInfo.Arguments = $"-o \"{tempObs}\" -n \"{tempNav}\" \"{ubxFileName}\"";
 				p.Start();
 				p.WaitForExit();
+				p.Dispose();
 
 				// The exit code is not checked. A missing or empty output file is the only failure
 				// signal; the temp files exist from the start, so an empty one means no output.
@@ -57,9 +58,16 @@ namespace PelroNex.STObjects
 					{
 						throw new IOException($"could not overwrite files '{OutObsFile}' and '{OutNavFile}'");
 					}
+					finally
+					{
+						File.Delete(tempObs);
+						File.Delete(tempNav);
+					}
 				}
 				else
 				{
+					File.Delete(tempObs);
+					File.Delete(tempNav);
 					throw new Exception($"could not produce observation and / or navigation file");
 				}
 			}
@@ -87,6 +95,7 @@ namespace PelroNex.STObjects
 				p.StartInfo.Arguments = $"-k \"{Path.Combine(rtklibPath, "zed_f9p.conf")}\"" + $" -o \"{temp}\" \"{roverObsevations}\" \"{baseObservations}\" " + String.Join(" ", navigationFiles.Select(x => $"\"{x}\""));
 				p.Start();
 				p.WaitForExit();
+				p.Dispose();
 				// A solution file holding no readable points counts as a failure, the same as a
 				// missing or empty file (rnx2rtkp leaves the temp file empty when it fails).
 				if (File.Exists(temp) && new FileInfo(temp).Length > 0 && STTrajectory.FromFile(temp).Count > 0)
@@ -99,9 +108,14 @@ namespace PelroNex.STObjects
 					{
 						throw new IOException($"could not overwrite files '{OutFile}'");
 					}
+					finally
+					{
+						File.Delete(temp);
+					}
 				}
 				else
 				{
+					File.Delete(temp);
 					throw new Exception($"could not produce solution");
 				}
 			}

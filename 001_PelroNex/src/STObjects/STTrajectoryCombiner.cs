@@ -23,18 +23,18 @@ namespace PelroNex.STObjects
             List<STPoint> points = new List<STPoint>();
             foreach (var gpspoint in Ublox)
             {
+                // The attitude goes onto a clone, so the satellite trajectory stays as read.
+                var point = gpspoint.Clone();
                 // Only satellite points inside the inertial time span get attitude (its last
                 // instant ends no INS segment); the others keep their own values.
                 if (gpspoint.DateTime < Ins.MaxDate && gpspoint.DateTime >= Ins.MinDate)
                 {
                     var insPoint = Ins.GetSTPoint(gpspoint.DateTime, false);
-                    gpspoint.Roll = insPoint.Roll;
-                    gpspoint.Pitch = insPoint.Pitch;
-                    gpspoint.Yaw = insPoint.Yaw;
+                    point.Roll = insPoint.Roll;
+                    point.Pitch = insPoint.Pitch;
+                    point.Yaw = insPoint.Yaw;
                 }
-                // Stores a clone, but the attitude was already written onto the original satellite
-                // point.
-                points.Add(gpspoint.Clone());
+                points.Add(point);
             }
             return new STTrajectory(points, STTrajectory.MaxSpeedInDegreesPerSecond);
         }
