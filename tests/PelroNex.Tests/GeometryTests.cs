@@ -39,6 +39,11 @@ namespace PelroNex.Tests
             Assert.Equal(0, arc.Center.Y, 9);
             Assert.Equal(10, arc.Radius, 9);
             Assert.Equal(Math.PI * 10, arc.Length, 6);
+            // A quarter circle travelled counter-clockwise is a quarter circle long, through three
+            // points and through a list of points.
+            var s = Math.Sqrt(50);
+            Assert.Equal(Math.PI * 5, new Arc(new Coordinate(10, 0), new Coordinate(s, s), new Coordinate(0, 10)).Length, 6);
+            Assert.Equal(Math.PI * 5, new Arc(Enumerable.Range(0, 10).Select(i => new Coordinate(10 * Math.Cos(i * Math.PI / 18), 10 * Math.Sin(i * Math.PI / 18)))).Length, 4);
         }
 
         [Fact]

@@ -48,8 +48,8 @@ namespace PelroNex.GeometryObjects
             EndAz = new Angle(this.Center, p3) + sign * Math.PI / 2;
             MiddleAz = new Angle(this.Center,p2) + sign * Math.PI / 2;
             // Length is the tangent angle swept, normalized into [0, 2*PI] and multiplied by the
-            // radius.
-            Length = (this.EndAz - this.StartAz).Value * this.Radius;
+            // radius. Counter-clockwise the azimuth decreases, so the sweep is start minus end.
+            Length = (CCW ? this.StartAz - this.EndAz : this.EndAz - this.StartAz).Value * this.Radius;
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace PelroNex.GeometryObjects
             if (EndAz.Value == StartAz.Value)
                 Length = p1.Distance(p3);
             else
-                this.Length = (this.EndAz - this.StartAz).Value * this.Radius;
+                this.Length = (CCW ? this.StartAz - this.EndAz : this.EndAz - this.StartAz).Value * this.Radius;
         }
 
         #region Properties
