@@ -71,6 +71,12 @@ namespace PelroNex.Tests
             var triangulated = Mocalib.TriangulateOpenCV(ring, left, right);
             Assert.Equal(12, triangulated.Coordinate.Z, 3);
             Assert.True(triangulated.EstimatedError < 0.01);
+            // The list form gives each pair its point and error, as the single pair does; the
+            // second right point is a pixel off.
+            var off = new PointF(right.X, right.Y + 1);
+            var listed = Mocalib.TriangulateOpenCV(ring.LeftCamera, ring.RightCamera, new List<Tuple<PointF, PointF>> { Tuple.Create(left, right), Tuple.Create(left, off) });
+            Assert.Equal(12, listed[0].Coordinate.Z, 3);
+            Assert.Equal(Mocalib.TriangulateOpenCV(ring, left, off).EstimatedError, listed[1].EstimatedError, 6);
 
             var world = Mocalib.Relative2Absolute(Station, triangulated.Coordinate);
             Assert.Equal(world.X, Mocalib.Relative2Absolute(Station, new List<Coordinate> { triangulated.Coordinate })[0].X);
@@ -132,6 +138,10 @@ namespace PelroNex.Tests
             var template = Mocalib.MatchTemplate(left, new PointF(300, 200), 1, frame.RightBitmap, new Size(80, 20), new PointF(280, 200));
             Assert.Equal(ActionStatusEnum.OK, template.Status);
             Assert.True(Math.Abs(template.Point.X - 275) <= 1);
+            // Matched again after its ring is changed to a rig with a vertical base, the same frame
+            // is matched with the new ring, which finds no partner for the point.
+            frame.Ring = new RingOpenCV { LeftInterior = TestData.Interior, RightInterior = TestData.Interior, Relative = new RelativeOpenCV { ty = -0.5 } };
+            Assert.Equal(ActionStatusEnum.NoConvergence, Mocalib.Match(frame, Mocalib.MatchMethodEnum.LeftToRight, new PointF(300, 200)).Status);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace PelroNex.Photogrammetry
         /// The detection model is loaded once, when the class is first used. The result is kept in
         /// _status.
         /// </summary>
-        private static bool _status = AI_Init(@"C:\Users\jdoe.EXAMPLE\Dropbox\Software\SydevexVideo\SydevexVideo\shared_assemblies\mobilo_ssd_resnet50_v1_fpn\saved_model");
+        private static bool _status = AI_Init(Properties.Settings.Default.DetectionModelFolder);
 
         #endregion
 
@@ -574,14 +574,15 @@ namespace PelroNex.Photogrammetry
             // It is only re-initialised when a different frame comes in or the frame's ring no
             // longer equals the cached one. Repeated matches on the same frame reuse the bytes
             // already passed in.
-            if (frame != lastframe || !frame.Ring.Equals(lastframe.Ring))
+            if (frame != lastframe || !frame.Ring.Equals(lastRing))
             {
                 var limgBytes = frame.LeftBitmap.GetBitmapBytes();
                 var rimgBytes = frame.RightBitmap.GetBitmapBytes();
                 mocalib_MatchPointInit(ref frame.Ring.LeftInterior, ref frame.Ring.RightInterior, ref frame.Ring.Relative, limgBytes, rimgBytes, frame.LeftBitmap.Width, frame.LeftBitmap.Height);
-                // The cached frame is updated only after the native init call, so the next call
-                // compares against the pair the native side actually holds.
+                // The cached frame and ring are updated only after the native init call, so the
+                // next call compares against the pair the native side actually holds.
                 lastframe = frame;
+                lastRing = frame.Ring;
             }
 
             var xr = 0.0;
@@ -617,6 +618,7 @@ namespace PelroNex.Photogrammetry
 
         internal static List<WorldStereoImagePoint> Detect(GeoRefStereoFrame frame, double threshold, int numDetections = 100)
         {
+            if (!_status) throw new Exception("detection model not loaded");
             var leftBitmap = frame.LeftBitmap;
             var bytes = GetBitmapBytes(leftBitmap);
             int[] classid = new int[numDetections];

@@ -28,5 +28,13 @@ namespace PelroNex.Properties {
                 return ((string)(this["GdalPluginsFolder"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("C:\\Users\\jdoe.EXAMPLE\\Dropbox\\Software\\SydevexVideo\\SydevexVideo\\shared_assemblies\\mobilo_ssd_resnet50_v1_fpn\\saved_model")]
+        public string DetectionModelFolder {
+            get {
+                return ((string)(this["DetectionModelFolder"]));
+            }
+        }
     }
 }
