@@ -1,8 +1,11 @@
 using NetTopologySuite.Geometries;
 using PelroNex.GeometryObjects;
 using PelroNex.Photogrammetry;
+using PelroNex.Photogrammetry.Observations;
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -44,6 +47,30 @@ namespace PelroNex.Tests
             var s = Math.Sqrt(50);
             Assert.Equal(Math.PI * 5, new Arc(new Coordinate(10, 0), new Coordinate(s, s), new Coordinate(0, 10)).Length, 6);
             Assert.Equal(Math.PI * 5, new Arc(Enumerable.Range(0, 10).Select(i => new Coordinate(10 * Math.Cos(i * Math.PI / 18), 10 * Math.Sin(i * Math.PI / 18)))).Length, 4);
+        }
+
+        [Fact]
+        public void ObservationsRoundTripThroughTextUnderADecimalCommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var multi = new WorldMultiImagePoint(new List<PointF> { new PointF(1.5f, 2.25f), new PointF(3.5f, 4.75f) }, 10.5, 20.25, 5.125, PointTypeEnum.Control) { Name = "P" };
+                var readMulti = WorldMultiImagePoint.FromString(multi.ToString());
+                Assert.Equal(new[] { 10.5, 20.25, 5.125 }, new[] { readMulti.WorldX, readMulti.WorldY, readMulti.WorldZ });
+                Assert.Equal(new[] { 1.5f, 4.75f }, new[] { readMulti.WorldImagePoints[0].X, readMulti.WorldImagePoints[1].Y });
+                // A line formatted through an object reference, as string interpolation does, is
+                // written as its points.
+                var line = new WorldStereoImageLine { new WorldStereoImagePoint(1.5f, 2.25f, 3.5f, 4.75f, 10.5, 20.25, 5.125, PointTypeEnum.Control) };
+                var readLine = WorldStereoImageLine.FromString($"{line}");
+                Assert.Equal(new[] { 10.5, 20.25 }, new[] { readLine[0].WorldX, readLine[0].WorldY });
+                Assert.Equal(new[] { 2.25f, 4.75f }, new[] { readLine[0].LeftY, readLine[0].RightY });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

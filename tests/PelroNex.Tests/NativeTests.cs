@@ -104,6 +104,14 @@ namespace PelroNex.Tests
             Assert.Equal(ActionStatusEnum.OK, result.Status);
             Assert.Equal(target.Y, result.Coordinate.Y, 3);
             Assert.All(result.ImageResiduals, r => Assert.True(Math.Abs(r.X) < 0.01));
+            // A point of the three rays, one 4 pixels off, and an excluded fourth: its RMS error is
+            // over the rays it uses.
+            var multi = new PelroNex.Photogrammetry.Observations.WorldMultiImagePoint();
+            for (int i = 0; i < 3; i++)
+                multi.Add(new PointF(pixels[i].X + (i == 2 ? 4 : 0), pixels[i].Y), PointTypeEnum.Control).Camera = cameras[i];
+            multi.Add(new PointF(10, 10), PointTypeEnum.Excluded).Camera = cameras[0];
+            multi.CalculateWorldCoords(new PelroNex.GeometryObjects.Point(string.Empty, 1000, 2010, 50));
+            Assert.Equal(Math.Sqrt(multi.UsedWorldImagePoints.Average(p => p.ErrorXY * p.ErrorXY)), multi.ReprojectionErrorXY, 6);
 
             var random = new Random(3);
             var points = Enumerable.Range(0, 8).Select(i =>

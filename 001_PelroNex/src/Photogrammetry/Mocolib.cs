@@ -4,6 +4,7 @@ namespace PelroNex.Photogrammetry
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Drawing;
+    using System.Globalization;
     using System.Linq;
     using PelroNex.GeometryObjects;
     using DotNetMatrix;
@@ -49,7 +50,7 @@ namespace PelroNex.Photogrammetry
             set
             {
                 WorldPoint.X = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("WorldPointX"));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("WorldX"));
             }
         }
         public double WorldY
@@ -214,15 +215,16 @@ namespace PelroNex.Photogrammetry
         }
 
         /// <summary>
-        /// Writes 23 fields in the order FromStringWithGuid reads them. Parsing splits on both ';'
-        /// and ',', so a name, type or number containing either character shifts every later field.
+        /// Writes 23 fields in the order FromStringWithGuid reads them, numbers with a decimal point
+        /// whatever the culture. Parsing splits on both ';' and ',', so a name or type containing
+        /// either character shifts every later field.
         /// </summary>
         public override string ToString()
         {
             return string.Join(";", new string[]{SerialNumber.ToString(),Name
-                            ,WorldX.ToString(),WorldY.ToString(),WorldZ.ToString()
-                            ,LeftX.ToString(),LeftY.ToString(),LeftPoint.ProjectedX.ToString(),LeftPoint.ProjectedY.ToString()
-                            ,RightX.ToString(),RightY.ToString(),RightPoint.ProjectedX.ToString(),RightPoint.ProjectedY.ToString()
+                            ,WorldX.ToString(CultureInfo.InvariantCulture),WorldY.ToString(CultureInfo.InvariantCulture),WorldZ.ToString(CultureInfo.InvariantCulture)
+                            ,LeftX.ToString(CultureInfo.InvariantCulture),LeftY.ToString(CultureInfo.InvariantCulture),LeftPoint.ProjectedX.ToString(CultureInfo.InvariantCulture),LeftPoint.ProjectedY.ToString(CultureInfo.InvariantCulture)
+                            ,RightX.ToString(CultureInfo.InvariantCulture),RightY.ToString(CultureInfo.InvariantCulture),RightPoint.ProjectedX.ToString(CultureInfo.InvariantCulture),RightPoint.ProjectedY.ToString(CultureInfo.InvariantCulture)
                             ,LeftPoint.BndBox.X.ToString(),LeftPoint.BndBox.Y.ToString(),LeftPoint.BndBox.Width.ToString(),LeftPoint.BndBox.Height.ToString()
                             ,RightPoint.BndBox.X.ToString(),RightPoint.BndBox.Y.ToString(),RightPoint.BndBox.Width.ToString(),RightPoint.BndBox.Height.ToString()
                             ,Type
@@ -278,14 +280,14 @@ namespace PelroNex.Photogrammetry
         {
             string[] splits = s.Split(new[] { ';', ',' });
             WorldStereoImagePoint p = new WorldStereoImagePoint(
-                (float)Convert.ToDouble(splits[4]), (float)Convert.ToDouble(splits[5]),
-                (float)Convert.ToDouble(splits[8]), (float)Convert.ToDouble(splits[9]),
-                new GeometryObjects.Point(splits[0], Convert.ToDouble(splits[1]), Convert.ToDouble(splits[2]), Convert.ToDouble(splits[3])),
+                (float)Convert.ToDouble(splits[4], CultureInfo.InvariantCulture), (float)Convert.ToDouble(splits[5], CultureInfo.InvariantCulture),
+                (float)Convert.ToDouble(splits[8], CultureInfo.InvariantCulture), (float)Convert.ToDouble(splits[9], CultureInfo.InvariantCulture),
+                new GeometryObjects.Point(splits[0], Convert.ToDouble(splits[1], CultureInfo.InvariantCulture), Convert.ToDouble(splits[2], CultureInfo.InvariantCulture), Convert.ToDouble(splits[3], CultureInfo.InvariantCulture)),
                 PointTypeEnum.Control);
-            p.LeftPoint.ProjectedX = (float)Convert.ToDouble(splits[6]);
-            p.LeftPoint.ProjectedY = (float)Convert.ToDouble(splits[7]);
-            p.RightPoint.ProjectedX = (float)Convert.ToDouble(splits[10]);
-            p.RightPoint.ProjectedY = (float)Convert.ToDouble(splits[11]);
+            p.LeftPoint.ProjectedX = (float)Convert.ToDouble(splits[6], CultureInfo.InvariantCulture);
+            p.LeftPoint.ProjectedY = (float)Convert.ToDouble(splits[7], CultureInfo.InvariantCulture);
+            p.RightPoint.ProjectedX = (float)Convert.ToDouble(splits[10], CultureInfo.InvariantCulture);
+            p.RightPoint.ProjectedY = (float)Convert.ToDouble(splits[11], CultureInfo.InvariantCulture);
             if (!(splits.Count() < 20))
             {
                 p.LeftPoint.BndBox = new Rectangle(Convert.ToInt32(splits[12]), Convert.ToInt32(splits[13]),
@@ -314,15 +316,15 @@ namespace PelroNex.Photogrammetry
         {
             string[] splits = s.Split(new[] { ';', ',' });
             WorldStereoImagePoint p = new WorldStereoImagePoint(
-                (float)Convert.ToDouble(splits[5]), (float)Convert.ToDouble(splits[6]),
-                (float)Convert.ToDouble(splits[9]), (float)Convert.ToDouble(splits[10]),
-                new GeometryObjects.Point(splits[1], Convert.ToDouble(splits[2]), Convert.ToDouble(splits[3]), Convert.ToDouble(splits[4])),
+                (float)Convert.ToDouble(splits[5], CultureInfo.InvariantCulture), (float)Convert.ToDouble(splits[6], CultureInfo.InvariantCulture),
+                (float)Convert.ToDouble(splits[9], CultureInfo.InvariantCulture), (float)Convert.ToDouble(splits[10], CultureInfo.InvariantCulture),
+                new GeometryObjects.Point(splits[1], Convert.ToDouble(splits[2], CultureInfo.InvariantCulture), Convert.ToDouble(splits[3], CultureInfo.InvariantCulture), Convert.ToDouble(splits[4], CultureInfo.InvariantCulture)),
                 PointTypeEnum.Control);
             p.SerialNumber = Guid.Parse(splits[0]);
-            p.LeftPoint.ProjectedX = (float)Convert.ToDouble(splits[7]);
-            p.LeftPoint.ProjectedY = (float)Convert.ToDouble(splits[8]);
-            p.RightPoint.ProjectedX = (float)Convert.ToDouble(splits[11]);
-            p.RightPoint.ProjectedY = (float)Convert.ToDouble(splits[12]);
+            p.LeftPoint.ProjectedX = (float)Convert.ToDouble(splits[7], CultureInfo.InvariantCulture);
+            p.LeftPoint.ProjectedY = (float)Convert.ToDouble(splits[8], CultureInfo.InvariantCulture);
+            p.RightPoint.ProjectedX = (float)Convert.ToDouble(splits[11], CultureInfo.InvariantCulture);
+            p.RightPoint.ProjectedY = (float)Convert.ToDouble(splits[12], CultureInfo.InvariantCulture);
             if (!(splits.Count() < 21))
             {
                 p.LeftPoint.BndBox = new Rectangle(Convert.ToInt32(splits[13]), Convert.ToInt32(splits[14]),
@@ -699,8 +701,8 @@ namespace PelroNex.Photogrammetry
         }
         public override string ToString()
         {
-            return string.Join(";", new string[]{Name,WorldX.ToString(),WorldY.ToString(),WorldZ.ToString()
-                ,X.ToString(),Y.ToString(),ProjectedX.ToString(),ProjectedY.ToString(),pointType.ToString()});
+            return string.Join(";", new string[]{Name,WorldX.ToString(CultureInfo.InvariantCulture),WorldY.ToString(CultureInfo.InvariantCulture),WorldZ.ToString(CultureInfo.InvariantCulture)
+                ,X.ToString(CultureInfo.InvariantCulture),Y.ToString(CultureInfo.InvariantCulture),ProjectedX.ToString(CultureInfo.InvariantCulture),ProjectedY.ToString(CultureInfo.InvariantCulture),pointType.ToString()});
         }
         /// <summary>
         /// Uses the OpenCV camera kept by the Camera and CameraOpenCV setters. ProjectedPointF is
@@ -728,14 +730,14 @@ namespace PelroNex.Photogrammetry
         {
             string[] splits = s.Split(new char[] { ';', ',' });
             if (splits.Length == 4)
-                return new WorldImagePoint(0, 0, Convert.ToDouble(splits[1]), Convert.ToDouble(splits[2])
-                    , Convert.ToDouble(splits[3]), PointTypeEnum.Control) { Name = splits[0] };
-            var wp = new WorldImagePoint(0, 0, Convert.ToDouble(splits[1]), Convert.ToDouble(splits[2])
-                    , Convert.ToDouble(splits[3]), PointTypeEnum.Control) { Name = splits[0] };
-            wp.X = (float)Convert.ToDouble(splits[4]);
-            wp.Y = (float)Convert.ToDouble(splits[5]);
-            wp.ProjectedX = (float)Convert.ToDouble(splits[6]);
-            wp.ProjectedY = (float)Convert.ToDouble(splits[7]);
+                return new WorldImagePoint(0, 0, Convert.ToDouble(splits[1], CultureInfo.InvariantCulture), Convert.ToDouble(splits[2], CultureInfo.InvariantCulture)
+                    , Convert.ToDouble(splits[3], CultureInfo.InvariantCulture), PointTypeEnum.Control) { Name = splits[0] };
+            var wp = new WorldImagePoint(0, 0, Convert.ToDouble(splits[1], CultureInfo.InvariantCulture), Convert.ToDouble(splits[2], CultureInfo.InvariantCulture)
+                    , Convert.ToDouble(splits[3], CultureInfo.InvariantCulture), PointTypeEnum.Control) { Name = splits[0] };
+            wp.X = (float)Convert.ToDouble(splits[4], CultureInfo.InvariantCulture);
+            wp.Y = (float)Convert.ToDouble(splits[5], CultureInfo.InvariantCulture);
+            wp.ProjectedX = (float)Convert.ToDouble(splits[6], CultureInfo.InvariantCulture);
+            wp.ProjectedY = (float)Convert.ToDouble(splits[7], CultureInfo.InvariantCulture);
             if (splits.Count() > 8)
             {
                 if (Enum.TryParse<PointTypeEnum>(splits[8], out var ptype))

@@ -76,10 +76,10 @@ namespace PelroNex.Photogrammetry
         /// Points are joined with a pipe, which FromString splits on, so point text must not
         /// contain one.
         /// </summary>
-        public string ToString() => string.Join("|", this.Select(x => x.ToString()));
+        public override string ToString() => string.Join("|", this.Select(x => x.ToString()));
         public static WorldStereoImageLine FromString(string s)
         {
-            string[] parts = s.Split('|');
+            string[] parts = s.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             WorldStereoImageLine line=new WorldStereoImageLine();
             foreach (var part in parts)
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using NetTopologySuite.Geometries;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Globalization;
 
 namespace PelroNex.Photogrammetry.Observations
 {
@@ -89,14 +90,13 @@ namespace PelroNex.Photogrammetry.Observations
         }
 
         /// <summary>
-        /// The sum covers only the used points but is divided by the count of all points, so
-        /// excluded observations lower the value.
+        /// The RMS over the used points only; excluded observations do not count.
         /// </summary>
         public double ReprojectionErrorXY
         {
             get
             {
-                return Math.Sqrt(this.UsedWorldImagePoints.Sum(x => x.ErrorXY * x.ErrorXY) / worldImagePoints.Count);
+                return Math.Sqrt(this.UsedWorldImagePoints.Sum(x => x.ErrorXY * x.ErrorXY) / UsedWorldImagePoints.Count);
             }
         }
         #endregion
@@ -153,11 +153,11 @@ namespace PelroNex.Photogrammetry.Observations
             return wppoint;
         }
 
-        public  string ToString()
+        public override string ToString()
         {
-            return String.Join(";", new string[] { this.Name, this.WorldX.ToString(), this.WorldY.ToString(), this.WorldZ.ToString(),
-                                String.Join(";",this.WorldImagePoints.Select(x=>String.Join(";",new string[]{x.X.ToString(),x.Y.ToString(),
-                                    x.ProjectedX.ToString(),x.ProjectedY.ToString()}))) });
+            return String.Join(";", new string[] { this.Name, this.WorldX.ToString(CultureInfo.InvariantCulture), this.WorldY.ToString(CultureInfo.InvariantCulture), this.WorldZ.ToString(CultureInfo.InvariantCulture),
+                                String.Join(";",this.WorldImagePoints.Select(x=>String.Join(";",new string[]{x.X.ToString(CultureInfo.InvariantCulture),x.Y.ToString(CultureInfo.InvariantCulture),
+                                    x.ProjectedX.ToString(CultureInfo.InvariantCulture),x.ProjectedY.ToString(CultureInfo.InvariantCulture)}))) });
           }
 
         #region IWorldImageGeometry Members
@@ -231,12 +231,13 @@ namespace PelroNex.Photogrammetry.Observations
 
         /// <summary>
         /// Parses the format written by ToString: name;X;Y;Z and then groups of four values,
-        /// X;Y;ProjX;ProjY. Commas are also taken as separators.
+        /// X;Y;ProjX;ProjY. Commas are also taken as separators; numbers are written and read
+        /// with a decimal point whatever the culture.
         /// </summary>
         public static WorldMultiImagePoint FromString(string s)
         {
             string[] split = s.Split(new char[] {';',','});
-            var point = new GeometryObjects.Point(split[0],Convert.ToDouble(split[1]),Convert.ToDouble(split[2]),Convert.ToDouble(split[3]));
+            var point = new GeometryObjects.Point(split[0],Convert.ToDouble(split[1], CultureInfo.InvariantCulture),Convert.ToDouble(split[2], CultureInfo.InvariantCulture),Convert.ToDouble(split[3], CultureInfo.InvariantCulture));
            
             WorldMultiImagePoint imagePoint = new WorldMultiImagePoint(point);
             var subsplit = split.Skip(4).ToArray();
@@ -245,11 +246,11 @@ namespace PelroNex.Photogrammetry.Observations
             for (int i = 0; i < subsplit.Count(); i += 4)
             {
                 // Parsed observations are Control points with no camera attached.
-                var wpoint = new WorldImagePoint((float)Convert.ToDouble(subsplit[i]), (float)Convert.ToDouble(subsplit[i+1]), 
+                var wpoint = new WorldImagePoint((float)Convert.ToDouble(subsplit[i], CultureInfo.InvariantCulture), (float)Convert.ToDouble(subsplit[i+1], CultureInfo.InvariantCulture), 
                         0,0,0, PointTypeEnum.Control);
 
-                wpoint.ProjectedX =(float) Convert.ToDouble(subsplit[i+2]);
-                wpoint.ProjectedY = (float)Convert.ToDouble(subsplit[i+3]);
+                wpoint.ProjectedX =(float) Convert.ToDouble(subsplit[i+2], CultureInfo.InvariantCulture);
+                wpoint.ProjectedY = (float)Convert.ToDouble(subsplit[i+3], CultureInfo.InvariantCulture);
                  
                  
                 imagePoint.Add(wpoint);
