@@ -199,6 +199,7 @@ namespace PelroNex
                 // Dispose done by using.
             }
             var bytes = GetBitmapBytes(newImage);
+            newImage.Dispose();
             return bytes;
         }
 
@@ -210,28 +211,38 @@ namespace PelroNex
         public static void foo()
         {
             string testFile = @"S:\GeonoesisVideo\landalin_test_data\20200512-out\2020-5-12_15-27-49-L.png";
-            var cameraImage = ConvertTo32bpp(new Bitmap(testFile));
-            var bytes = cameraImage.GetBitmapBytes();
+            var cameraFile = new Bitmap(testFile);
+            var cameraImage = ConvertTo32bpp(cameraFile);
+            cameraFile.Dispose();
+            // The 32 bpp pixels are four bytes per pixel; they are given to OpenCV as four float
+            // channels.
+            var bytes = cameraImage.GetBitmapBytes().Select(b => (float)b).ToArray();
             System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(bytes, System.Runtime.InteropServices.GCHandleType.Pinned);
             IntPtr imgptr1 = handle.AddrOfPinnedObject();
-            var cameraIplImage = new IplImage(new OpenCV.Net.Size(cameraImage.Width, cameraImage.Height), IplDepth.F32, 3, imgptr1);
+            var cameraIplImage = new IplImage(new OpenCV.Net.Size(cameraImage.Width, cameraImage.Height), IplDepth.F32, 4, imgptr1);
 
             string templateFile = @"S:\GeonoesisVideo\landalin_test_data\20200512-out\template.PNG";
-            var templateImage = ConvertTo32bpp(new Bitmap(templateFile));
-            var templatebytes = templateImage.GetBitmapBytes();
+            var templateFileImage = new Bitmap(templateFile);
+            var templateImage = ConvertTo32bpp(templateFileImage);
+            templateFileImage.Dispose();
+            var templatebytes = templateImage.GetBitmapBytes().Select(b => (float)b).ToArray();
             System.Runtime.InteropServices.GCHandle templatehandle = System.Runtime.InteropServices.GCHandle.Alloc(templatebytes, System.Runtime.InteropServices.GCHandleType.Pinned);
             IntPtr templateptr = templatehandle.AddrOfPinnedObject();
-            var templateIplImage = new IplImage(new OpenCV.Net.Size(templateImage.Width, templateImage.Height), IplDepth.F32, 3, templateptr);
+            var templateIplImage = new IplImage(new OpenCV.Net.Size(templateImage.Width, templateImage.Height), IplDepth.F32, 4, templateptr);
             // The match map has one value per template position: image size minus template size
             // plus one in each direction.
             var mapImage = new IplImage(new OpenCV.Net.Size(cameraIplImage.Width - templateIplImage.Width + 1, cameraIplImage.Height - templateIplImage.Height + 1), IplDepth.F32, 1);
 
             CV.MatchTemplate(cameraIplImage, templateIplImage, mapImage, TemplateMatchingMethod.CCoeff);
+            handle.Free();
+            templatehandle.Free();
 
-            // One byte per map pixel is copied, although the map is 32-bit float.
-            var byteArray = new byte[mapImage.Size.Height * mapImage.Size.Width];
-            System.Runtime.InteropServices.Marshal.Copy(mapImage.ImageData, byteArray, 0, byteArray.Length);
-            var bitmap = new Bitmap(mapImage.Size.Width, mapImage.Height, mapImage.Size.Width, System.Drawing.Imaging.PixelFormat.Format8bppIndexed, System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(byteArray, 0));
+            // The map is 32-bit float: it is copied as floats and scaled to a grey level per map pixel.
+            var floatArray = new float[mapImage.Size.Height * mapImage.Size.Width];
+            System.Runtime.InteropServices.Marshal.Copy(mapImage.ImageData, floatArray, 0, floatArray.Length);
+            float min = floatArray.Min(), max = floatArray.Max();
+            var bitmap = new Bitmap(mapImage.Size.Width, mapImage.Height);
+            for (int i = 0; i < floatArray.Length; i++) { var v = (int)(255 * (floatArray[i] - min) / (max - min)); bitmap.SetPixel(i % mapImage.Size.Width, i / mapImage.Size.Width, Color.FromArgb(v, v, v)); }
             bitmap.Save(@"S:\GeonoesisVideo\landalin_test_data\20200512-out\map.PNG");
 
 
