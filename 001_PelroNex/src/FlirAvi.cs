@@ -68,6 +68,8 @@ namespace PelroNex
             }
             catch
             {
+                fliravi_Close(mv);
+                fliravi_DestroyObject(mv);
                 throw new Exception("Unable to load video from file " + fname);
             }
 
@@ -187,6 +189,7 @@ namespace PelroNex
 
                 // Despite the variable name, the cached and returned bitmap is 32bpp.
                 var bitmap24bpp = ConvertTo32bpp(bitmap);
+                bitmap.Dispose();
 
                 lock (Bitmaps)
                 {
@@ -205,7 +208,10 @@ namespace PelroNex
                 return bitmap24bpp;
             }
             else
+            {
+                fliravi_FreeAllocatedFrame(mv, mem);
                 throw new Exception(fliravi_LastError(mv));
+            }
         }
 
         /// <summary>
@@ -238,10 +244,13 @@ namespace PelroNex
                 fliravi_FreeAllocatedFrame(mv, mem);
 
                 //Return the bitmap
-                return ConvertTo32bpp(bitmap);
+                using (bitmap) return ConvertTo32bpp(bitmap);
             }
             else
+            {
+                fliravi_FreeAllocatedFrame(mv, mem);
                 throw new Exception(fliravi_LastError(mv));
+            }
         }
 
         /// <summary>
