@@ -13,7 +13,10 @@ namespace PelroNex
         private GeoRefAvi RightAvi;
 
         public GeoRefStereoAvi(string leftAviFileName, string rightAviFileName, STTrajectory trajectory) : base(leftAviFileName, trajectory)
-            => RightAvi = new GeoRefAvi(rightAviFileName, trajectory);
+        {
+            try { RightAvi = new GeoRefAvi(rightAviFileName, trajectory); }
+            catch { base.Dispose(); throw; }
+        }
 
         public new GeoRefStereoFrame GetFrame(int n)
         {
@@ -77,10 +80,9 @@ namespace PelroNex
             => new GeoRefStereoFrameLite(GetSTPoint(dateTime));
 
         /// <summary>
-        /// Hides rather than overrides, so calls through a GeoRefAvi or IDisposable reference skip
-        /// the right video.
+        /// Releases both videos, also when called through a GeoRefAvi or IDisposable reference.
         /// </summary>
-        public new void Dispose()
+        public override void Dispose()
         {
             base.Dispose();
             RightAvi.Dispose();

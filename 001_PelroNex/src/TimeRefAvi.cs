@@ -67,7 +67,7 @@ namespace PelroNex
                 var strRead = new StreamReader(fs);
                 // Only the text before the first '-' or ';' on each line is parsed. Line n is the
                 // timestamp of frame n.
-                do
+                while (!strRead.EndOfStream)
                 {
                     var strLine = strRead.ReadLine();
                     var splits = strLine.Split('-', ';');
@@ -75,7 +75,7 @@ namespace PelroNex
                     mms = mms.Round(ts);
                     DateTimes.Add(mms);
                 }
-                while (!strRead.EndOfStream);
+                strRead.Close();
             }
         }
 
@@ -119,6 +119,7 @@ namespace PelroNex
         /// <returns>The list of frame points.</returns>
         public List<WorldImagePoint> GetPoints(int i)
         {
+            i -= BaseFrameIndex;
             var avi = flirAvis.FirstOrDefault(x => x.BaseFrame <= i && x.BaseFrame + x.NumOfFrames > i);
             return avi?.GetPoints(i);
         }
@@ -162,7 +163,7 @@ namespace PelroNex
             return DateTimes[i - BaseFrameIndex];
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             foreach (var avi in flirAvis)
                 avi.Dispose();

@@ -261,6 +261,17 @@ namespace PelroNex.Tests
         }
 
         [Fact]
+        public void VideoGivesFramesAndTheirPointsInTheCallersNumbering()
+        {
+            using (var video = new TimeRefAvi(Path.Combine(Create(), "2024-5-12_15-27-52-L-0000.avi")) { BaseFrameIndex = 5 })
+            {
+                Assert.Equal(8, Mark(video.GetFrame(8)));
+                // Frames 5 to 14 each have a point list of their own.
+                Assert.Equal(10, Enumerable.Range(5, 10).Select(video.GetPoints).Where(p => p != null).Distinct().Count());
+            }
+        }
+
+        [Fact]
         public void TrajectoriesInterpolateFindCloseAndRoundTrip()
         {
             var folder = Create();
