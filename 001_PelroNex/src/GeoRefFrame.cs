@@ -90,17 +90,18 @@ namespace PelroNex
             if (string.IsNullOrEmpty(filename) && string.IsNullOrEmpty(FileName))
                 throw new Exception("FileName must be already set");
 
-            var sr = new StreamReader(string.IsNullOrEmpty(filename) ? PointFileName : filename);
-
-            Points.Clear();
-            while (!sr.EndOfStream)
+            using (var sr = new StreamReader(string.IsNullOrEmpty(filename) ? PointFileName : filename))
             {
-                var line = sr.ReadLine();
-                var imgpnt = WorldImagePoint.FromString(line);
-                Points.Add(imgpnt);
-            }
+                Points.Clear();
+                while (!sr.EndOfStream)
+                {
+                    var line = sr.ReadLine();
+                    var imgpnt = WorldImagePoint.FromString(line);
+                    Points.Add(imgpnt);
+                }
 
-            sr.Close();
+                sr.Close();
+            }
         }
 
         /// <summary>

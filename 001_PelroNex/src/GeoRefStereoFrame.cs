@@ -126,6 +126,8 @@ namespace PelroNex
                 // disk.
                 var leftbitmap = FlirAvi.ConvertTo32bpp(bitLeft);
                 var rightbitmap = FlirAvi.ConvertTo32bpp(bitRight);
+                bitLeft.Dispose();
+                bitRight.Dispose();
 
                 var points = new List<WorldStereoImagePoint>();
                 if (File.Exists(pointsfile))
@@ -140,6 +142,7 @@ namespace PelroNex
 
                         points.Add(ptsfromstring);
                     }
+                    ptsread.Close();
                 }
 
 
@@ -276,7 +279,7 @@ namespace PelroNex
 
             using (var info = new StreamWriter(infoFile))
             {
-                info.WriteLine(STPoint.ToString());
+                info.WriteLine(STPoint?.ToString());
                 info.Close();
             }
 

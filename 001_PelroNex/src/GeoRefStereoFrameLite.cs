@@ -132,7 +132,7 @@ namespace PelroNex
         /// <returns>
         /// A point as string representation.
         /// </returns>
-        public string ToString()
+        public override string ToString()
         {
             // For example, index 3 gives "3;" followed by the point text, or just "3;" when
             // STPoint is null.
@@ -162,7 +162,7 @@ namespace PelroNex
             // Right coordinates start at 0 and are filled from the first right point with an equal
             // WorldPoint. Unmatched left points keep 0,0. Right points with no left partner are
             // dropped.
-            retval.AddRange(lpoints?.Select(x => new WorldStereoImagePoint(x.X, x.Y, 0, 0, x.WorldPoint, x.PointType)));
+            retval.AddRange(lpoints?.Select(x => new WorldStereoImagePoint(x.X, x.Y, 0, 0, x.WorldPoint, x.PointType)) ?? Enumerable.Empty<WorldStereoImagePoint>());
 
             foreach (var p in retval)
             {

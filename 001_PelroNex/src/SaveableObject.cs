@@ -39,8 +39,9 @@ namespace PelroNex
         public static string ToString<T>(T obj) where T : ISaveableObject
         {
             // Fields are sorted by name so writing and reading agree on the order; renaming a
-            // field changes its slot in saved lines. A null field value throws here.
-            var variables = obj.GetType().GetFields().Where(x => x.IsPublic && !x.IsInitOnly).OrderBy(x => x.Name).Select(x => x.GetValue(obj).ToString()).ToList();
+            // field changes its slot in saved lines. Numbers are written with the invariant
+            // culture, e.g. 0.5. A null field value throws here.
+            var variables = obj.GetType().GetFields().Where(x => x.IsPublic && !x.IsInitOnly).OrderBy(x => x.Name).Select(x => x.GetValue(obj) is System.IFormattable f ? f.ToString(null, System.Globalization.CultureInfo.InvariantCulture) : x.GetValue(obj).ToString()).ToList();
             return string.Join(";", variables);
         }
         /// <summary>
@@ -81,11 +82,13 @@ namespace PelroNex
         /// <returns></returns>
         public static T FromFile<T>(string filename) where T : ISaveableObject, new()
         {
-            // Only the first line is read; a stream left open after an exception is not closed.
-            var sr = new StreamReader(filename);
-            var obj = FromString<T>(sr.ReadLine());
-            sr.Close();
-            return obj;
+            // Only the first line is read.
+            using (var sr = new StreamReader(filename))
+            {
+                var obj = FromString<T>(sr.ReadLine());
+                sr.Close();
+                return obj;
+            }
         }
         /// <summary>
         /// Private SerializableClass interfaced function to set values of an object from a list.
@@ -110,17 +113,17 @@ namespace PelroNex
                 if (variables[vIndex].FieldType.GetInterfaces().Contains(typeof(ISaveableObject)))
                 {
                     var vObj = variables[vIndex].GetValue(isaveableObj);
-                    // This count includes no name order or init-only filter beyond writability,
-                    // and nested saveable fields are counted as one value each.
-                    var l = vObj.GetType().GetFields().Where(x => x.IsPublic && !x.IsInitOnly).ToArray();
+                    // The count is that of the values the field writes, so a saveable field
+                    // nested inside it counts with all of its own values.
+                    var l = ToString((ISaveableObject)vObj).Split(';');
                     variables[vIndex].SetValue(isaveableObj, GetSaveableObject((ISaveableObject)vObj, s.Skip(sIndex).Take(l.Length).ToArray()));
                     sIndex += l.Length;
                 }
                 else
                 {
-                    // Every other field must accept a double; the value is parsed with the current
-                    // culture.
-                    variables[vIndex].SetValue(isaveableObj, System.Convert.ToDouble(s[sIndex]));
+                    // Every other field must accept a double; the value is parsed with the invariant
+                    // culture, as ToString writes it.
+                    variables[vIndex].SetValue(isaveableObj, System.Convert.ToDouble(s[sIndex], System.Globalization.CultureInfo.InvariantCulture));
                     sIndex++;
                 }
             }

@@ -4,6 +4,7 @@ using PelroNex.Photogrammetry;
 using PelroNex.STObjects;
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -258,6 +259,26 @@ namespace PelroNex.Tests
             Assert.Equal(Ring.ToString(), read.Ring.ToString());
             Assert.Equal(new[] { "lamp" }, read.Points.Select(p => p.Type));
             Assert.Contains("<name>lamp</name>", File.ReadAllText(Path.Combine(folder, "4-L.xml")));
+            // Formatted as an object, the frame shows its index and position.
+            Assert.Equal("4;" + frame.STPoint, $"{frame}");
+            // A frame read back saves into the folder it was read from.
+            read.Save(folder);
+            // Read without its info file, a frame has no position; it saves too, also under a
+            // culture with a decimal comma, and reads back its ring (with its -0.5) and points.
+            File.Delete(Path.Combine(folder, "4-info.txt"));
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                GeoRefStereoFrame.FromFile(Path.Combine(folder, "4-L.jpg")).Save(folder);
+                read = GeoRefStereoFrame.FromFile(Path.Combine(folder, "4-L.jpg"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(Ring.ToString(), read.Ring.ToString());
+            Assert.Equal(new[] { "lamp" }, read.Points.Select(p => p.Type));
         }
 
         [Fact]
