@@ -48,9 +48,11 @@ namespace PelroNex
             LayerCollection lc = new LayerCollection();
             foreach (BackgroundLayerFolder bfolder in BackgroundFolders)
             {
-                // ConstructLayer returns null when the vrt cannot be built or GDAL fails. That
-                // null reaches the next call unchecked.
+                // ConstructLayer returns null when the vrt cannot be built or GDAL fails. Such a
+                // folder gives no layer.
                 GdalRasterLayer layer = bfolder.ConstructLayer();
+                if (layer == null)
+                    continue;
                 layer.AssignTransformationToMapCS(null, Geonoesis.Maps.Transforms.Predefined.GoogleMercator2Wgs.SourceCS);
                 lc.Add(layer);
             }
@@ -301,6 +303,8 @@ namespace PelroNex
                 }
             }
             var closestpoint = stpoints.OrderBy(x => x.Item1.STPoint.Distance(coordinate)).FirstOrDefault();
+            if (closestpoint == null)
+                return null;
             var gf = closestpoint.Item2.GetFrame(coordinate);
             SetFramePointsEtc(gf);
             return gf;
@@ -1242,6 +1246,8 @@ namespace PelroNex
                 {
                     RepresentativeObject = ro;
                     RepresentativeBitmap = isLeft ? representativeObject.LeftBitmap : representativeObject.RightBitmap;
+                    // ro shares those crops, so RepresentativeBitmapIsLeft finds the same bitmap.
+                    ro.SetBitmaps(representativeObject);
                 }
             }
             /// <summary>
@@ -1340,11 +1346,12 @@ namespace PelroNex
             }
             /// <summary>
             /// Reuses already cropped bitmaps instead of reloading frames. The references are
-            /// shared, not copied.
+            /// shared, not copied. A left crop the other object lacks keeps this one's, which
+            /// RepresentativeBitmapIsLeft compares with.
             /// </summary>
             public void SetBitmaps(FeatureObject otherObject)
             {
-                this.leftbitmap = otherObject.leftbitmap;
+                this.leftbitmap = otherObject.leftbitmap ?? this.leftbitmap;
                 this.rightbitmap = otherObject.rightbitmap;
             }
 

@@ -74,6 +74,8 @@ namespace PelroNex.Tests
                 Assert.All(Enumerable.Range(0, 10), k => Assert.Equal(5 + k, Mark(project.GetFrame(SecondStart.AddMilliseconds(100 * k)).LeftBitmap)));
                 var (e, n) = Position(SecondStart.AddMilliseconds(750));
                 Assert.Equal(12, Mark(project.GetFrame(new Coordinate(e, n)).LeftBitmap));
+                // Far from every trajectory there is no frame.
+                Assert.Null(project.GetFrame(new Coordinate(0, 0)));
                 Assert.Equal(SecondStart.AddMilliseconds(700), project.GetSTPoint(12).DateTime);
                 (e, n) = Position(SecondStart.AddMilliseconds(700));
                 Assert.Equal(e, project.GetFrameLite(12).STPoint.X, 2);
@@ -121,6 +123,9 @@ namespace PelroNex.Tests
                 Assert.Equal(new[] { "manhole" }, project.FeatureClasses.Keys);
                 Assert.Single(project.PointsToDatatable().Rows);
                 Assert.IsType<LineString>(((SharpMap.Data.FeatureDataRow)project.LinesToDatatable().Rows[0]).Geometry);
+                // Saved again, the class keeps the left picture as its representative.
+                project.SaveShapes(folder);
+                Assert.Equal("manhole;12;0;True", File.ReadAllText(Path.Combine(folder, "featuretypes.feat")).Trim());
             }
         }
 
@@ -222,6 +227,8 @@ namespace PelroNex.Tests
                 PelroNex.Properties.Settings.Default["GdalBuildVrt"] = "/usr/bin/gdalbuildvrt";
                 PelroNex.Properties.Settings.Default["GdalPluginsFolder"] = "/usr/lib/x86_64-linux-gnu/gdalplugins";
                 project.BackgroundFolders.Add(new GeoRefStereoAviProject.BackgroundLayerFolder(rasters, "tiles"));
+                // A folder whose layer cannot be built (here one moved away) gives no layer.
+                project.BackgroundFolders.Add(new GeoRefStereoAviProject.BackgroundLayerFolder(Path.Combine(folder, "moved"), "moved"));
                 var layer = project.GetBackgroundLayers().Single();
                 Assert.Equal(("tiles", Path.Combine(rasters, "index.vrt")), (layer.LayerName, layer.Filename));
                 Assert.Contains("tile.jpg", File.ReadAllText(layer.Filename));
