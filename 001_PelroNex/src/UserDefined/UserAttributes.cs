@@ -78,27 +78,30 @@ namespace PelroNex.UserDefined
 			var ret = new JsonRootObject();
 			var filePath = CreateJsonFile(ProjectFolder);
 
-			// On a missing or unreadable file an empty root is used, so a later write replaces the
-			// file contents.
+			// On a missing or unreadable file an empty root is used. A file that could not be read
+			// is not written over (see WriteRootToFile), so its contents are kept.
 			if (File.Exists(filePath))
 			{
 				try
 				{
 					var str = File.ReadAllText(filePath);
-					// A file containing "null" deserialises to null and would make later accesses
-					// fail.
-					ret = JsonConvert.DeserializeObject<JsonRootObject>(str);
+					// An empty file or one containing "null" deserialises to null and keeps the
+					// empty root.
+					ret = JsonConvert.DeserializeObject<JsonRootObject>(str) ?? ret;
 				}
 				catch (IOException e)
 				{
+					_rootReadFailed = true;
 					MessageBox.Show("IO error in file: " + "\n" + filePath + "\n" + e.Message);
 				}
 				catch (JsonException e)
 				{
+					_rootReadFailed = true;
 					MessageBox.Show("Parsing error in file: " + "\n" + filePath + "\n" + e.Message);
 				}
 				catch (Exception e)
 				{
+					_rootReadFailed = true;
 					MessageBox.Show("Error in file : " + "\n" + filePath + "\n" + e.Message);	
 				}
 			}
@@ -124,6 +127,9 @@ namespace PelroNex.UserDefined
 			{
 				var jsonstr = JsonConvert.SerializeObject(RootObject,
 					Newtonsoft.Json.Formatting.Indented);
+
+				// The empty root used for a file that could not be read is not saved in its place.
+				if (_rootReadFailed) throw new IOException("The attributes file could not be read");
 
 				// Any failure is reported in a message box and swallowed, so callers cannot tell
 				// whether the save succeeded.
@@ -210,6 +216,10 @@ namespace PelroNex.UserDefined
 			if (oldAttType != newAttType)
 				throw new Exception("Cannot replace attribute with different types," +
 											string.Format("\nfound {0} replacement {1}", oldAttType, newAttType));
+
+			// A new name taken by another definition would make Add throw after the old one is removed.
+			if (!oldAttName.Equals(newAttName, StringComparison.OrdinalIgnoreCase) && RootObject.AttributesDefinitions.ContainsKey(newAttName))
+				throw new Exception("Cannot replace attribute, " + newAttName + " already exists");
 
 			// destroys current definition
 			if (RootObject.AttributesDefinitions.Remove(oldAttName))
@@ -317,6 +327,8 @@ namespace PelroNex.UserDefined
 		#region Json_serialization_objects
 
 		private JsonRootObject _rootObject = null;
+
+		private bool _rootReadFailed;
 
 		private string _projectFolder;
 
