@@ -527,19 +527,19 @@ namespace PelroNex
         public void FixRollAndPitchBruteforce(GeoRefStereoFrame f)
         {
             SortedDictionary<Tuple<double, double>, List<WorldStereoImagePoint>> rollandpitch = new SortedDictionary<Tuple<double, double>, List<WorldStereoImagePoint>>();
-            // Full grid search: 20/0.05 = 400 steps per axis, or 160000 combinations, each
+            // Full grid search: 2*20/0.05 = 800 steps per axis, or 640000 combinations, each
             // recomputing every point of the frame.
             int range = 20;//how mant degrees before and after actual value
             double res = 0.05; //degress granularity
             Exterior original = ProjectSetup.Exterior;
             Angle roll = new Angle(ProjectSetup.Exterior.omega - range, AngleUnits.Degrees);
-            for (int i = 0; i < range / res; i++)
+            for (int i = 0; i < 2 * range / res; i++)
             {
                 Angle newroll = roll + (i * res);
                 Exterior ext = ProjectSetup.Exterior;
                 ext.omega = newroll.GetValue(AngleUnits.Degrees).Value;
                 Angle ptic = new Angle(ProjectSetup.Exterior.kappa - range, AngleUnits.Degrees);
-                for (int j = 0; j < range / res; j++)
+                for (int j = 0; j < 2 * range / res; j++)
                 {
                     List<WorldStereoImagePoint> pts = new List<WorldStereoImagePoint>();
                     Angle newptic = ptic + (j * res);
@@ -910,12 +910,11 @@ namespace PelroNex
                     ret = le;
                 }
             }
-            // The narrower search only updates YawFix. The returned fit values are those of this
-            // level's samples.
+            // The narrower search updates YawFix and returns the fit values of the deepest level.
             if (Math.Abs(ProjectSetup.YawFix - fixedAngle) > toler || (range / 5).Value > toler)
             {
                 ProjectSetup.YawFix = fixedAngle;
-                FixYaw2(tuples, (range / 5), toler);
+                ret = FixYaw2(tuples, (range / 5), toler);
             }
             return ret;
         }

@@ -13,9 +13,9 @@ namespace PelroNex.UserDefined
 			if (string.IsNullOrEmpty(value)) return DBNull.Value;
 
 			DateTime newvalue;
-			// Any string matching the fixed timestamp format becomes a DateTime whatever the
-			// requested type, so a 14-digit string column value would come back as a date.
-			if (DateTime.TryParseExact(value, DATEFORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out newvalue))
+			// Only a DateTime column reads the fixed timestamp format, so a 14-digit value of
+			// another type keeps that type.
+			if (type == typeof(DateTime) && DateTime.TryParseExact(value, DATEFORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out newvalue))
 			{
 				return newvalue;
 			}
