@@ -119,6 +119,20 @@ namespace PelroNex.Tests
         {
             WorldStereoImageLine line = null;
             view.LineAdded += (s, e) => line = e.Line;
+            // At the screen's bottom the menu opens above the pointer, where nothing matches: Add
+            // Line then adds no line, and Backspace in a measure with no point yet does nothing.
+            var top = form.Top;
+            form.Top += Screen.PrimaryScreen.Bounds.Bottom - 10 - pic1.PointToScreen(new System.Drawing.Point(0, 200)).Y;
+            Application.DoEvents();
+            Menu(pic1, 150, 200, "AddLine_Click");
+            view.Refresh();
+            Assert.Empty(project.Lines[12]);
+            Menu(pic1, 150, 200, "MeasureItem_Click");
+            Call(view, "OnKeyDown", pic1, new PreviewKeyDownEventArgs(Keys.Back));
+            view.ActiveTool = StereoPicDgv.Tool.None;
+            form.Top = top;
+            Application.DoEvents();
+
             Menu(pic1, 100, 150, "AddLine_Click");
             Call(view, "OnClick", pic1, Mouse(MouseButtons.Left, 200, 150));
             Menu(pic1, 250, 160, "AddLineVertex_Click");

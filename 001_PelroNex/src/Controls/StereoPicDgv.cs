@@ -322,11 +322,13 @@ namespace PelroNex.Controls
         private void AddLine_Click(object sender, EventArgs e)
         {
 
-            ActiveTool = Tool.DrawLine;
             var wp = GetWorldPoint(currentpic, GetPopupMenuPoint());
+            // When the menu point cannot be matched no line is started, so no empty line is added.
+            if (wp == null)
+                return;
+            ActiveTool = Tool.DrawLine;
             // addLineVertex creates CurrentLine when it is null, so CurrentLine is set before it
-            // is added to Lines. When the menu point cannot be matched, the vertex is skipped and
-            // CurrentLine stays null.
+            // is added to Lines.
             addLineVertex(wp);
             Lines.Add(CurrentLine);
         }
@@ -709,8 +711,8 @@ namespace PelroNex.Controls
             if ((ActiveTool == Tool.DrawLine || ActiveTool == Tool.Measure) && e.KeyCode == Keys.Back)
             {
                 // Backspace removes the last vertex but always keeps the first, and the new last
-                // vertex becomes the base for distances.
-                if (CurrentLine.Count > 1)
+                // vertex becomes the base for distances. Before the first vertex it does nothing.
+                if (CurrentLine?.Count > 1)
                 {
                     CurrentLine.Remove(CurrentLine.Last());
                     basepoint = CurrentLine.Last();
