@@ -1,9 +1,11 @@
 using Geonoesis.WinForm.Controls;
 using PelroNex.Controls;
+using PelroNex.Controls.WorldImageControls.StereoControls;
 using PelroNex.Controls.WorldImageControls.StereoControls.UI;
 using PelroNex.Photogrammetry;
 using System;
 using System.ComponentModel;
+using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -255,6 +257,9 @@ namespace PelroNex.Tests
             });
             view.ShowAttributeDesigner();
             Assert.Contains("Width", grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Name));
+            // A clone of the table has its columns, the designed one too.
+            var table = (StereoDataTable)Field<BindingSource>(view, "_bs").DataSource;
+            Assert.Equal(table.Columns.Cast<DataColumn>().Select(c => c.ColumnName), table.Clone().Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             grid.CurrentCell = grid.Rows[0].Cells["Width"];
             grid.BeginEdit(false);
             grid.EditingControl.Text = "1.5";

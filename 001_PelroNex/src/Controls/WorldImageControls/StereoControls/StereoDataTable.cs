@@ -80,7 +80,11 @@ namespace PelroNex.Controls.WorldImageControls.StereoControls
             }
         }
 
-        public StereoDataTable Clone() => (StereoDataTable)base.Clone();
+        /// <summary>
+        /// The table has no parameterless constructor for DataTable's own cloning, so the clone
+        /// is built as this table was: the stereo columns and the project's attribute columns.
+        /// </summary>
+        public StereoDataTable Clone() => new StereoDataTable(_project);
 
         public StereoDataRow NewRow() => (StereoDataRow)base.NewRow();
 
