@@ -183,6 +183,17 @@ namespace PelroNex.Tests
             Call(view, "OnMouseMove", pic1, Mouse(MouseButtons.Left, 180, 100));
             Call(view, "OnMouseUp", pic1, Mouse(MouseButtons.Left, 180, 100));
             Assert.Equal(new Rectangle(140, 90, 40, 20), a.LeftPoint.BndBox);
+
+            // While measuring, a pointer that crossed a box edge and moved on is no longer a
+            // resize pointer: the next press measures on.
+            Menu(pic1, 100, 150, "MeasureItem_Click");
+            foreach (var (x, y) in new[] { (180, 100), (220, 150) })
+            {
+                Cursor.Position = pic1.PointToScreen(new System.Drawing.Point(x, y));
+                Call(view, "OnMouseMove", pic1, Mouse(MouseButtons.None, x, y));
+            }
+            Call(view, "OnMouseDown", pic1, Mouse(MouseButtons.Left, 220, 150));
+            Assert.Equal(StereoPicDgv.Tool.Measure, view.ActiveTool);
         }
 
         [Fact]

@@ -833,6 +833,8 @@ namespace PelroNex.Controls
                     {
                         if (basepoint != null && (activeTool == Tool.Measure || activeTool == Tool.DrawLine))
                         {
+                            // Off every box edge, so a resize cursor left from an edge is dropped.
+                            Cursor = Cursors.Default;
                             // The label shows the last segment and, in brackets, the whole 3D
                             // length with that segment added. Example: a line of 12.50 and a
                             // segment of 3.25 shows "3.25 (15.75)".
