@@ -114,6 +114,14 @@ namespace PelroNex.Tests
             Assert.Same(a, deleted);
             Assert.DoesNotContain(a, Points);
             Assert.Single(grid.Rows.Cast<DataGridViewRow>());
+
+            // The grid's menu offers Zoom to for its current row only, not for the deleted point
+            // that the picture's menu was last opened on.
+            var zoomTo = Field<ToolStripMenuItem>(view, "mnuZoomToPoint");
+            grid.CurrentCell = null;
+            Call(view, "OnClick", grid, Mouse(MouseButtons.Right, 5, 30));
+            Field<ContextMenuStrip>(view, "menuStrip").Close();
+            Assert.False(zoomTo.Enabled);
         }
 
         [Fact]
@@ -314,6 +322,10 @@ namespace PelroNex.Tests
                 Call(single, item, null, EventArgs.Empty);
                 Field<ContextMenuStrip>(single, "menuStrip").Close();
             }
+            // Zoom to is offered on a point only, so not in a frame with no points.
+            Call(single, "rightClick", pic, Mouse(MouseButtons.Right, 150, 100));
+            Field<ContextMenuStrip>(single, "menuStrip").Close();
+            Assert.False(Field<ToolStripItem>(single, "ZoomToItem").Enabled);
             WorldImagePoint added = null;
             single.PointAdded += (s, e) => added = (WorldImagePoint)left.Points.Last();
             Click(150, 100, "AddItem_Click");
@@ -323,6 +335,11 @@ namespace PelroNex.Tests
             Click(200, 120, "PlaceItem_Click");
             var b = left.Points.Last();
             Assert.Equal((200f, 120f), (b.X, b.Y));
+            // Zoom to goes to the right-clicked point, with no grid row current.
+            rows.CurrentCell = null;
+            Click(200, 120, "ZoomToItem_Click");
+            Assert.InRange(pic.ZoomInfo.X - (200 - pic.Width / 2), -1, 1);
+            pic.ZoomInfo = new ZoomablePictureBox.ZoomInfoClass(0, 0, 1);
 
             single.ShowWorldCoords = true;
             Assert.True(rows.Columns.Cast<DataGridViewColumn>().Where(c => c.HeaderText.StartsWith("World")).All(c => c.Visible));

@@ -184,8 +184,8 @@ namespace PelroNex.Controls
 
         private void ZoomToItem_Click(object sender, EventArgs e)
         {
-            // Zooms to the current row's point but keeps the present zoom level.
-            pic.ZoomTo(((Geonoesis.WinForm.Drawing.Point)dgvPoints.CurrentRow.DataBoundItem).PointF, pic.ZoomInfo.Zoom);
+            // Zooms to the point the menu was opened on but keeps the present zoom level.
+            pic.ZoomTo(((Geonoesis.WinForm.Drawing.Point)DeleteItem.Tag).PointF, pic.ZoomInfo.Zoom);
         }
 
         private void PlaceItem_Click(object sender, EventArgs e)
@@ -281,9 +281,10 @@ namespace PelroNex.Controls
                     DeleteItem.Tag = (WorldImagePoint)dgvPoints.CurrentRow?.DataBoundItem;
                     menuStrip.Show(dgvPoints, e.Location);
                 }
-                // Delete Observation acts on the same Tag as Delete Point, so it is enabled under
-                // the same condition.
+                // Delete Observation and Zoom to act on the same Tag as Delete Point, so they are
+                // enabled under the same condition.
                 DeleteObsItem.Enabled = DeleteItem.Enabled;
+                ZoomToItem.Enabled = DeleteItem.Enabled;
             }
         }
 

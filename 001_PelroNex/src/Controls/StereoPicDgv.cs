@@ -567,6 +567,7 @@ namespace PelroNex.Controls
                 mnuEndLine.Enabled = false;
                 mnuAddLineVertex.Enabled = false;
                 mnuDeletePoint.Enabled = _grid.CurrentRow != null;
+                mnuZoomToPoint.Enabled = mnuDeletePoint.Enabled;
                 if (_grid.CurrentRow != null)
                 {
                     var ir = _grid.CurrentRow.Index;
