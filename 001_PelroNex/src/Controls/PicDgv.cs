@@ -366,6 +366,7 @@ namespace PelroNex.Controls
             if (disposing && (components != null))
             {
                 components.Dispose();
+                menuStrip.Dispose();
             }
             base.Dispose(disposing);
         }

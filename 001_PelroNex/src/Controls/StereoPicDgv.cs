@@ -631,6 +631,7 @@ namespace PelroNex.Controls
                     if (!Project.FeatureClasses.ContainsKey(frm.Type))
                         Project.RebuildFeatureClasses();
                 }
+                frm.Dispose();
                 Refresh();
             }
             else if ((ActiveTool == Tool.SizeRectangleNSBottom || ActiveTool == Tool.SizeRectangleNSTop || ActiveTool == Tool.SizeRectangleWELeft || ActiveTool == Tool.SizeRectangleWERight) && CurrentRectangle != System.Drawing.Rectangle.Empty)
@@ -768,9 +769,10 @@ namespace PelroNex.Controls
             {
                 Update_Table(wspoint);
                 int ir = GetGridRowFromPoint(wspoint);
-                // Selecting cell 1 of the row moves the grid to the changed point. A failed lookup
-                // only writes to the debug output.
-                _grid.CurrentCell = _grid.Rows[ir].Cells[1];
+                // Selecting cell 1 of the row moves the grid to the changed point. A point with no
+                // grid row (a line vertex or a filtered-out type) selects nothing but is redrawn.
+                if (ir > -1)
+                    _grid.CurrentCell = _grid.Rows[ir].Cells[1];
                 Refresh();
             }
             catch (Exception ex)

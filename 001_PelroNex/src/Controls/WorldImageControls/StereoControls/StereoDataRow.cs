@@ -129,9 +129,14 @@ namespace PelroNex.Controls.WorldImageControls.StereoControls
                 this[col] = val;
             }
 
-            // When the point has no stored user values, generated cells are left as they are. On a
-            // new row that is DBNull.
-            if (!_project.CustomAttributes.PointExistsInDefinitions(point)) return;
+            // When the point has no stored user values, generated cells are emptied (DBNull), so a
+            // row given another point keeps none of the previous point's values.
+            if (!_project.CustomAttributes.PointExistsInDefinitions(point))
+            {
+                foreach (var col in Table.Columns.OfType<GeneratedDataColumn>())
+                    this[col] = DBNull.Value;
+                return;
+            }
 
             foreach (var col in Table.Columns.OfType<GeneratedDataColumn>())
             {
