@@ -50,13 +50,13 @@ namespace PelroNex.Tests
         internal static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
-        /// <summary>Runs the action on the next dialog of that type once it shows.</summary>
+        /// <summary>Runs the action on the next dialog of that type once it shows on this thread.</summary>
         internal static void Answer<T>(Action<T> action) where T : Form
         {
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                var dialog = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && f.Modal);
+                var dialog = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && f.Modal && !f.InvokeRequired);
                 if (dialog == null) return;
                 timer.Dispose();
                 action(dialog);
