@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -212,9 +213,9 @@ namespace PelroNex
                         string line = sr.ReadLine();
                         string[] split = line.Split(new char[] { ';', ',', '\t' });
                         string name = split[0];
-                        double x = Convert.ToDouble(split[1]);
-                        double y = Convert.ToDouble(split[2]);
-                        double z = Convert.ToDouble(split[3]);
+                        double x = Convert.ToDouble(split[1], CultureInfo.InvariantCulture);
+                        double y = Convert.ToDouble(split[2], CultureInfo.InvariantCulture);
+                        double z = Convert.ToDouble(split[3], CultureInfo.InvariantCulture);
                         gvr.CheckPoints.Add(new Point(name, x, y, z));
                     }
                     sr.Close();
@@ -1494,9 +1495,9 @@ namespace PelroNex
                         // Two lines, each "x;y;z", giving the two GPS antenna positions at
                         // calibration.
                         var pos1 = sr.ReadLine().Split(new char[] { ';' });
-                        gpsPosition1 = new CoordinateZ(Convert.ToDouble(pos1[0]), Convert.ToDouble(pos1[1]), Convert.ToDouble(pos1[2]));
+                        gpsPosition1 = new CoordinateZ(Convert.ToDouble(pos1[0], CultureInfo.InvariantCulture), Convert.ToDouble(pos1[1], CultureInfo.InvariantCulture), Convert.ToDouble(pos1[2], CultureInfo.InvariantCulture));
                         var pos2 = sr.ReadLine().Split(new char[] { ';' });
-                        gpsPosition2 = new CoordinateZ(Convert.ToDouble(pos2[0]), Convert.ToDouble(pos2[1]), Convert.ToDouble(pos2[2]));
+                        gpsPosition2 = new CoordinateZ(Convert.ToDouble(pos2[0], CultureInfo.InvariantCulture), Convert.ToDouble(pos2[1], CultureInfo.InvariantCulture), Convert.ToDouble(pos2[2], CultureInfo.InvariantCulture));
                     }
                 }
                 else

@@ -152,6 +152,22 @@ namespace PelroNex.Tests
                 Assert.True(repeat.distx < 0.01);
                 Assert.Equal(0.5, project.GetRMSMulti(), 2);
             }
+            // The check points and calibration positions are read with a decimal point under a
+            // decimal-comma culture too.
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                using (var project = GeoRefStereoAviProject.FromFolder(folder))
+                {
+                    var (x, z, count) = project.GetMeanError();
+                    Assert.Equal((0.5, 0.2, 2), (Math.Round(x, 3), Math.Round(z, 3), count));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
