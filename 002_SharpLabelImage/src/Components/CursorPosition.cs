@@ -1,6 +1,6 @@
 namespace SharpLabelImage.Components {
     /// <summary>
-    /// Members have no explicit values, so reordering them changes their integers.
+    /// Where the cursor lies relative to the edges of a tag.
     /// </summary>
     public enum CursorPosition {
         IsOnTop,

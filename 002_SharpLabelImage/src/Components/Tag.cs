@@ -180,10 +180,10 @@ namespace SharpLabelImage.Components
                 cropArea.Y += cropArea.Height;
                 cropArea.Height = Math.Abs(cropArea.Height);
             }
-            var x = (float)Math.Max(cropArea.X, 0);
-            var y = (float)Math.Max(cropArea.Y, 0);
-            var width = (float)Math.Min(cropArea.Right, bitmap.Width) - Math.Max(cropArea.X, 0);
-            var height = (float)Math.Min(cropArea.Bottom, bitmap.Height) - Math.Max(cropArea.Y, 0);
+            var x = Math.Max(cropArea.X, 0);
+            var y = Math.Max(cropArea.Y, 0);
+            var width = Math.Min(cropArea.Right, bitmap.Width) - Math.Max(cropArea.X, 0);
+            var height = Math.Min(cropArea.Bottom, bitmap.Height) - Math.Max(cropArea.Y, 0);
             cropArea = new RectangleF(x, y, width, height);
             return bitmap.Clone(cropArea, bitmap.PixelFormat);
         }
@@ -290,9 +290,7 @@ namespace SharpLabelImage.Components
         internal bool IsPointWithinBounds(PointF p)
         {
             var (right, bottom, left, top) = TrueCorners;
-            return
-                (p.X >= left && p.X <= right && p.Y >= top && p.Y <= bottom)
-                ? true : false;
+            return p.X >= left && p.X <= right && p.Y >= top && p.Y <= bottom;
         }
 
         /// <summary>

@@ -116,7 +116,7 @@ namespace SharpLabelImage.Components {
         static TagsContainer LoadFromJpgFile(string jpgFile){
             if(!File.Exists(jpgFile)) return null;
 
-            var xmlFile = Path.ChangeExtension(jpgFile, ".xml");
+            var xmlFile = Path.ChangeExtension(jpgFile, Storage.XML_EXT);
 
             var container = new TagsContainer(jpgFile);
 
@@ -138,19 +138,18 @@ namespace SharpLabelImage.Components {
         /// currentImage is not an exact entry in that list.
         /// </summary>
         static TagsContainer Navigate(string currentImage, Func<int, int, int> navigationMode){
-            TagsContainer container = null;
             var capturedImageNames = Storage.GetCapturedImageNames(new AlphanumComparator());
 
             if(capturedImageNames.Contains(currentImage)){
-                var nameCont = capturedImageNames.FindIndex(f => f.Equals(currentImage));
-                var newName = navigationMode(nameCont, capturedImageNames.Count - 1);
+                var currentIndex = capturedImageNames.FindIndex(f => f.Equals(currentImage));
+                var newIndex = navigationMode(currentIndex, capturedImageNames.Count - 1);
 
-                var file = Storage.GetCaptureImageFullPath(capturedImageNames.ElementAt(newName));
+                var file = Storage.GetCaptureImageFullPath(capturedImageNames.ElementAt(newIndex));
 
                 return LoadFromJpgFile(file);
             }
 
-            return container;
+            return null;
         }
     }
 }

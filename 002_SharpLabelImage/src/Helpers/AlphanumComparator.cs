@@ -28,12 +28,10 @@ namespace SharpLabelImage.Helpers{
         /// A null on either side compares equal to anything. A shorter string that matches the
         /// start of the other sorts first.
         /// </summary>
-        public int Compare(string x, string y){
-            string s1 = x as string;
+        public int Compare(string s1, string s2){
             if (s1 == null) 
                 return 0;
 
-            string s2 = y as string;
             if (s2 == null)
                 return 0;
 

@@ -104,9 +104,8 @@ namespace SharpLabelImage.UI
             // New items are created checked; with the handler attached each Add would fire
             // ItemChecked and redraw that label's tags.
             listViewLabels.ItemChecked -= ListViewLabels_ItemChecked; // not needed for new items
-            for (int i = 0; i < labels.Length;)
+            foreach (string label in labels)
             {
-                string label = labels[i++];
                 if (!listViewLabels.Items.ContainsKey(label))
                 {
                     listViewLabels.Items.Add(new ListViewItem()
@@ -244,7 +243,7 @@ namespace SharpLabelImage.UI
             string name = e.Item.Text;
             bool isVisible = e.Item.Checked;
             // Deferred query: it is enumerated again by AddTagBorderLines or RemoveTagBorders
-            // after the loop above.
+            // after the loop below.
             var tags = _container.Tags.Where(tag => tag.Name == name);
             foreach (Tag tag in tags)
             {
