@@ -236,11 +236,11 @@ namespace PelroNex
                         string type = split[0];
                         int frameindex = Convert.ToInt32(split[1]);
                         int pointindex = Convert.ToInt32(split[2]);
-                        bool islert = Convert.ToBoolean(split[3]);
+                        bool isLeft = Convert.ToBoolean(split[3]);
                         // Buffering is switched off only while the representative object is built,
                         // then switched back on.
                         FlirAvi.UseBuffer = false;//To not load all the frames in memory
-                        gvr.FeatureClasses.Add(type, new FeatureClass(gvr, type, frameindex, pointindex, islert));
+                        gvr.FeatureClasses.Add(type, new FeatureClass(gvr, type, frameindex, pointindex, isLeft));
                         FlirAvi.UseBuffer = true;
 
                     }
@@ -292,18 +292,18 @@ namespace PelroNex
         public GeoRefStereoFrame GetFrame(Coordinate coordinate)
         {
             //Get closest point in each
-            List<Tuple<GeoRefStereoFrameLite, GeoRefStereoAvi>> stpoints = new List<Tuple<GeoRefStereoFrameLite, GeoRefStereoAvi>>();
+            List<Tuple<GeoRefStereoFrameLite, GeoRefStereoAvi>> frames = new List<Tuple<GeoRefStereoFrameLite, GeoRefStereoAvi>>();
             // Each video proposes its nearest frame. The overall winner is the one whose
             // trajectory point lies closest to the coordinate.
             foreach (GeoRefStereoAvi gvr in geoRefStereoAvis)
             {
-                var stpoint = gvr.GetFrameLite(coordinate);
-                if (stpoint != null)
+                var frame = gvr.GetFrameLite(coordinate);
+                if (frame != null)
                 {
-                    stpoints.Add(new Tuple<GeoRefStereoFrameLite, GeoRefStereoAvi>(stpoint, gvr));
+                    frames.Add(new Tuple<GeoRefStereoFrameLite, GeoRefStereoAvi>(frame, gvr));
                 }
             }
-            var closestpoint = stpoints.OrderBy(x => x.Item1.STPoint.Distance(coordinate)).FirstOrDefault();
+            var closestpoint = frames.OrderBy(x => x.Item1.STPoint.Distance(coordinate)).FirstOrDefault();
             if (closestpoint == null)
                 return null;
             var gf = closestpoint.Item2.GetFrame(coordinate);
@@ -387,7 +387,7 @@ namespace PelroNex
         public (double distx, double distz, int count, int pts) GetRepeatabilityError(double limitBaseline = double.MaxValue, bool onlyFixed = false)
         {
             // Only names measured more than once count, and "yaw" is excluded. With onlyFixed,
-            // whole frames whose point is not RFFixed are skipped.
+            // whole frames whose point is not RTKFixed are skipped.
             var groupedPoints = Points.Where(x => !onlyFixed || GetFrameLite(x.Key).STPoint.FixQuality == FixQualityEnum.RTKFixed).SelectMany(x => x.Value).GroupBy(x => x.Name).Where(x => x.Key != "yaw" && x.Count() > 1);
             List<double> stdevHx = new List<double>();
             List<double> stdevHz = new List<double>();
@@ -401,12 +401,11 @@ namespace PelroNex
             }
             // Each name contributes one deviation and the averages are taken across names. The
             // last two values are the number of names and the total number of measures.
-            var res = stdevHx.Any() ?
+            return stdevHx.Any() ?
                 (stdevHx.Average(), stdevHz.Average(),
                 groupedPoints.Count(), groupedPoints.SelectMany(x => x).Count())
                 :
                 (0, 0, 0, 0);
-            return res;
         }
         public double GetRMSMulti()
         {
@@ -466,7 +465,6 @@ namespace PelroNex
             // with a range five times smaller.
             SortedDictionary<double, List<WorldStereoImagePoint>> rolls = new SortedDictionary<double, List<WorldStereoImagePoint>>();
             Angle roll = ProjectSetup.Exterior.omega - range;
-            Exterior original = ProjectSetup.Exterior;
             // Exterior is a value type, so ext is a copy and the sampling leaves ProjectSetup
             // untouched.
             Exterior ext = ProjectSetup.Exterior;
@@ -500,21 +498,20 @@ namespace PelroNex
         {
             // Same search as FixRoll, applied to kappa.
             SortedDictionary<double, List<WorldStereoImagePoint>> pitch = new SortedDictionary<double, List<WorldStereoImagePoint>>();
-            Angle ptic = ProjectSetup.Exterior.kappa - range;
-            Exterior original = ProjectSetup.Exterior;
+            Angle pitchStart = ProjectSetup.Exterior.kappa - range;
             Exterior ext = ProjectSetup.Exterior;
             for (int i = 0; i < 10; i++)
             {
                 List<WorldStereoImagePoint> pts = new List<WorldStereoImagePoint>();
-                Angle newptic = ptic + (range * i / 5);
-                ext.kappa = newptic.GetValue(AngleUnits.Degrees).Value;
+                Angle newPitch = pitchStart + (range * i / 5);
+                ext.kappa = newPitch.GetValue(AngleUnits.Degrees).Value;
                 f.LeftExterior = GetExterior1(f.STPoint, ext);
                 foreach (WorldStereoImagePoint wimp in f.Points)
                 {
                     wimp.CalculateWorldCoords(f.Ring, f.LeftExterior);
                     pts.Add(new WorldStereoImagePoint() { WorldZ = wimp.WorldZ });
                 }
-                pitch.Add(newptic.Value, pts);
+                pitch.Add(newPitch.Value, pts);
             }
             List<KeyValuePair<double, List<WorldStereoImagePoint>>> stdevs = pitch.OrderBy(x => x.Value.Select(xx => xx.WorldZ).StDev()).ToList();
             if (Math.Abs(ProjectSetup.Exterior.kappa - stdevs.First().Key) > toler || range.Value > toler)
@@ -532,26 +529,25 @@ namespace PelroNex
             // recomputing every point of the frame.
             int range = 20;//how mant degrees before and after actual value
             double res = 0.05; //degress granularity
-            Exterior original = ProjectSetup.Exterior;
             Angle roll = new Angle(ProjectSetup.Exterior.omega - range, AngleUnits.Degrees);
             for (int i = 0; i < 2 * range / res; i++)
             {
                 Angle newroll = roll + (i * res);
                 Exterior ext = ProjectSetup.Exterior;
                 ext.omega = newroll.GetValue(AngleUnits.Degrees).Value;
-                Angle ptic = new Angle(ProjectSetup.Exterior.kappa - range, AngleUnits.Degrees);
+                Angle pitch = new Angle(ProjectSetup.Exterior.kappa - range, AngleUnits.Degrees);
                 for (int j = 0; j < 2 * range / res; j++)
                 {
                     List<WorldStereoImagePoint> pts = new List<WorldStereoImagePoint>();
-                    Angle newptic = ptic + (j * res);
-                    ext.kappa = newptic.GetValue(AngleUnits.Degrees).Value;
+                    Angle newPitch = pitch + (j * res);
+                    ext.kappa = newPitch.GetValue(AngleUnits.Degrees).Value;
                     f.LeftExterior = GetExterior1(f.STPoint, ext);
                     foreach (WorldStereoImagePoint wimp in f.Points)
                     {
                         wimp.CalculateWorldCoords(f.Ring, f.LeftExterior);
                         pts.Add(new WorldStereoImagePoint() { WorldZ = wimp.WorldZ });
                     }
-                    rollandpitch.Add(new Tuple<double, double>(newroll.Value, newptic.Value), pts);
+                    rollandpitch.Add(new Tuple<double, double>(newroll.Value, newPitch.Value), pts);
                 }
             }
             List<KeyValuePair<Tuple<double, double>, List<WorldStereoImagePoint>>> stdevs = rollandpitch.OrderBy(x => x.Value.Select(xx => xx.WorldZ).StDev()).ToList();
@@ -622,7 +618,6 @@ namespace PelroNex
                 foreach (WorldStereoImagePoint wimp in ix.Value)
                 {
                     wimp.CalculateWorldCoords(ProjectCalibration.Ring, ext);
-                    Point p = wimp.WorldPoint;
                 }
             }
             foreach (KeyValuePair<int, List<WorldStereoImageLine>> ix in Lines.Where(x => x.Value.Any()))
@@ -633,7 +628,6 @@ namespace PelroNex
                 foreach (WorldStereoImagePoint wimp in ix.Value.SelectMany(x => x))
                 {
                     wimp.CalculateWorldCoords(ProjectCalibration.Ring, ext);
-                    Point p = wimp.WorldPoint;
                 }
             }
         }
@@ -716,10 +710,10 @@ namespace PelroNex
                     var newfeats = fc.GetFeatureObjects(int.MaxValue);
                     foreach (FeatureObject obj in newfeats)
                     {
-                        var x = feats.FirstOrDefault(xx => xx.LeftPoint == obj.LeftPoint);
-                        if (x != null)
+                        var oldObject = feats.FirstOrDefault(xx => xx.LeftPoint == obj.LeftPoint);
+                        if (oldObject != null)
                         {
-                            obj.SetBitmaps(x);
+                            obj.SetBitmaps(oldObject);
                         }
                     }
                 }
@@ -845,13 +839,13 @@ namespace PelroNex
         {
             // Samples i = 0..10, that is 11 values from phi - range to phi + range in steps of
             // range/5. The value kept is the one whose points deviate least from a straight line.
-            Angle yew = ProjectSetup.Exterior.phi - range;
-            (double est, double linelen) ret = (double.MaxValue, double.MaxValue);
+            Angle yaw = ProjectSetup.Exterior.phi - range;
+            (double stdev, double linelen) ret = (double.MaxValue, double.MaxValue);
             Exterior fixedext = ProjectSetup.Exterior;
             for (int i = 0; i <= 10; i++)
             {
                 List<Coordinate> pts = new List<Coordinate>();
-                Angle nyaw = yew + (range * i / 5);
+                Angle nyaw = yaw + (range * i / 5);
                 Exterior ext = ProjectSetup.Exterior;
                 foreach (var pt in tuples)
                 {
@@ -865,7 +859,7 @@ namespace PelroNex
                     }
                 }
                 var le = LineErr(pts);
-                if (ret.est > le.stdev)
+                if (ret.stdev > le.stdev)
                 {
                     fixedext = ext;
                     ret = le;
@@ -886,7 +880,7 @@ namespace PelroNex
             // -40, -32, ..., +40 around YawFix. The next level uses 8, then 1.6, 0.32, 0.064,
             // 0.0128 and 0.00256.
             Angle yaw = ProjectSetup.YawFix - range;
-            (double est, double linelen) ret = (double.MaxValue, double.MaxValue);
+            (double stdev, double linelen) ret = (double.MaxValue, double.MaxValue);
             double fixedAngle = 0;
             for (int i = 0; i <= 10; i++)
             {
@@ -905,7 +899,7 @@ namespace PelroNex
                     }
                 }
                 var le = LineErr(pts);
-                if (ret.est > le.stdev)
+                if (ret.stdev > le.stdev)
                 {
                     fixedAngle = nyaw.GetValue(AngleUnits.Degrees).Value;
                     ret = le;
@@ -1008,8 +1002,7 @@ namespace PelroNex
                 // The offset between the calibration photo exterior and the INS reading at
                 // calibration time is added to every frame's exterior.
                 var exteriorDiff = ephExt - insExt;
-                var correctionsum = gvrext + exteriorDiff;
-                return correctionsum;
+                return gvrext + exteriorDiff;
             }
             return null;
         }
@@ -1095,8 +1088,8 @@ namespace PelroNex
                     using (Process p = new Process())
                     {
 
-                        string env1 = "GDAL_DRIVER_PATH";
-                        string env1val = Properties.Settings.Default.GdalPluginsFolder;
+                        string gdalDriverPathVariable = "GDAL_DRIVER_PATH";
+                        string gdalPluginsFolder = Properties.Settings.Default.GdalPluginsFolder;
                         ProcessStartInfo pi = new ProcessStartInfo()
                         {
                             WindowStyle = ProcessWindowStyle.Hidden,
@@ -1106,18 +1099,17 @@ namespace PelroNex
                         };
                         // GDAL plugins are looked up in the folder the settings name. An inherited
                         // value is overwritten.
-                        if (!pi.EnvironmentVariables.ContainsKey(env1))
-                            pi.EnvironmentVariables.Add(env1, env1val);
+                        if (!pi.EnvironmentVariables.ContainsKey(gdalDriverPathVariable))
+                            pi.EnvironmentVariables.Add(gdalDriverPathVariable, gdalPluginsFolder);
                         else
-                            pi.EnvironmentVariables[env1] = env1val;
+                            pi.EnvironmentVariables[gdalDriverPathVariable] = gdalPluginsFolder;
                         p.StartInfo = pi;
                         p.Start();
                         p.WaitForExit();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string err = ex.Message;
                     // An empty result tells ConstructLayer that no layer can be built.
                     filevrt = string.Empty;
                 }
@@ -1157,7 +1149,7 @@ namespace PelroNex
                 {
                     StringBuilder sb = new StringBuilder();
                     // One line per layer, "name;folder", which matches FromSaveFolder.
-                    folders.ForEach(x => sb.AppendLine(x.BackgroundName.Trim() + string.Format("{0}", SETTINGS_DELIMITATION) + x.BackgroundFolder.Trim()));
+                    folders.ForEach(x => sb.AppendLine(x.BackgroundName.Trim() + SETTINGS_DELIMITATION + x.BackgroundFolder.Trim()));
                     File.WriteAllText(Path.Combine(folder, "backgrounds.txt"), sb.ToString());
                 }
             }
@@ -1382,12 +1374,12 @@ namespace PelroNex
                 double translateX = LeftPoint.WorldPoint.X - (pixelSizeX * bitmap.Width / 2);
                 double translateY = LeftPoint.WorldPoint.Y - (pixelSizeY * bitmap.Height / 2);
                 // World file order: x size, two rotation terms, y size, then the translations.
-                double[] ff = new double[]
+                double[] worldFileParameters = new double[]
                 {
                     pixelSizeX, 0, 0,
                     pixelSizeY, translateX, translateY
                 };
-                GdalDatasetExtensions.SaveWorldFile(filename, ff);
+                GdalDatasetExtensions.SaveWorldFile(filename, worldFileParameters);
             }
             void SavePicture(Bitmap bitmap, string filename, double maxWorldRectangleSize)
             {
@@ -1422,8 +1414,7 @@ namespace PelroNex
                 int Width = Math.Min(newrec.Right, bitmap.Width) - Math.Max(newrec.X, 0);
                 int Height = Math.Min(newrec.Bottom, bitmap.Height) - Math.Max(newrec.Y, 0);
                 newrec = new System.Drawing.Rectangle(X, Y, Width, Height);
-                var bm2 = bitmap.Clone(newrec, bitmap.PixelFormat);
-                return bm2;
+                return bitmap.Clone(newrec, bitmap.PixelFormat);
             }
         }
 
@@ -1474,8 +1465,7 @@ namespace PelroNex
                 {
                     using (StreamReader sr = new StreamReader(Path.Combine(folder, files.FirstOrDefault(x => x.EndsWith("calibbaseins.txt")))))
                     {
-                        var defpoint = STPoint.FromString(sr.ReadLine());
-                        calibBaseIns = defpoint;
+                        calibBaseIns = STPoint.FromString(sr.ReadLine());
                         sr.Close();
                     }
                     // The INS record keeps its attitude, but its position is replaced by the
@@ -1527,17 +1517,17 @@ namespace PelroNex
                 Angle projectAngle = new Angle(gpsPoint1, gpsPoint2);
                 Angle angle = projectAngle - calibAngle;
                 //translate base point to coordinates of projects GPS point 1
-                Coordinate calibSetupGpsMidDist = Algorithm.MidPoint(gpsPoint1, gpsPoint2);
-                Coordinate projectYawRotationPoint = Algorithm.MidPoint(projectCalibration.GPSPosition1, projectCalibration.GPSPosition2);
-                Coordinate xxx = new CoordinateZ(projectYawRotationPoint.X - calibSetupGpsMidDist.X, projectYawRotationPoint.Y - calibSetupGpsMidDist.Y, projectYawRotationPoint.Z - calibSetupGpsMidDist.Z);
-                Coordinate newbasePoint = new CoordinateZ(basePoint.X + xxx.X, basePoint.Y + xxx.Y, basePoint.Z + xxx.Z);
+                Coordinate projectGpsMidPoint = Algorithm.MidPoint(gpsPoint1, gpsPoint2);
+                Coordinate calibGpsMidPoint = Algorithm.MidPoint(projectCalibration.GPSPosition1, projectCalibration.GPSPosition2);
+                Coordinate gpsMidPointOffset = new CoordinateZ(calibGpsMidPoint.X - projectGpsMidPoint.X, calibGpsMidPoint.Y - projectGpsMidPoint.Y, calibGpsMidPoint.Z - projectGpsMidPoint.Z);
+                Coordinate newbasePoint = new CoordinateZ(basePoint.X + gpsMidPointOffset.X, basePoint.Y + gpsMidPointOffset.Y, basePoint.Z + gpsMidPointOffset.Z);
                 //get left camera base point traslated and rotated
-                newbasePoint = Algorithm.RotatePoint(newbasePoint, angle, projectYawRotationPoint);
+                newbasePoint = Algorithm.RotatePoint(newbasePoint, angle, calibGpsMidPoint);
                 // The offset is measured from the origin, so newbasePoint is treated as a relative
                 // vector.
                 BasePointLeftCameraDistXY = newbasePoint.Distance(new Coordinate());
                 BasePointLeftCameraAzimuth = new Angle(newbasePoint, new Coordinate());
-                BasePointLeftCameraDistZ = calibSetupGpsMidDist.Z - BasePoint.Z;
+                BasePointLeftCameraDistZ = projectGpsMidPoint.Z - BasePoint.Z;
             }
             public Coordinate BasePoint { get; private set; }
             public Coordinate GpsPoint1 { get; private set; }
@@ -1562,23 +1552,23 @@ namespace PelroNex
             public static ProjectSetupInfo FromFolder(string folder, GeoRefStereoAviProject gvr)
             {
                 List<string> files = Directory.GetFiles(folder).Select(x => Path.GetFileName(x)).ToList();
-                Coordinate gpsMovPoint, gpsCalibPoint1, gpsCalibPoint2;
+                Coordinate gpsPoint1, gpsPoint2, detachedPoint;
                 // The last matching file wins. Every one of the three GPS files is required.
                 if (files.Any(x => x.EndsWith("cmdGetPosition1.txt")))
-                    gpsMovPoint = ReadGpsMeasures(Path.Combine(folder, files.LastOrDefault(x => x.EndsWith("cmdGetPosition1.txt"))), gvr);
+                    gpsPoint1 = ReadGpsMeasures(Path.Combine(folder, files.LastOrDefault(x => x.EndsWith("cmdGetPosition1.txt"))), gvr);
                 else
                     return null;
                 if (files.Any(x => x.EndsWith("cmdGetPosition2.txt")))
-                    gpsCalibPoint1 = ReadGpsMeasures(Path.Combine(folder, files.LastOrDefault(x => x.EndsWith("cmdGetPosition2.txt"))), gvr);
+                    gpsPoint2 = ReadGpsMeasures(Path.Combine(folder, files.LastOrDefault(x => x.EndsWith("cmdGetPosition2.txt"))), gvr);
                 else
                     return null;
                 if (files.Any(x => x.EndsWith("cmdGetDetachedPosition.txt")))
-                    gpsCalibPoint2 = ReadGpsMeasures(Path.Combine(folder, files.LastOrDefault(x => x.EndsWith("cmdGetDetachedPosition.txt"))), gvr);
+                    detachedPoint = ReadGpsMeasures(Path.Combine(folder, files.LastOrDefault(x => x.EndsWith("cmdGetDetachedPosition.txt"))), gvr);
                 else
                     return null;
                 // The detached position is the base point, and positions 1 and 2 form the project
                 // antenna baseline.
-                ProjectSetupInfo info = new ProjectSetupInfo(gpsCalibPoint2, gpsMovPoint, gpsCalibPoint1, gvr.ProjectCalibration);
+                ProjectSetupInfo info = new ProjectSetupInfo(detachedPoint, gpsPoint1, gpsPoint2, gvr.ProjectCalibration);
                 if (files.Any(x => x.EndsWith("YawFix.txt")))
                 {
                     using (StreamReader sr = new StreamReader(Path.Combine(folder, files.FirstOrDefault(x => x.EndsWith("YawFix.txt")))))
