@@ -15,14 +15,13 @@ namespace PelroNex.Photogrammetry
         /// </summary>
         internal static GeneralMatrix GetRMatrix(GeneralMatrix RVec)
         {
-            var rotation_vec = RVec;
-            double theta = rotation_vec.NormF();
+            double theta = RVec.NormF();
 
             // A zero vector has no axis; returning the identity avoids a division by zero.
             if (theta == 0)
                 return I;
 
-            GeneralMatrix rotation_vec_normed = rotation_vec.Multiply(1 / theta);
+            GeneralMatrix rotation_vec_normed = RVec.Multiply(1 / theta);
 
             double[] rotation_vecdata = rotation_vec_normed.RowPackedCopy;
 

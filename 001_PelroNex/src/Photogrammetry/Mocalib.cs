@@ -47,9 +47,9 @@ namespace PelroNex.Photogrammetry
         private static GeoRefStereoFrame lastframe;
         /// <summary>
         /// The detection model is loaded once, when the class is first used. The result is kept in
-        /// _status.
+        /// detectionModelLoaded.
         /// </summary>
-        private static bool _status = AI_Init(Properties.Settings.Default.DetectionModelFolder);
+        private static bool detectionModelLoaded = AI_Init(Properties.Settings.Default.DetectionModelFolder);
 
         #endregion
 
@@ -299,9 +299,9 @@ namespace PelroNex.Photogrammetry
         {
             var xi = points.Select(x => (double)x.X).ToArray();
             var yi = points.Select(x => (double)x.Y).ToArray();
-            var xo = points.Select(x => (double)x.WorldX).ToArray();
-            var yo = points.Select(x => (double)x.WorldY).ToArray();
-            var zo = points.Select(x => (double)x.WorldZ).ToArray();
+            var xo = points.Select(x => x.WorldX).ToArray();
+            var yo = points.Select(x => x.WorldY).ToArray();
+            var zo = points.Select(x => x.WorldZ).ToArray();
             var rx = new double[xi.Length];
             var ry = new double[xi.Length];
             ExteriorOpenCV eo = new ExteriorOpenCV();
@@ -323,9 +323,9 @@ namespace PelroNex.Photogrammetry
         {
             var xi = points.Select(x => (double)x.X).ToArray();
             var yi = points.Select(x => (double)x.Y).ToArray();
-            var xo = points.Select(x => (double)x.WorldX).ToArray();
-            var yo = points.Select(x => (double)x.WorldY).ToArray();
-            var zo = points.Select(x => (double)x.WorldZ).ToArray();
+            var xo = points.Select(x => x.WorldX).ToArray();
+            var yo = points.Select(x => x.WorldY).ToArray();
+            var zo = points.Select(x => x.WorldZ).ToArray();
             var rx = new double[xi.Length];
             var ry = new double[xi.Length];
             double retVal = 0;
@@ -450,7 +450,7 @@ namespace PelroNex.Photogrammetry
                 var yi = Points.Select(x => (double)x.Y).ToArray();
                 double xo = init.X;
                 double yo = init.Y;
-                double zo = init.Z; ;
+                double zo = init.Z;
                 double so = 0;
                 double sx = 0;
                 double sy = 0;
@@ -618,7 +618,7 @@ namespace PelroNex.Photogrammetry
 
         internal static List<WorldStereoImagePoint> Detect(GeoRefStereoFrame frame, double threshold, int numDetections = 100)
         {
-            if (!_status) throw new Exception("detection model not loaded");
+            if (!detectionModelLoaded) throw new Exception("detection model not loaded");
             var leftBitmap = frame.LeftBitmap;
             var bytes = GetBitmapBytes(leftBitmap);
             int[] classid = new int[numDetections];
@@ -630,8 +630,7 @@ namespace PelroNex.Photogrammetry
             // Scores at or below threshold are skipped.
             for (int i = 0; i < numDetections; i += 1)
             {
-                float _score = score[i];
-                if (_score <= threshold)
+                if (score[i] <= threshold)
                     continue;
                 var xmin = locations[4 * i + 0];
                 var ymin = locations[4 * i + 1];

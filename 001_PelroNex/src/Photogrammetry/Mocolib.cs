@@ -262,7 +262,7 @@ namespace PelroNex.Photogrammetry
         public static WorldStereoImagePoint FromString(string s)
         {
             string[] splits = s.Split(new[] { ';', ',' });
-            if (Guid.TryParse(splits[0],out var g))
+            if (Guid.TryParse(splits[0],out _))
             {
                 return FromStringWithGuid(s);
             }
@@ -420,30 +420,30 @@ namespace PelroNex.Photogrammetry
         /// </summary>
         public void SetRMatrix(double[][] RMatrix)
         {
-            double e, d, k;
+            double phiRad, omegaRad, kappaRad;
             if (Math.Abs(RMatrix[2][0])!=1)
             {
-                e = Math.Asin(RMatrix[2][0]);
-                d = Math.Atan2(-RMatrix[2][1]/Math.Cos(e),RMatrix[2][2]/Math.Cos(e));
-                k = Math.Atan2(-RMatrix[1][0]/Math.Cos(e), RMatrix[0][0]/Math.Cos(e));
+                phiRad = Math.Asin(RMatrix[2][0]);
+                omegaRad = Math.Atan2(-RMatrix[2][1]/Math.Cos(phiRad),RMatrix[2][2]/Math.Cos(phiRad));
+                kappaRad = Math.Atan2(-RMatrix[1][0]/Math.Cos(phiRad), RMatrix[0][0]/Math.Cos(phiRad));
             }
             else
             {
-                k = 0;
+                kappaRad = 0;
                 if (RMatrix[2][0]==-1)
                 {
-                    e = Math.PI*0.5;
-                    d = k + Math.Atan2(RMatrix[0][1], RMatrix[0][2]);
+                    phiRad = Math.PI*0.5;
+                    omegaRad = kappaRad + Math.Atan2(RMatrix[0][1], RMatrix[0][2]);
                 }
                 else
                 {
-                    e = -Math.PI*0.5;
-                    d = -k + Math.Atan2(-RMatrix[0][1], -RMatrix[0][2]);
+                    phiRad = -Math.PI*0.5;
+                    omegaRad = -kappaRad + Math.Atan2(-RMatrix[0][1], -RMatrix[0][2]);
                 }
             }
-            phi = new Angle(e).GetValue(AngleUnits.Degrees).Value;
-            omega = new Angle(d).GetValue(AngleUnits.Degrees).Value;
-            kappa = new Angle(k).GetValue(AngleUnits.Degrees).Value;
+            phi = new Angle(phiRad).GetValue(AngleUnits.Degrees).Value;
+            omega = new Angle(omegaRad).GetValue(AngleUnits.Degrees).Value;
+            kappa = new Angle(kappaRad).GetValue(AngleUnits.Degrees).Value;
         }
 
         public ExteriorOpenCV ToExteriorOpenCV()
@@ -602,13 +602,13 @@ namespace PelroNex.Photogrammetry
                 {
                     RedIcon = Icon.FromHandle(PelroNex.Properties.Resources.red_flag.GetHicon());
                     GreyIcon = Icon.FromHandle(PelroNex.Properties.Resources.grey_flag.GetHicon());
-                    MatchPoint = Icon.FromHandle(PelroNex.Properties.Resources.point.GetHicon());
+                    MatchPointIcon = Icon.FromHandle(PelroNex.Properties.Resources.point.GetHicon());
                 }
                 if (pointType==PointTypeEnum.Control || pointType==PointTypeEnum.FixYaw)
                     Icon = RedIcon;
                 else if(pointType==PointTypeEnum.MatchPoint)
                 {
-                    Icon = MatchPoint;
+                    Icon = MatchPointIcon;
                     // A MatchPoint is locked. Setting another type later does not unlock it.
                     IsLocked = true;
                 }
@@ -717,7 +717,7 @@ namespace PelroNex.Photogrammetry
         }
         private static Icon RedIcon;
         private static Icon GreyIcon;
-        private static Icon MatchPoint;
+        private static Icon MatchPointIcon;
         private void WorldPoint_NameChanged(object sender, EventArgs e)
         {
             base.Name = WorldPoint.Name;

@@ -158,8 +158,7 @@ namespace PelroNex.Photogrammetry
         public RingOpenCV Reverse()
         {
 
-            RingOpenCV result = new RingOpenCV() {  Relative = this.Relative.Reverse(), LeftInterior = this.RightInterior, RightInterior = this.LeftInterior };
-            return result;
+            return new RingOpenCV() {  Relative = this.Relative.Reverse(), LeftInterior = this.RightInterior, RightInterior = this.LeftInterior };
         }
 
         public static RingOpenCV FromFile(string filename)

@@ -111,7 +111,7 @@ namespace PelroNex.Photogrammetry.Calibration
             var result = Mocalib.FindChessboardCorners(this.ChessImage, this.Bitmap);
             this.Points.Clear();
             this.Points.AddRange(result);
-            if (result.Any()) return true; else return false;
+            return result.Any();
         }
 
     }

@@ -108,7 +108,7 @@ namespace PelroNex.Photogrammetry.Observations
             get {return this.worldImagePoints.Where(x => !x.PointF.IsEmpty && x.PointType != PointTypeEnum.Excluded).ToList().AsReadOnly(); }
         }
 
-        #region IWorldGeometryObject Members
+        #region IWorldImageGeometry Members
 
         public Geometry WorldGeometry
         {
@@ -180,22 +180,22 @@ namespace PelroNex.Photogrammetry.Observations
             
             do
             {
-                var worldImagePoints = this.UsedWorldImagePoints;
+                var usedPoints = this.UsedWorldImagePoints;
                 
                 var result = PelroNex.Photogrammetry.Mocalib.Triangulate(
-                    worldImagePoints.Select(x => x.Camera).ToArray(),
-                    worldImagePoints.Select(x => x.PointF).ToArray(), 
+                    usedPoints.Select(x => x.Camera).ToArray(),
+                    usedPoints.Select(x => x.PointF).ToArray(), 
                     InitPoint);
             // The residuals are indexed in the same order as the cameras and pixels passed in.
             if (result.Status == PelroNex.Photogrammetry.ActionStatusEnum.OK)
             {
                     WorldPoint.CoordinateValue = result.Coordinate.CoordinateValue;
 
-                    for (int i = 0; i < worldImagePoints.Count; i++)
+                    for (int i = 0; i < usedPoints.Count; i++)
                     {
-                        WorldImagePoint point = worldImagePoints[i];
-                        point.ProjectedX = (float)(point.X + result.ImageResiduals[i].X);
-                        point.ProjectedY = (float)(point.Y + result.ImageResiduals[i].Y); }
+                        WorldImagePoint point = usedPoints[i];
+                        point.ProjectedX = point.X + result.ImageResiduals[i].X;
+                        point.ProjectedY = point.Y + result.ImageResiduals[i].Y; }
             }
             else
                 WorldPoint.CoordinateValue = result.Coordinate;
@@ -205,7 +205,7 @@ namespace PelroNex.Photogrammetry.Observations
 			// always remain.
 			if (lastReprojectionError>10+double.Epsilon)
             {
-                var worstPoint = worldImagePoints.Skip(2).OrderByDescending(x => x.ErrorXY).FirstOrDefault();
+                var worstPoint = usedPoints.Skip(2).OrderByDescending(x => x.ErrorXY).FirstOrDefault();
                 if (worstPoint != null) worstPoint.PointType = PointTypeEnum.Excluded;
             }
             test = lastReprojectionError > 10 && UsedWorldImagePoints.Count > 2;
@@ -220,7 +220,7 @@ namespace PelroNex.Photogrammetry.Observations
         {
             foreach (var point in worldImagePoints)
             {
-                var projectedPoint = Mocalib.Reproject(point.CameraOpenCV, new List<Coordinate> {(Coordinate)this.WorldPoint});
+                var projectedPoint = Mocalib.Reproject(point.CameraOpenCV, new List<Coordinate> {this.WorldPoint});
                 point.X = projectedPoint.First().X;
                 point.Y = projectedPoint.First().Y;
             }
