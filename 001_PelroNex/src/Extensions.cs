@@ -21,7 +21,7 @@ namespace PelroNex
             // Snaps to the nearest multiple of d counted from DateTime ticks zero; e.g. 10:07
             // rounded to 15 minutes gives 10:00, 10:08 gives 10:15. Kind is not kept.
             var delta = (dt.Ticks + d.Ticks / 2) / d.Ticks;
-            return new DateTime((long)delta * d.Ticks);
+            return new DateTime(delta * d.Ticks);
         }
 
         public static DateTime Floor(this DateTime dt, TimeSpan d)
@@ -29,7 +29,7 @@ namespace PelroNex
             // Like Round but always toward the earlier multiple; 10:14 floored to 15 minutes gives
             // 10:00.
             var delta = dt.Ticks / d.Ticks;
-            return new DateTime((long)delta * d.Ticks);
+            return new DateTime(delta * d.Ticks);
         }
 
 
@@ -86,10 +86,9 @@ namespace PelroNex
             // Only X and Y take the transformed values; Z and the other members are kept from the
             // clone.
             var (x, y) = mathTransform.Transform(point.X, point.Y);
-            Coordinate coordinate = new Coordinate(x, y);
             point = point.Clone();
-            point.X = coordinate.X;
-            point.Y = coordinate.Y;
+            point.X = x;
+            point.Y = y;
             return point;
         }
 
@@ -163,8 +162,7 @@ namespace PelroNex
             if (samples.Any())
             {
                 double avg = samples.Average(x => x);
-                double sdev = Math.Sqrt(samples.Select(x => Math.Pow((x - avg), 2)).Sum() / samples.Count());
-                return sdev;
+                return Math.Sqrt(samples.Select(x => Math.Pow((x - avg), 2)).Sum() / samples.Count());
             }
             else
                 return null;

@@ -135,8 +135,8 @@ namespace PelroNex
             // running.
             if (UseBuffer)
             {
-                ParameterizedThreadStart the_thread2 = new ParameterizedThreadStart(LoadCloseImages);
-                Thread thread = new Thread(the_thread2);
+                ParameterizedThreadStart threadStart = new ParameterizedThreadStart(LoadCloseImages);
+                Thread thread = new Thread(threadStart);
                 thread.Start(n);
             }
 
@@ -168,9 +168,7 @@ namespace PelroNex
 
             IntPtr mem = fliravi_AllocateFrame(mv);
             double time = 0.0;
-            var b = fliravi_GetFrame(mv, n, mem, ref time);
-
-            if (b)
+            if (fliravi_GetFrame(mv, n, mem, ref time))
             {
                 // The native buffer is copied to managed memory first, then into the bitmap; the
                 // copy assumes frameNumOfBytes equals the 24bpp stride times the height.
@@ -187,13 +185,12 @@ namespace PelroNex
 
                 fliravi_FreeAllocatedFrame(mv, mem);
 
-                // Despite the variable name, the cached and returned bitmap is 32bpp.
-                var bitmap24bpp = ConvertTo32bpp(bitmap);
+                var bitmap32bpp = ConvertTo32bpp(bitmap);
                 bitmap.Dispose();
 
                 lock (Bitmaps)
                 {
-                    Bitmaps.Enqueue(new Tuple<string, int, Bitmap>(FileName, n, bitmap24bpp));
+                    Bitmaps.Enqueue(new Tuple<string, int, Bitmap>(FileName, n, bitmap32bpp));
 
                     // The oldest entry is dropped, one per insert, once the count exceeds
                     // QueueSize.
@@ -205,7 +202,7 @@ namespace PelroNex
                 }
 
                 //Return the bitmap
-                return bitmap24bpp;
+                return bitmap32bpp;
             }
             else
             {

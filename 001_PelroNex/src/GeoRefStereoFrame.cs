@@ -397,10 +397,10 @@ namespace PelroNex
                         x.WriteElementString("truncated", "0");
                         x.WriteElementString("difficult", "0");
                         x.WriteStartElement(BNDBOX);
-                        x.WriteElementString(X_MIN, ((int)x1_).ToString());
-                        x.WriteElementString(Y_MIN, ((int)y1_).ToString());
-                        x.WriteElementString(X_MAX, ((int)x2_).ToString());
-                        x.WriteElementString(Y_MAX, ((int)y2_).ToString());
+                        x.WriteElementString(X_MIN, x1_.ToString());
+                        x.WriteElementString(Y_MIN, y1_.ToString());
+                        x.WriteElementString(X_MAX, x2_.ToString());
+                        x.WriteElementString(Y_MAX, y2_.ToString());
                         x.WriteEndElement();
                         x.WriteEndElement();
                     }
@@ -410,7 +410,7 @@ namespace PelroNex
             }
             finally
             {
-                if (x != null) ((IDisposable)x).Dispose();
+                if (x != null) x.Dispose();
             }
         }
     }

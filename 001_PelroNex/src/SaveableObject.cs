@@ -102,7 +102,6 @@ namespace PelroNex
             // Must use the same public, writable, name-ordered field list as ToString, or values
             // land in the wrong fields.
             var variables = obj.GetType().GetFields().Where(x => x.IsPublic && !x.IsInitOnly).OrderBy(x => x.Name).ToArray();
-            object isaveableObj = obj;
             // Stops at whichever runs out first: extra values are ignored and missing values leave
             // the remaining fields at their defaults.
             for (int sIndex = 0, vIndex = 0; sIndex < s.Length && vIndex < variables.Length; vIndex++)
@@ -112,22 +111,22 @@ namespace PelroNex
                 // instance must not be null.
                 if (variables[vIndex].FieldType.GetInterfaces().Contains(typeof(ISaveableObject)))
                 {
-                    var vObj = variables[vIndex].GetValue(isaveableObj);
+                    var vObj = variables[vIndex].GetValue(obj);
                     // The count is that of the values the field writes, so a saveable field
                     // nested inside it counts with all of its own values.
                     var l = ToString((ISaveableObject)vObj).Split(';');
-                    variables[vIndex].SetValue(isaveableObj, GetSaveableObject((ISaveableObject)vObj, s.Skip(sIndex).Take(l.Length).ToArray()));
+                    variables[vIndex].SetValue(obj, GetSaveableObject((ISaveableObject)vObj, s.Skip(sIndex).Take(l.Length).ToArray()));
                     sIndex += l.Length;
                 }
                 else
                 {
                     // Every other field must accept a double; the value is parsed with the invariant
                     // culture, as ToString writes it.
-                    variables[vIndex].SetValue(isaveableObj, System.Convert.ToDouble(s[sIndex], System.Globalization.CultureInfo.InvariantCulture));
+                    variables[vIndex].SetValue(obj, System.Convert.ToDouble(s[sIndex], System.Globalization.CultureInfo.InvariantCulture));
                     sIndex++;
                 }
             }
-            return (ISaveableObject)isaveableObj;
+            return obj;
         }
     }
 }

@@ -36,14 +36,14 @@ namespace PelroNex
 
         public TimeRefAvi(string fname)
         {
-            var fs1 = Path.GetFileNameWithoutExtension(fname);
+            var baseName = Path.GetFileNameWithoutExtension(fname);
             // The name must end in a four-digit sequence number. The sorted matches must run 0000,
             // 0001, … with no gap or extra file, or the constructor throws.
-            var listFiles = Directory.GetFiles(Path.GetDirectoryName(fname), "*.avi").Where(x => x.Contains(fs1.Substring(0, fs1.Length - 5))).OrderBy(x => x).ToList();
+            var listFiles = Directory.GetFiles(Path.GetDirectoryName(fname), "*.avi").Where(x => x.Contains(baseName.Substring(0, baseName.Length - 5))).OrderBy(x => x).ToList();
             int i = 0;
             foreach (var f in listFiles)
             {
-                if (Path.GetFileNameWithoutExtension(f) != fs1.Substring(0, fs1.Length - 4) + i.ToString("D4"))
+                if (Path.GetFileNameWithoutExtension(f) != baseName.Substring(0, baseName.Length - 4) + i.ToString("D4"))
                     throw new Exception(String.Format("avi file {0} sequence not valid", fname));
                 // BaseFrame is the running total of earlier segments, e.g. segments of 300 and 250
                 // frames start at 0 and 300.
@@ -55,25 +55,25 @@ namespace PelroNex
                 i++;
             }
 
-            var fs = Directory.GetFiles(Path.GetDirectoryName(fname), "*.txt").FirstOrDefault(x => x.Contains(fs1.Substring(0, fs1.Length - 7)));
+            var timestampFile = Directory.GetFiles(Path.GetDirectoryName(fname), "*.txt").FirstOrDefault(x => x.Contains(baseName.Substring(0, baseName.Length - 7)));
 
 
             var numberformat = new CultureInfo("en-US", false).NumberFormat;
             // Frame interval in whole milliseconds, e.g. 30 fps gives 33 ms. Timestamps are
             // rounded to it so that time lookups can match exactly.
             var ts = new TimeSpan(0, 0, 0, 0, (int)(1000 / FrameRate));
-            if (!String.IsNullOrEmpty(fs))
+            if (!String.IsNullOrEmpty(timestampFile))
             {
-                var strRead = new StreamReader(fs);
+                var strRead = new StreamReader(timestampFile);
                 // Only the text before the first '-' or ';' on each line is parsed. Line n is the
                 // timestamp of frame n.
                 while (!strRead.EndOfStream)
                 {
                     var strLine = strRead.ReadLine();
                     var splits = strLine.Split('-', ';');
-                    var mms = DateCalc.StringToDate(splits[0]);
-                    mms = mms.Round(ts);
-                    DateTimes.Add(mms);
+                    var frameTime = DateCalc.StringToDate(splits[0]);
+                    frameTime = frameTime.Round(ts);
+                    DateTimes.Add(frameTime);
                 }
                 strRead.Close();
             }
@@ -83,18 +83,18 @@ namespace PelroNex
 
         public Bitmap GetFrame(System.DateTime time)
         {
-            System.DateTime tmpSt = time.Floor(TimeSpanBetweenFrames);
+            System.DateTime flooredTime = time.Floor(TimeSpanBetweenFrames);
 
             // if this duration cannot be found
             // we will use the prev image.
-            int index = DateTimes.IndexOf(tmpSt);
+            int index = DateTimes.IndexOf(flooredTime);
             // Without an exact match, the latest timestamp strictly before the requested time is
             // used. When there is none, LastOrDefault yields DateTime.MinValue, which is not
             // found, and the method throws.
             if (index == -1)
             {
-                var tmpSt2 = DateTimes.LastOrDefault(x => x.Ticks < time.Ticks);
-                index = DateTimes.IndexOf(tmpSt2);
+                var previousTime = DateTimes.LastOrDefault(x => x.Ticks < time.Ticks);
+                index = DateTimes.IndexOf(previousTime);
                 if (index == -1)
                     throw new Exception("outside of time bounds");
             }
@@ -132,17 +132,17 @@ namespace PelroNex
         /// </param>
         public Bitmap GetFrame(System.DateTime time, ref int index)
         {
-            System.DateTime tmpSt = time.Floor(TimeSpanBetweenFrames);
+            System.DateTime flooredTime = time.Floor(TimeSpanBetweenFrames);
 
             // if this duration cannot be found
             // we will use the prev image.
-            int i = DateTimes.IndexOf(tmpSt);
+            int i = DateTimes.IndexOf(flooredTime);
             if (i == -1)
             {
                 // Last throws InvalidOperationException when no timestamp precedes the requested
                 // time.
-                var tmpSt2 = DateTimes.Last(x => x.Ticks < time.Ticks);
-                i = DateTimes.IndexOf(tmpSt2);
+                var previousTime = DateTimes.Last(x => x.Ticks < time.Ticks);
+                i = DateTimes.IndexOf(previousTime);
             }
 
             // The index is returned in caller numbering, so passing it to GetFrame(int) gets the

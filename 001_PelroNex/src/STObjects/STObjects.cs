@@ -176,12 +176,12 @@ namespace PelroNex.STObjects
 			Console.WriteLine($"F9P Float                 : {float1.ToString()} {((double)float1 / (double)ublox.Count * 100.0).ToString("N2")}%");
 			Console.WriteLine($"F9P Other                 : {other1.ToString()} {((double)other1 / (double)ublox.Count * 100.0).ToString("N2")}%");
 			Console.WriteLine($"F9P No Solution           : {none1.ToString()} {((double)none1 / (double)ublox.Count * 100.0).ToString("N2")}%");
-			Console.WriteLine($"RTBLib Fix                : {fix2.ToString()} {((double)fix2 / (double)ublox.Count * 100.0).ToString("N2")}%");
-			Console.WriteLine($"RTBLib Float              : {float2.ToString()} {((double)float2 / (double)ublox.Count * 100.0).ToString("N2")}%");
-			Console.WriteLine($"RTBLib Other              : {other2.ToString()} {((double)other2 / (double)ublox.Count * 100.0).ToString("N2")}%");
-			Console.WriteLine($"RTBLib No Solution        : {none2.ToString()} {((double)none2 / (double)ublox.Count * 100.0).ToString("N2")}%");
+			Console.WriteLine($"RTKLib Fix                : {fix2.ToString()} {((double)fix2 / (double)ublox.Count * 100.0).ToString("N2")}%");
+			Console.WriteLine($"RTKLib Float              : {float2.ToString()} {((double)float2 / (double)ublox.Count * 100.0).ToString("N2")}%");
+			Console.WriteLine($"RTKLib Other              : {other2.ToString()} {((double)other2 / (double)ublox.Count * 100.0).ToString("N2")}%");
+			Console.WriteLine($"RTKLib No Solution        : {none2.ToString()} {((double)none2 / (double)ublox.Count * 100.0).ToString("N2")}%");
 			Console.WriteLine($"Both Fix                  : {fixbothCount.ToString()} {((double)fixbothCount / (double)ublox.Count * 100.0).ToString("N2")}%");
-			Console.WriteLine($"RTBLib Fix, F9p non-Fix   : {fixBoth2Count.ToString()} {((double)fixBoth2Count / (double)ublox.Count * 100.0).ToString("N2")}%");
+			Console.WriteLine($"RTKLib Fix, F9p non-Fix   : {fixBoth2Count.ToString()} {((double)fixBoth2Count / (double)ublox.Count * 100.0).ToString("N2")}%");
 			// Average throws InvalidOperationException on an empty sequence, so having no pairs,
 			// or no pairs in a filtered group, ends the report with an exception.
 			Console.WriteLine($"Mean Diff XY               : {pairs.Select(x => x.Item1.Distance(x.Item2)).Average().ToString("N2")}");
@@ -216,7 +216,7 @@ namespace PelroNex.STObjects
 				//4	DGPS
 				//5	SPP
 				//6	GPS_SBAS
-				SortedList<int, FixQualityEnum> tDic = new SortedList<int, FixQualityEnum>()
+				SortedList<int, FixQualityEnum> fixQualityByMethod = new SortedList<int, FixQualityEnum>()
 				{
 					{ 1, FixQualityEnum.RTKFixed },
 					{ 2, FixQualityEnum.RTKFloat },
@@ -233,7 +233,7 @@ namespace PelroNex.STObjects
 					//	T[0] Time[GPS]  SOW
 					double sec = Convert.ToDouble(parts[0], CultureInfo.InvariantCulture);
 					//	T[2] Method 
-					FixQualityEnum fix = tDic[Convert.ToInt32(parts[2])];
+					FixQualityEnum fix = fixQualityByMethod[Convert.ToInt32(parts[2])];
 					//	T[3] LAT[deg] 
 					double lat = Convert.ToDouble(parts[3], CultureInfo.InvariantCulture);
 					//	T[4] LON[deg] 
@@ -254,8 +254,7 @@ namespace PelroNex.STObjects
 				}
 				sr.Close();
 			}
-			// The second argument is passed on to STTrajectory, and its meaning is not shown here.
-			var solution = new STTrajectory(points, 0.0005);
+			var solution = new STTrajectory(points, STTrajectory.MaxSpeedInDegreesPerSecond);
 			solution.Save(fileout);
 		}
 
