@@ -150,7 +150,7 @@ namespace PelroNex.Controls
             ShowWorldCoords = false;
             this.ShowMeasureItem = false;
 
-            this.dgvColPointType.DataSource = EnumUtil.GetValues<PointTypeEnum>(); ;
+            this.dgvColPointType.DataSource = EnumUtil.GetValues<PointTypeEnum>();
         }
 
         private void MeasureItem_Click(object sender, EventArgs e)
@@ -235,22 +235,22 @@ namespace PelroNex.Controls
 
         private void DeleteItem_Click(object sender, System.EventArgs e)
         {
-            var f = (WorldImagePoint)DeleteItem.Tag;
-            Points.Remove(f);
+            var point = (WorldImagePoint)DeleteItem.Tag;
+            Points.Remove(point);
             // Same rule as when adding: when the grid shows a sorted copy, the point has to be
             // removed from that copy as well.
             if (bndPoints.DataSource!=Points)
-                ((List<WorldImagePoint>)bndPoints.DataSource).Remove(f);
+                ((List<WorldImagePoint>)bndPoints.DataSource).Remove(point);
             Refresh();
-            PointDeleted?.Invoke(this, new PointEventArg() { WorldPoint = f.WorldPoint });
+            PointDeleted?.Invoke(this, new PointEventArg() { WorldPoint = point.WorldPoint });
         }
 
         private void DeleteObsItem_Click(object sender, EventArgs e)
         {
-            var f = (WorldImagePoint)DeleteItem.Tag;
+            var point = (WorldImagePoint)DeleteItem.Tag;
             // Only the image coordinates are cleared; the point stays in the list. It then falls
             // under the unplaced (0,0) rule and shows up again in the Place Point dialog.
-            f.ClearImageCoords();
+            point.ClearImageCoords();
             Refresh();
         }
 

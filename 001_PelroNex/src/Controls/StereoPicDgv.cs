@@ -230,8 +230,7 @@ namespace PelroNex.Controls
                 if (_grid.SelectedRows.Count > 0)
                 {
                     var rowindex = _grid.SelectedRows[0].Index;
-                    var pointzzz = GetPointFromGridRow(rowindex);
-                    return pointzzz;
+                    return GetPointFromGridRow(rowindex);
                 }
                 return null;
             }
@@ -470,7 +469,7 @@ namespace PelroNex.Controls
                 // frame's own lists.
                 Points = geoRefStereoFrame.Points;
                 Lines = geoRefStereoFrame.Lines;
-                PolulatePicVectors();
+                PopulatePicVectors();
                 var fpoints = GetFilteredPoints();
                 SetDataTable(fpoints);
                 // Setting the tool ends any action that was started on the previous frame.
@@ -493,8 +492,7 @@ namespace PelroNex.Controls
         private List<WorldStereoImagePoint> GetFilteredPoints()
         {
             // Only points whose type is in the filter are shown in the grid and in the pictures.
-            var fpoints = Points?.Where(x => FilterPointTypes.Contains(x.PointType)).ToList();
-            return fpoints;
+            return Points?.Where(x => FilterPointTypes.Contains(x.PointType)).ToList();
         }
 
         private void DgvPoints_CellEndEdit(object sender, DataGridViewCellEventArgs e)
@@ -523,7 +521,7 @@ namespace PelroNex.Controls
                     mnuPlacePoint.Enabled = true;
                     // The hit test uses a 5 pixel screen radius, divided by the zoom to get image
                     // units. Example: at zoom 2 a point within 2.5 image pixels is hit.
-                    var testp = pic.Points.FirstOrDefault(x => Math.Abs(x.X - pos.X) < 5 / (float)pic.ZoomInfo.Zoom && Math.Abs(x.Y - pos.Y) < 5 / (float)pic.ZoomInfo.Zoom);
+                    var testp = pic.Points.FirstOrDefault(x => Math.Abs(x.X - pos.X) < 5 / pic.ZoomInfo.Zoom && Math.Abs(x.Y - pos.Y) < 5 / pic.ZoomInfo.Zoom);
                     mnuDeletePoint.Enabled = testp != null;
                     mnuDeletePoint.Tag = testp;
                     mnuZoomToPoint.Enabled = testp != null;
@@ -589,24 +587,24 @@ namespace PelroNex.Controls
                 CurrentRectangle = new Rectangle((int)pos.X, (int)pos.Y, 0, 0);
             else if (Cursor == Cursors.SizeWE || Cursor == Cursors.SizeNS)
             {
-                var friendlist = pic == pic1 ? Points.Select(x => x.LeftPoint.BndBox) : Points.Select(x => x.RightPoint.BndBox);
-                var imageFriendlist = pic == pic1 ? Points.Select(x => x.LeftPoint) : Points.Select(x => x.RightPoint);
+                var rectangles = pic == pic1 ? Points.Select(x => x.LeftPoint.BndBox) : Points.Select(x => x.RightPoint.BndBox);
+                var imagePoints = pic == pic1 ? Points.Select(x => x.LeftPoint) : Points.Select(x => x.RightPoint);
 
-                if (friendlist.Any(x => IsOnLeft(x, pos)))
+                if (rectangles.Any(x => IsOnLeft(x, pos)))
                     ActiveTool = Tool.SizeRectangleWELeft;
-                else if (friendlist.Any(x => IsOnRight(x, pos)))
+                else if (rectangles.Any(x => IsOnRight(x, pos)))
                     ActiveTool = Tool.SizeRectangleWERight;
-                else if (friendlist.Any(x => IsOnTop(x, pos)))
+                else if (rectangles.Any(x => IsOnTop(x, pos)))
                     ActiveTool = Tool.SizeRectangleNSTop;
-                else if (friendlist.Any(x => IsOnBottom(x, pos)))
+                else if (rectangles.Any(x => IsOnBottom(x, pos)))
                     ActiveTool = Tool.SizeRectangleNSBottom;
                 else throw new Exception();
                 // The box being resized is the first whose edge is under the pointer; the edge
                 // type was chosen above in the order left, right, top, bottom.
-                CurrentRectangle = friendlist.First(x => IsOnBottom(x, pos) || IsOnTop(x, pos) || IsOnLeft(x, pos) || IsOnRight(x, pos));
+                CurrentRectangle = rectangles.First(x => IsOnBottom(x, pos) || IsOnTop(x, pos) || IsOnLeft(x, pos) || IsOnRight(x, pos));
                 CurPointAlt = Points.FirstOrDefault(x => x.LeftPoint.BndBox == CurrentRectangle || x.RightPoint.BndBox == CurrentRectangle);
 
-                var currentimagepoint = imageFriendlist.First(x => x.BndBox == CurrentRectangle);
+                var currentimagepoint = imagePoints.First(x => x.BndBox == CurrentRectangle);
                 // The box is removed from the point while it is resized, so only the dragged
                 // outline is drawn; endRectangle sets it back.
                 currentimagepoint.BndBox = Rectangle.Empty;
@@ -659,37 +657,37 @@ namespace PelroNex.Controls
             {
                 // The position under the cursor is matched into the other image so that both
                 // pictures show the same ground.
-                var invert = sender == pic1 ? Mocalib.MatchMethodEnum.LeftToRight : Mocalib.MatchMethodEnum.RightToLeft;
+                var matchMethod = sender == pic1 ? Mocalib.MatchMethodEnum.LeftToRight : Mocalib.MatchMethodEnum.RightToLeft;
 
                 var imagePointCrt = GetImagePosition(senderPicture);
-                var result = Mocalib.Match(geoRefStereoFrame, invert, imagePointCrt);
+                var result = Mocalib.Match(geoRefStereoFrame, matchMethod, imagePointCrt);
 
-                PointF? cxy = null;
+                PointF? matchedPosition = null;
                 if (result.Status == ActionStatusEnum.OK)
-                    cxy = result.PointF;
+                    matchedPosition = result.PointF;
                 else
                 {
                     // When matching fails, the nearest existing point or line vertex within 20
                     // image pixels gives the match instead.
-                    var friendlist = Points.ToList();
-                    friendlist.AddRange(Lines.SelectMany(x => x.Select(xx => xx)));
+                    var candidates = Points.ToList();
+                    candidates.AddRange(Lines.SelectMany(x => x));
 
-                    if (invert == Mocalib.MatchMethodEnum.LeftToRight)
-                        cxy = friendlist?.OrderBy(x => Extensions.Distance(x.LeftPoint.PointF, imagePointCrt)).FirstOrDefault(x => Extensions.Distance(x.LeftPoint.PointF, imagePointCrt) < 20)?.RightPoint.PointF;
+                    if (matchMethod == Mocalib.MatchMethodEnum.LeftToRight)
+                        matchedPosition = candidates?.OrderBy(x => Extensions.Distance(x.LeftPoint.PointF, imagePointCrt)).FirstOrDefault(x => Extensions.Distance(x.LeftPoint.PointF, imagePointCrt) < 20)?.RightPoint.PointF;
                     else
-                        cxy = friendlist?.OrderBy(x => Extensions.Distance(x.RightPoint.PointF, imagePointCrt)).FirstOrDefault(x => Extensions.Distance(x.RightPoint.PointF, imagePointCrt) < 20)?.LeftPoint.PointF;
+                        matchedPosition = candidates?.OrderBy(x => Extensions.Distance(x.RightPoint.PointF, imagePointCrt)).FirstOrDefault(x => Extensions.Distance(x.RightPoint.PointF, imagePointCrt) < 20)?.LeftPoint.PointF;
                 }
-                if (cxy.HasValue)
+                if (matchedPosition.HasValue)
                 {
-                    if (invert == Mocalib.MatchMethodEnum.LeftToRight)
-                        ZoomBase = new WorldStereoImagePoint(imagePointCrt.X, imagePointCrt.Y, cxy.Value.X, cxy.Value.Y, 0, 0, 0, PointTypeEnum.AutoTemp);
+                    if (matchMethod == Mocalib.MatchMethodEnum.LeftToRight)
+                        ZoomBase = new WorldStereoImagePoint(imagePointCrt.X, imagePointCrt.Y, matchedPosition.Value.X, matchedPosition.Value.Y, 0, 0, 0, PointTypeEnum.AutoTemp);
                     else
-                        ZoomBase = new WorldStereoImagePoint(cxy.Value.X, cxy.Value.Y, imagePointCrt.X, imagePointCrt.Y, 0, 0, 0, PointTypeEnum.AutoTemp);
+                        ZoomBase = new WorldStereoImagePoint(matchedPosition.Value.X, matchedPosition.Value.Y, imagePointCrt.X, imagePointCrt.Y, 0, 0, 0, PointTypeEnum.AutoTemp);
                     ZoomBase.CalculateWorldCoords(Image.Ring, Image.LeftExterior);
                     // The other view is shifted by the parallax of the matched point. Example:
                     // offset 100, cursor at 500 and match at 530 give a new offset of 130.
-                    var newZoomInfo = new ZoomablePictureBox.ZoomInfoClass(Convert.ToInt32(e.ZoomInfo.X + cxy.Value.X - imagePointCrt.X),
-                        Convert.ToInt32(e.ZoomInfo.Y + cxy.Value.Y - imagePointCrt.Y),
+                    var newZoomInfo = new ZoomablePictureBox.ZoomInfoClass(Convert.ToInt32(e.ZoomInfo.X + matchedPosition.Value.X - imagePointCrt.X),
+                        Convert.ToInt32(e.ZoomInfo.Y + matchedPosition.Value.Y - imagePointCrt.Y),
                         e.ZoomInfo.Zoom);
                     otherPicture.ZoomInfo = newZoomInfo;
                     otherPicture.Invalidate();
@@ -888,12 +886,12 @@ namespace PelroNex.Controls
         {
             // An empty image position means the world point does not project into that image, and
             // that picture is not zoomed.
-            var speedwp = new WorldStereoImagePoint(0, 0, 0, 0, WorldPoint, PointTypeEnum.AutoTemp);
-            speedwp.CalculateImageCoords(Image.Ring, Image.LeftExterior);
-            if (!speedwp.LeftPoint.PointF.IsEmpty)
-                pic1.ZoomTo(speedwp.LeftPoint.PointF, (float)zoom);
-            if (!speedwp.RightPoint.PointF.IsEmpty)
-                pic2.ZoomTo(speedwp.RightPoint.PointF, (float)zoom);
+            var projected = new WorldStereoImagePoint(0, 0, 0, 0, WorldPoint, PointTypeEnum.AutoTemp);
+            projected.CalculateImageCoords(Image.Ring, Image.LeftExterior);
+            if (!projected.LeftPoint.PointF.IsEmpty)
+                pic1.ZoomTo(projected.LeftPoint.PointF, (float)zoom);
+            if (!projected.RightPoint.PointF.IsEmpty)
+                pic2.ZoomTo(projected.RightPoint.PointF, (float)zoom);
         }
 
         public void ZoomAll()
@@ -906,7 +904,7 @@ namespace PelroNex.Controls
         {
             // The drawing lists are rebuilt from the points and lines on every refresh, so drawn
             // vectors always follow the data.
-            PolulatePicVectors();
+            PopulatePicVectors();
             pic1.Invalidate();
             pic1.Refresh();
             pic2.Invalidate();
@@ -914,7 +912,7 @@ namespace PelroNex.Controls
             _grid.Refresh();
         }
 
-        private void PolulatePicVectors()
+        private void PopulatePicVectors()
         {
             if (Points == null)
                 return;
@@ -962,20 +960,19 @@ namespace PelroNex.Controls
         {
             // Free points are searched first, then line vertices; the result is null when the
             // image point belongs to neither.
-            var point2 = Points.FirstOrDefault(x => x.LeftPoint == point || x.RightPoint == point);
-            if (point2 == null)
+            var stereoPoint = Points.FirstOrDefault(x => x.LeftPoint == point || x.RightPoint == point);
+            if (stereoPoint == null)
             {
-                point2 = Lines.SelectMany(x => x).FirstOrDefault(x => x.LeftPoint == point || x.RightPoint == point);
+                stereoPoint = Lines.SelectMany(x => x).FirstOrDefault(x => x.LeftPoint == point || x.RightPoint == point);
             }
-            return point2;
+            return stereoPoint;
         }
 
         private PointF GetPopupMenuPoint()
         {
             var p = new System.Drawing.Point(menuStrip.Left, menuStrip.Top);
             var mp = currentpic.PointToClient(p);
-            var pos = currentpic.CurrentViewToPicture(mp.X, mp.Y);
-            return pos;
+            return currentpic.CurrentViewToPicture(mp.X, mp.Y);
         }
 
         /// <summary>
@@ -987,13 +984,13 @@ namespace PelroNex.Controls
         {
             if (!HasValidImage)
                 return null;
-            var invert = currentpic == pic1 ? Mocalib.MatchMethodEnum.LeftToRight : Mocalib.MatchMethodEnum.RightToLeft;
+            var matchMethod = currentpic == pic1 ? Mocalib.MatchMethodEnum.LeftToRight : Mocalib.MatchMethodEnum.RightToLeft;
 
-            var result = Mocalib.Match(geoRefStereoFrame, invert, pos);
+            var result = Mocalib.Match(geoRefStereoFrame, matchMethod, pos);
             if (result.Status != ActionStatusEnum.OK)
                 return null;
             WorldStereoImagePoint wp;
-            if (invert == Mocalib.MatchMethodEnum.LeftToRight)
+            if (matchMethod == Mocalib.MatchMethodEnum.LeftToRight)
                 wp = new WorldStereoImagePoint(pos.X, pos.Y, result.PointF.X, result.PointF.Y, 0, 0, 0, PointTypeEnum.Control) { Name = PointNameToBeAdded };
             else
                 wp = new WorldStereoImagePoint(result.PointF.X, result.PointF.Y, pos.X, pos.Y, 0, 0, 0, PointTypeEnum.Control) { Name = PointNameToBeAdded };

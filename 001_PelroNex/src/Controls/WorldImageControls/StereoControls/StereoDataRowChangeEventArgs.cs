@@ -11,7 +11,7 @@ namespace PelroNex.Controls.WorldImageControls.StereoControls
         // Note how we don't raise a row changing or changed event using
         // DataRowChangeEventArgs directly because we needed extra custom info.
         // Each Change with a DataTable also raises a Row Change event,
-        // even when programmatically editing values from StereoImagePointer that don't necessarily belong
+        // even when programmatically editing values from WorldStereoImagePoint that don't necessarily belong
         // to the DataTable. For e.g. update/delete of a row wouldn't be useful in this case.
         // We simply create our own wrapper class of EventArgs to raise our own Changes in this scenario.
         internal StereoDataRow Row { get; }
