@@ -164,9 +164,18 @@ namespace PelroNex.Tests
         [Fact]
         public void RectangleIsDrawnTypedAndResized()
         {
+            // The grid's menu offers Add Rectangle only for a selected row: before any, there is
+            // no picture position to make a point at.
+            var addRectangle = Field<ToolStripMenuItem>(view, "mnuAddRectangle");
+            Call(view, "OnClick", grid, Mouse(MouseButtons.Right, 5, 30));
+            Field<ContextMenuStrip>(view, "menuStrip").Close();
+            Assert.False(addRectangle.Enabled);
             Menu(pic1, 150, 100, "AddItem_Click");
             var a = Points.Single();
+            Call(view, "OnClick", grid, Mouse(MouseButtons.Right, 5, 30));
             Call(view, "AddRectangleItem_Click", null, EventArgs.Empty);
+            Field<ContextMenuStrip>(view, "menuStrip").Close();
+            Assert.True(addRectangle.Enabled);
             Assert.Equal(StereoPicDgv.Tool.DrawRectangle, view.ActiveTool);
             Call(view, "OnMouseDown", pic1, Mouse(MouseButtons.Left, 140, 90));
             Cursor.Position = pic1.PointToScreen(new System.Drawing.Point(170, 110));

@@ -564,6 +564,7 @@ namespace PelroNex.Controls
                 mnuEndMeasure.Enabled = false;
                 mnuEndLine.Enabled = false;
                 mnuAddLineVertex.Enabled = false;
+                mnuAddRectangle.Enabled = CurPointAlt != null;
                 mnuDeletePoint.Enabled = _grid.CurrentRow != null;
                 mnuZoomToPoint.Enabled = mnuDeletePoint.Enabled;
                 if (_grid.CurrentRow != null)
